@@ -1,0 +1,11 @@
+namespace Garlelio.Shared.Enums
+{
+    /// <summary>
+    /// Fields shown when a workspace is suspended.
+    /// </summary>
+    public enum WorkspaceSuspendedField
+    {
+        WORKSPACE_NAME,
+        WORKSPACE_ID
+    }
+}

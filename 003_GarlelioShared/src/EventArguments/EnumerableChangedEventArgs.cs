@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Garlelio.Shared.EventArguments
+{
+    /// <summary>
+    /// Holds the full list after the change, plus only the items added by it.
+    /// </summary>
+    public class EnumerableChangedEventArgs<T> : EventArgs
+    {
+        public IEnumerable<T> NewList { get; private set; }
+        public IEnumerable<T> AddedItems { get; private set; }
+    }
+}

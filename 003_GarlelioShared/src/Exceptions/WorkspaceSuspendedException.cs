@@ -1,0 +1,12 @@
+using Garlelio.Shared.Model;
+using System;
+
+namespace Garlelio.Shared.Exceptions;
+
+/// <summary>
+/// Carries the suspension details so handlers can show them, not just report a generic failure.
+/// </summary>
+public class WorkspaceSuspendedException : Exception
+{
+    public WorkspaceSuspendedData SuspendedData { get; }
+}

@@ -1,0 +1,7 @@
+namespace Garlelio.Shared.Model
+{
+    public class CakeExchangeTokenResponse
+    {
+        public string token { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Garlelio.Shared.Model
+{
+    [Serializable]
+    public class ExchangeToken
+    {
+        public string exchangeToken { get; set; }
+        
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Garlelio.Shared.Model
+{
+    [Serializable]
+    public class GarlelioToken
+    {
+        public string garlelioAccessToken { get; set; }
+    }
+}
