@@ -1,4 +1,5 @@
 using System.IO;
+using Garlelio.Shared.Logger;
 using System.Text.Json;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Model;

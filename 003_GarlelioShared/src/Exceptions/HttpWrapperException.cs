@@ -9,5 +9,11 @@ namespace Garlelio.Shared.Exceptions;
 /// </summary>
 public class HttpWrapperException : Exception
 {
+    public HttpWrapperException(HttpResponseData responseData)
+        : base($"HTTP request failed with status code {responseData?.StatusCode}")
+    {
+        ResponseData = responseData;
+    }
+
     public HttpResponseData ResponseData { get; }
 }

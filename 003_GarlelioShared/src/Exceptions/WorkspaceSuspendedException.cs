@@ -8,5 +8,11 @@ namespace Garlelio.Shared.Exceptions;
 /// </summary>
 public class WorkspaceSuspendedException : Exception
 {
+    public WorkspaceSuspendedException(WorkspaceSuspendedData suspendedData, Exception innerException)
+        : base("Workspace has been suspended", innerException)
+    {
+        SuspendedData = suspendedData;
+    }
+
     public WorkspaceSuspendedData SuspendedData { get; }
 }

@@ -45,7 +45,7 @@ public static class EnumExtensions
 
     public static string? GetLanguageCode(this Language language)
     {
-        if (language == Language.Auto)
+        if (language == Language.AUTO)
         {
             // Auto uses the UI culture's code when it is a supported language, otherwise the
             // English code.
@@ -102,7 +102,7 @@ public static class EnumExtensions
     /// </summary>
     public static bool ShouldShowNewVersionAvailableBanner(this PendingUpdateStatus status)
     {
-        return status != PendingUpdateStatus.NONE
+        return status != PendingUpdateStatus.NO_UPDATES
             && status != PendingUpdateStatus.DOWNLOADING_IN_PROGRESS;
     }
 

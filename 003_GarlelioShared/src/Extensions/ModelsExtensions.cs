@@ -467,7 +467,7 @@ public static class ModelsExtensions
                             // A multi-select value is stored as a single string joined with '|'.
                             foreach (var item in cf.value.value.Split('|'))
                             {
-                                requestCustomfield.value.Add(item);
+                                ((List<string>)requestCustomfield.value).Add(item);
                             }
 
                             break;
@@ -599,7 +599,7 @@ public static class ModelsExtensions
 
     #region Misc
 
-    public static string GetDetailsText(this TimeEntry timeEntry, User user, bool allowDoneTasks = false)
+    public static string GetDetailsText(this TimeEntry timeEntry, User user = null, bool allowDoneTasks = false)
     {
         if (timeEntry.project?.IsEmptyElement() != false)
         {
@@ -1603,7 +1603,7 @@ public static class ModelsExtensions
 
     public static bool IsBrowserItem(this TrackingItem trackingItem)
     {
-        return trackingItem.Browser != Browser.NONE;
+        return trackingItem.Browser != BrowserType.NONE;
     }
 
     public static bool IsUrlEmpty(this TrackingItem trackingItem)

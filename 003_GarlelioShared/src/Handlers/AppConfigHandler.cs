@@ -1,4 +1,3 @@
-using Garlelio.Shared.Handlers.Base;
 using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Repositories.Base;

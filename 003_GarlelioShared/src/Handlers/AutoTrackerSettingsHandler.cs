@@ -1,9 +1,11 @@
 using System;
+using Garlelio.Shared.Logger;
 using System.Linq;
 using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Repositories;
+using Garlelio.Shared.Repositories.Base;
 using Garlelio.Shared.Repositories.Interfaces;
 using Microsoft.Extensions.Logging;
 
@@ -11,9 +13,9 @@ namespace Garlelio.Shared.Handlers
 {
     public class AutoTrackerSettingsHandler : IAutoTrackerSettingsHandler
     {
-        private IAutoTrackerSettingsRepository _autoTrackerSettingsRepository;
+        private IOldRepository<GarlelioAutoTracker> _autoTrackerSettingsRepository;
 
-        public AutoTrackerSettingsHandler(IAutoTrackerSettingsRepository autoTrackerSettingsRepository)
+        public AutoTrackerSettingsHandler(IOldRepository<GarlelioAutoTracker> autoTrackerSettingsRepository)
         {
             _autoTrackerSettingsRepository = autoTrackerSettingsRepository;
         }

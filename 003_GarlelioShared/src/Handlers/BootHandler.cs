@@ -1,6 +1,5 @@
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Handlers.Interfaces;
-using Garlelio.Shared.Repositories.EFMapper;
 using System;
 using System.Security.Cryptography;
 using System.Text;

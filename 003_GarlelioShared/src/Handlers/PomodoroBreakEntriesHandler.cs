@@ -80,5 +80,15 @@ namespace Garlelio.Shared.Handlers
         {
             _pomodoroBreakEntryRepository.Delete(x => x.UserId == userId && x.WorkspaceId == workspaceId);
         }
+
+        public void RemovePomodoroBreakEntry(params string[] entryIds)
+        {
+            if (entryIds == null || entryIds.Length <= 0)
+            {
+                return;
+            }
+
+            _pomodoroBreakEntryRepository.Delete(x => entryIds.Contains(x.id));
+        }
     }
 }

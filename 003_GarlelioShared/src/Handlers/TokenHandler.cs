@@ -3,7 +3,6 @@ using System.Configuration;
 using System.Linq;
 using System.Net.Cache;
 using System.Threading.Tasks;
-using Garlelio.Shared.Configurations;
 using Garlelio.Shared.Extensions;
 using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Http.Base;

@@ -17,4 +17,24 @@ public static partial class DeviceInfoUtils
             return _deviceModel;
         }
     }
+
+    /// <summary>
+    /// The machine's product name as the firmware reports it: the BIOS key on Windows, the DMI file
+    /// elsewhere.
+    /// </summary>
+    private static string? GetDeviceModel()
+    {
+        try
+        {
+            if (OperatingSystem.IsWindows())
+                return Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\HARDWARE\DESCRIPTION\System\BIOS", "SystemProductName", null) as string;
+
+            const string productNamePath = "/sys/devices/virtual/dmi/id/product_name";
+            return File.Exists(productNamePath) ? File.ReadAllText(productNamePath).Trim() : null;
+        }
+        catch (Exception)
+        {
+            return null;
+        }
+    }
 }

@@ -1,4 +1,5 @@
 using System;
+using Garlelio.Shared.Logger;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;

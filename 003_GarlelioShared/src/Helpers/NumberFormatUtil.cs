@@ -67,7 +67,7 @@ public static class NumberFormatUtil
     /// <param name="numberAsString"></param>
     /// <param name="formatType"></param>
     /// <returns></returns>
-    public static string FormatNumber(string numberAsString, string formatType, int? numberOfDecimalPlaces = null)
+    public static string FormatNumber(this string numberAsString, string formatType, int? numberOfDecimalPlaces = null)
     {
         if (!IsValidDecimalNumber(numberAsString) || (formatType != COMMA_PERIOD_FORMAT && formatType != PERIOD_COMMA_FORMAT && formatType != QUOTATION_MARK_PERIOD_FORMAT && formatType != SPACE_COMMA_FORMAT))
         {

@@ -23,7 +23,7 @@ namespace Garlelio.Shared.Helpers
             return new string(Enumerable.Repeat(_chars, length).Select(s => s[_random.Next(s.Length)]).ToArray());
         }
 
-        public static string FirstLetterToUpper(string input)
+        public static string FirstLetterToUpper(this string input)
         {
             // Null or whitespace-only input returns an empty string, not the input itself.
             if (!string.IsNullOrWhiteSpace(input))
@@ -35,7 +35,7 @@ namespace Garlelio.Shared.Helpers
             return string.Empty;
         }
 
-        public static string FirstLetterToUpperRestLower(string input)
+        public static string FirstLetterToUpperRestLower(this string input)
         {
             if (!string.IsNullOrWhiteSpace(input))
             {
@@ -63,7 +63,7 @@ namespace Garlelio.Shared.Helpers
             return projectName.Replace("●  ", string.Empty).Replace("● ", string.Empty).Replace("●", string.Empty);
         }
 
-        public static bool AreEqual(string str1, string str2, StringComparison? stringComparison = null)
+        public static bool AreEqual(this string str1, string str2, StringComparison? stringComparison = null)
         {
             // Null and empty are treated as equal to each other.
             if (string.IsNullOrEmpty(str1) && string.IsNullOrEmpty(str2))

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Globalization;
-using Garlelio.Shared.Logger.Parsers;
 
 namespace Garlelio.Shared.Logger;
 

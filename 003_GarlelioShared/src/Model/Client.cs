@@ -29,7 +29,7 @@ namespace Garlelio.Shared.Model
         public string address { get; set; }
         public string currencyId { get; set; }
         public string note { get; set; }
-        public SaveOperation SaveOperation { get; set; } = SaveOperation.Default;
+        public SaveOperation SaveOperation { get; set; } = SaveOperation.NONE;
         public string workspaceId { get; set; }
 
         public override string ToString()

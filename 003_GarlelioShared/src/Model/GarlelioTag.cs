@@ -41,7 +41,7 @@ namespace Garlelio.Shared.Model
             }
         }
         public string name { get; set; }
-        public SaveOperation SaveOperation { get; set; } = SaveOperation.Default;
+        public SaveOperation SaveOperation { get; set; } = SaveOperation.NONE;
         public string workspaceId { get; set; }                        
         
         public override string ToString()

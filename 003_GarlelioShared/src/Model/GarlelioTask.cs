@@ -30,7 +30,7 @@ namespace Garlelio.Shared.Model
         public bool NeedsFavoriteUpdate { get; set; }
         public string name { get; set; }
         public string projectId { get; set; }
-        public SaveOperation SaveOperation { get; set; } = SaveOperation.Default;
+        public SaveOperation SaveOperation { get; set; } = SaveOperation.NONE;
         public string status { get; set; }
         public string estimate { get; set; }
         public GarlelioTask(GarlelioTask garlelioTask)

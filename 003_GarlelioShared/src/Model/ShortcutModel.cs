@@ -27,11 +27,11 @@ namespace Garlelio.Shared.Model
 		}
 
 		/// <summary>
-		/// Only Global and GlobalMeta count as global.
+		/// Only the show/hide-app and start/stop-timer shortcuts count as global.
 		/// </summary>
 		public bool IsGlobal => ShortcutType switch
 		{
-			Shortcuts.Global or Shortcuts.GlobalMeta => true,
+			Shortcuts.SHOW_HIDE_APP or Shortcuts.START_STOP_TIMER => true,
 			_ => false
 		};
 

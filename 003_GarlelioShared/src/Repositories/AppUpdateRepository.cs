@@ -115,6 +115,10 @@ public class AppUpdateRepository : RepositoryBase<AppUpdateInfo>, IAppUpdateRepo
         });
     }
 
+    protected override DeleteQuery CreateDeleteQuery(AppUpdateInfo data) => throw new NotSupportedException();
+
+    protected override UpdateQuery CreateUpdateQuery(AppUpdateInfo data) => throw new NotSupportedException();
+
     public List<AppUpdateInfo> GetAllOrderedByVersion()
     {
         // Returns an empty list when the table has no rows, so callers never get null.

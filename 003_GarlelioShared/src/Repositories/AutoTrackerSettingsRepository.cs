@@ -1,5 +1,4 @@
 using Garlelio.Shared.Helpers;
-using Garlelio.Shared.Logging;
 using Garlelio.Shared.Model.Deprecated;
 using Garlelio.Shared.Repositories.Base;
 using Garlelio.Shared.Repositories.Interfaces;

@@ -43,7 +43,7 @@ public class ScreenshotsRepository : RepositoryBase<ScreenshotModel>, IScreensho
     {
         // Quotes are doubled by hand so a workspace id containing ' still yields a valid literal;
         // a null id produces '' and matches only empty strings.
-        return Get(new CustomQuery($"SELECT * FROM {TableName} WHERE (WorkspaceId {QueryOperator.EQUALS} '{workspaceId?.Replace("'", "''")}')"));
+        return Get(new CustomQuery($"SELECT * FROM {TableName} WHERE (WorkspaceId {DBOperators.EQUAL} '{workspaceId?.Replace("'", "''")}')"));
     }
 
     /// <summary>
@@ -92,4 +92,6 @@ public class ScreenshotsRepository : RepositoryBase<ScreenshotModel>, IScreensho
         new QueryData("Resolution", data.resolution),
         new QueryData("GroupingByDate", data.groupingByDate.ToString())
     );
+
+    protected override UpdateQuery CreateUpdateQuery(ScreenshotModel data) => throw new NotSupportedException();
 }

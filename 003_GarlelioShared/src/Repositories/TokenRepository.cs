@@ -62,4 +62,6 @@ public class TokenRepository : RepositoryBase<AuthToken>, ITokenRepository
         new QueryData(ACCESS_TOKEN_COLUMN, data.token),
         new QueryData(REFRESH_TOKEN_COLUMN, data.refreshToken),
         new QueryData(USER_ID, data.userId));
+
+    protected override UpdateQuery CreateUpdateQuery(AuthToken data) => throw new NotSupportedException();
 }

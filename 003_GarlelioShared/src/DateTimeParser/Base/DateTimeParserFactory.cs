@@ -13,8 +13,8 @@ namespace Garlelio.Shared.DateTimeParser.Base
         {
             switch (pickerInput)
             {
-                case TimePickerInput.END:
-                case TimePickerInput.START:
+                case TimePickerInput.END_TIME:
+                case TimePickerInput.START_TIME:
                     return new StartEndTimeParser();
                 case TimePickerInput.DURATION:
                     return new DurationParser();

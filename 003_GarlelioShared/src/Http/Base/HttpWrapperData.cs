@@ -15,7 +15,7 @@ public class HttpWrapperData
   /// </summary>
   public static readonly TimeSpan DefaultTimeout = TimeSpan.FromSeconds(30);
 
-  public HttpWrapperData(string apiUrl, string accessToken, string subdomain, string? connectionId = null, object? requestContent = null, GarlelioSignature? signature = null, bool obtainNewTokenIfCurrentIsInvalid = true, RetryData? retryData = null, RetryData? internetConnectionCheckRetry = null)
+  public HttpWrapperData(string apiUrl, string accessToken, string subdomain, string? connectionId = null, object? requestContent = null, GarlelioSignature? signature = null, bool obtainNewTokenIfCurrentIsInvalid = true, RetryData? retryData = null, RetryData? internetConnectionCheckRetryData = null)
   {
     ApiUrl = apiUrl;
     AccessToken = accessToken;
@@ -33,7 +33,7 @@ public class HttpWrapperData
     RetryData = retryData ?? new RetryData(1, 500);
     // The connection check falls back to 3 attempts 2500 ms apart, about 7.5 seconds of waiting
     // between attempts.
-    InternetConnectionCheckRetryData = internetConnectionCheckRetry ?? new RetryData(3, 2500);
+    InternetConnectionCheckRetryData = internetConnectionCheckRetryData ?? new RetryData(3, 2500);
   }
 
   public string ApiUrl { get; private set; }

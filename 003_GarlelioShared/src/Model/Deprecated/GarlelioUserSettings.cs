@@ -167,7 +167,7 @@ namespace Garlelio.Shared.Model.Deprecated
             var userSettings = new Mapper(new MapperConfiguration(cfg =>
             {
                 cfg.CreateMap<GarlelioUserSettings, GarlelioSettings>();
-            }, new NullLoggerFactory())).Map<GarlelioSettings>(this);
+            })).Map<GarlelioSettings>(this);
 
             // With no workspace list, or an empty one, the user-level LastUsedProject and
             // LastUsedEntry are returned as they are.
@@ -221,7 +221,7 @@ namespace Garlelio.Shared.Model.Deprecated
             wsSettingsForGivenWorkspace = new Mapper(new MapperConfiguration(cfg =>
             {
                 cfg.CreateMap<GarlelioSettings, GarlelioWorkspaceSettings>();
-            }, new NullLoggerFactory())).Map<GarlelioWorkspaceSettings>(input);
+            })).Map<GarlelioWorkspaceSettings>(input);
 
             wsSettingsForGivenWorkspace.WorkspaceId = workspaceId;
             // LastUsedProject comes from this user object and not from input, so the value taken

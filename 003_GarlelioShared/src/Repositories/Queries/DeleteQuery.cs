@@ -11,9 +11,9 @@ public class DeleteQuery : DBQueryBase
     /// <summary>
     /// Represents 'Delete' query.
     /// </summary>
-    /// <param name="extraParam">Extra parameter, appended after 'Delete' text.</param>
+    /// <param name="tableRows">Extra parameter, appended after 'Delete' text.</param>
     /// <param name="queryData">Specifies the columns that the 'Where' clause will operate on. <see cref="QueryData"/> for reference.</param>
-    public DeleteQuery(string extraParam = null, params QueryData[] queryData) : base(extraParam, queryData)
+    public DeleteQuery(string tableRows = null, params QueryData[] queryData) : base(tableRows, queryData)
     {
     }
 

@@ -77,7 +77,7 @@ public class UpdateQuery : DBQueryBase
         {
             sb.Append(_setQueries[i].ColumnName);
             sb.Append(' ');
-            sb.Append(QueryOperator.EQUALS);
+            sb.Append(DBOperators.EQUAL);
             sb.Append(' ');
             sb.Append(FormatQueryDataValue(_setQueries[i]));
             if (i != _setQueries.Count - 1)

@@ -2,11 +2,11 @@ namespace Garlelio.Shared.Repositories.Queries.Base
 {
     public class QueryData
     {
-        public QueryData(string columnName, string columnValue, string columnType = null, string constraint = null, string columnNameValueOperator = "=", string nextQueryOperator = "AND")
+        public QueryData(string columnName, string columnValue = null, string type = null, string constraint = null, string columnNameValueOperator = "=", string nextQueryOperator = "AND")
         {
             ColumnName = columnName;
             Value = columnValue;
-            Type = columnType;
+            Type = type;
             Constraint = constraint;
             ColumnNameValueOperator = columnNameValueOperator;
             NextQueryOperator = nextQueryOperator;

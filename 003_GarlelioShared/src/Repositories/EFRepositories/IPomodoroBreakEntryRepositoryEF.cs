@@ -1,0 +1,8 @@
+using Garlelio.Shared.Model;
+using Garlelio.Shared.Repositories.Base;
+
+namespace Garlelio.Shared.Repositories.EFRepositories;
+
+public interface IPomodoroBreakEntryRepositoryEF : IEFRepository<PomodoroBreakEntry>
+{
+}
