@@ -449,20 +449,20 @@ public class GarlelioContainerRepositoryEF : IGarlelioContainerRepositoryEF
         appDbContext.Containers.Add(containerDb);
         appDbContext.Users.Add(user);
         
-        appDbContext.BulkInsertOrUpdateAsync(timeEntryTags);
-        appDbContext.BulkInsertOrUpdateAsync(roles);
-        appDbContext.BulkInsertOrUpdateAsync(permissions);
-        appDbContext.BulkInsertOrUpdateAsync(tags);
-        appDbContext.BulkInsertOrUpdateAsync(tasks);
-        appDbContext.BulkInsertOrUpdateAsync(projects);
-        appDbContext.BulkInsertOrUpdateAsync(clients);
-        appDbContext.BulkInsertOrUpdateAsync(customFields);
-        appDbContext.BulkInsertOrUpdateAsync(customFieldProjectDefaulValues);
-        appDbContext.BulkInsertOrUpdateAsync(timeEntries);
-        appDbContext.BulkInsertOrUpdateAsync(customFieldRequests);
-        appDbContext.BulkInsertOrUpdateAsync(workspaces);
-        appDbContext.BulkInsertOrUpdateAsync(workspaceSettings);
-        appDbContext.BulkInsertOrUpdateAsync(currencies);
+        appDbContext.BulkInsertOrUpdate(timeEntryTags);
+        appDbContext.BulkInsertOrUpdate(roles);
+        appDbContext.BulkInsertOrUpdate(permissions);
+        appDbContext.BulkInsertOrUpdate(tags);
+        appDbContext.BulkInsertOrUpdate(tasks);
+        appDbContext.BulkInsertOrUpdate(projects);
+        appDbContext.BulkInsertOrUpdate(clients);
+        appDbContext.BulkInsertOrUpdate(customFields);
+        appDbContext.BulkInsertOrUpdate(customFieldProjectDefaulValues);
+        appDbContext.BulkInsertOrUpdate(timeEntries);
+        appDbContext.BulkInsertOrUpdate(customFieldRequests);
+        appDbContext.BulkInsertOrUpdate(workspaces);
+        appDbContext.BulkInsertOrUpdate(workspaceSettings);
+        appDbContext.BulkInsertOrUpdate(currencies);
     }
 
     private static GarlelioContainer GetEmptyData()

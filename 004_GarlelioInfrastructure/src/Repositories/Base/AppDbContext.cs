@@ -7,7 +7,10 @@ using Garlelio.Shared.Model.Token;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Design;
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.ChangeTracking;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 
 namespace Garlelio.Infrastructure.Repositories.Base;
 
@@ -68,6 +71,60 @@ public class AppDbContext : DbContext
     public DbSet<LocalAccountSettings> LocalAccountSettings { get; set; }
 
     public DbSet<CurrencyDb> Currencies { get; set; }
+
+    /// <summary>
+    /// Dictionaries and the copies of server objects that a not-synced entry carries are stored as
+    /// JSON columns; a time entry's tags are keyed by the entry and the tag together.
+    /// </summary>
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        base.OnModelCreating(modelBuilder);
+
+        modelBuilder.Entity<BootDataDb>().Property(x => x.DataCenters).HasJsonConversion();
+
+        modelBuilder.Entity<GarlelioContainerDb>(entity =>
+        {
+            entity.Property(x => x.DurationMap).HasJsonConversion();
+            entity.Property(x => x.WeekStatusMap).HasJsonConversion();
+            entity.Property(x => x.PeriodStatusMap).HasJsonConversion();
+        });
+
+        modelBuilder.Entity<OfflineSurveyData>(entity =>
+        {
+            entity.Property(x => x.Models).HasJsonConversion();
+            entity.Property(x => x.PrimaryGoals).HasJsonConversion();
+            entity.Property(x => x.Sizes).HasJsonConversion();
+        });
+
+        modelBuilder.Entity<TimeEntryTagDb>().HasKey(x => new { x.TimeEntryId, x.TagId });
+
+        modelBuilder.Entity<NotSyncTimeEntryDb>(entity =>
+        {
+            entity.Property(x => x.Project).HasJsonConversion();
+            entity.Property(x => x.Tags).HasJsonConversion();
+            entity.Property(x => x.CustomFieldRequests).HasJsonConversion();
+        });
+    }
+}
+
+internal static class JsonColumnExtensions
+{
+    private static readonly JsonSerializerOptions _jsonOptions = new() { ReferenceHandler = ReferenceHandler.IgnoreCycles };
+
+    /// <summary>
+    /// Stores the value as JSON text; two values are equal when their JSON is.
+    /// </summary>
+    public static PropertyBuilder<T> HasJsonConversion<T>(this PropertyBuilder<T> property) where T : class
+    {
+        property.HasConversion(
+            value => JsonSerializer.Serialize(value, _jsonOptions),
+            json => JsonSerializer.Deserialize<T>(json, _jsonOptions),
+            new ValueComparer<T>(
+                (left, right) => JsonSerializer.Serialize(left, _jsonOptions) == JsonSerializer.Serialize(right, _jsonOptions),
+                value => value == null ? 0 : JsonSerializer.Serialize(value, _jsonOptions).GetHashCode(),
+                value => value == null ? null : JsonSerializer.Deserialize<T>(JsonSerializer.Serialize(value, _jsonOptions), _jsonOptions)));
+        return property;
+    }
 }
 
 /// <summary>
