@@ -1,0 +1,200 @@
+using System.Collections.Specialized;
+using Garlelio.Infrastructure.Extensions;
+using Garlelio.Infrastructure.Repositories.Base;
+using Garlelio.Shared.Handlers.Interfaces;
+using Garlelio.Shared.Model;
+using Garlelio.Shared.Model.Config;
+using Garlelio.Shared.Model.Token;
+using Garlelio.Shared.Repositories;
+using Garlelio.Shared.Repositories.EFRepositories;
+using Garlelio.Shared.Services.Interfaces;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+
+namespace Garlelio.Tests;
+
+public class DatabaseTests
+{
+    [Fact]
+    public void FirstStart_CreatesEveryTable_AndASecondRunChangesNothing()
+    {
+        using var services = new TestServices(migrate: false);
+        using var context = services.Get<IDbContextFactory<AppDbContext>>().CreateDbContext();
+
+        context.MigrateDatabase();
+        var expected = context.Model.GetEntityTypes().Select(x => x.GetTableName()).Distinct().OrderBy(x => x).ToList();
+        Assert.Equal(35, expected.Count);
+        Assert.Equal(expected, Tables(context).Except(["__EFMigrationsHistory", "__EFMigrationsLock"]).OrderBy(x => x));
+
+        context.MigrateDatabase();
+        Assert.Single(context.Database.GetAppliedMigrations());
+        Assert.Empty(context.Database.GetPendingMigrations());
+    }
+
+    [Fact]
+    public void SignInState_IsStoredAndReadBack()
+    {
+        using var services = new TestServices();
+        var tokenHandler = services.Get<ITokenHandler>();
+        var bootHandler = services.Get<IBootHandler>();
+        var domainInfoHandler = services.Get<IDomainInfoHandler>();
+
+        Assert.False(tokenHandler.TokenExists());
+        tokenHandler.SaveToken(new AuthToken { userId = "u1", token = "old", refreshToken = "r0" });
+        tokenHandler.SaveToken(new AuthToken { userId = "u1", token = "access", refreshToken = "refresh" });
+        bootHandler.SaveBoot(new BootData { endpoint = "http://127.0.0.1:5000/api", SocketUrl = "ws://127.0.0.1:5000/ws" });
+        domainInfoHandler.ReplaceDomainInfo(new DomainInfo { BaseUrl = "http://127.0.0.1:5000", SubdomainName = "team", ActiveWorkspaceId = "ws1" });
+
+        Assert.True(tokenHandler.TokenExists());
+        var token = tokenHandler.GetToken();
+        Assert.Equal(("u1", "access", "refresh"), (token.userId, token.token, token.refreshToken));
+        Assert.Equal("ws://127.0.0.1:5000/ws", bootHandler.GetBoot().SocketUrl);
+        var domainInfo = domainInfoHandler.GetDomainInfo();
+        Assert.Equal(("http://127.0.0.1:5000", "team", "ws1"), (domainInfo.BaseUrl, domainInfo.SubdomainName, domainInfo.ActiveWorkspaceId));
+    }
+
+    [Fact]
+    public void BrokenDatabaseFile_GivesNoToken()
+    {
+        using var services = new TestServices(migrate: false);
+        File.WriteAllText(services.DatabasePath, "this is not a database");
+
+        Assert.Null(services.Get<ITokenHandler>().GetToken());
+        Assert.False(services.Get<ITokenHandler>().TokenExists());
+    }
+
+    [Fact]
+    public void EndpointSettings_AreSavedAndReadByKey()
+    {
+        using var services = new TestServices();
+        var appConfigHandler = services.Get<IAppConfigHandler>();
+
+        appConfigHandler.SaveConfiguration(new NameValueCollection { { "baseURL", "http://127.0.0.1:5000/api" }, { "getUser", "/v1/users/{userId}" } });
+
+        Assert.Equal("/v1/users/{userId}", appConfigHandler.GetConfiguration("getUser"));
+        Assert.Equal("http://127.0.0.1:5000/api/v1/users/{userId}", appConfigHandler.GetApiEndpoint(null, "getUser"));
+        Assert.Equal("fallback", appConfigHandler.GetConfiguration("missing", "fallback"));
+    }
+
+    [Fact]
+    public async Task UserSettings_AreCreatedWithDefaults_AndChangesAreReadBack()
+    {
+        using var services = new TestServices();
+        services.Get<IAppConfigHandler>().SaveConfiguration(new NameValueCollection { { "baseURL", "http://127.0.0.1:5000/api" }, { "getUserWorkingDays", "/workspaces/{workspaceId}/users/{userId}/working-days" } });
+        services.Http.Respond = _ => TestHttpHandler.Json("[\"MONDAY\",\"TUESDAY\"]");
+        var settingsHandler = services.Get<ISettingsHandler>();
+        var config = new ApiCallConfig("access", null, obtainNewTokenIfCurrentIsInvalid: false);
+
+        await settingsHandler.LoadLocalUserSettingsAsync("u1", "ws1", config);
+        Assert.Equal("http://127.0.0.1:5000/api/workspaces/ws1/users/u1/working-days", Assert.Single(services.Http.Requests).Url);
+        Assert.Equal((25, true, false), (settingsHandler.TimeTrackingSettings.PomodoroTimerTime, settingsHandler.TimeTrackingSettings.RemindMeOnMonday, settingsHandler.TimeTrackingSettings.RemindMeOnFriday));
+
+        settingsHandler.TimeTrackingSettings.RemindMeEveryXMinutes = 42;
+        settingsHandler.UpdateTimeTrackingSettings();
+        var reloaded = new Garlelio.Shared.Handlers.SettingsHandler(services.Get<IUserHandler>(), services.Get<Garlelio.Shared.Repositories.Base.IUnitOfWork>());
+        await reloaded.LoadLocalUserSettingsAsync("u1", "ws1", config);
+
+        Assert.Equal(42, reloaded.TimeTrackingSettings.RemindMeEveryXMinutes);
+        Assert.Single(services.Http.Requests);
+    }
+
+    [Fact]
+    public void DataContainer_IsSavedAndLoadedBack()
+    {
+        using var services = new TestServices();
+        var localDataHandler = services.Get<ILocalDataHandler>();
+        var tag = new GarlelioTag { id = "tag1", name = "Urgent", workspaceId = "ws1" };
+        var task = new GarlelioTask { id = "task1", name = "Design", projectId = "p1", status = "ACTIVE" };
+        var client = new Client { id = "c1", name = "Acme", workspaceId = "ws1" };
+        var project = new Project { id = "p1", name = "Website", clientId = "c1", client = client, workspaceId = "ws1", tasks = [task], taskCount = 1 };
+        var entry = new TimeEntry
+        {
+            id = "e1", description = "Homepage", projectId = "p1", project = project, task = task, tags = [tag], workspaceId = "ws1", userId = "u1",
+            timeInterval = new TimeInterval { start = new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc), end = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc), duration = "PT1H" },
+            customFieldValues = [new CustomFieldRequest { customFieldId = "cf1", timeEntryId = "e1", name = "Ticket", type = "TXT", value = new CustomFieldValue { type = "TXT", value = "T-1" } }]
+        };
+        var container = new GarlelioContainer
+        {
+            User = new User { id = "u1", email = "user@example.test", name = "User", settings = new Settings { timeZone = "Europe/Berlin", summaryReportSettings = new SummaryReportSettings() } },
+            Workspaces = [new Workspace { id = "ws1", name = "Team", workspaceSettings = new WorkspaceSettings { timeTrackingMode = "DEFAULT" } }],
+            Projects = [project], Tags = [tag], Clients = [], CustomFields = [], Permissions = [], Currencies = [],
+            Roles = new RolesResult(), UserWorkCapacity = new UserWorkCapacity { workCapacity = "PT8H" },
+            Data = new TimeEntriesBulk { allEntriesCount = 1, timeEntriesList = [entry], durationMap = new() { { "2026-12-01", "PT1H" } }, weekStatusMap = new(), periodStatusMap = new() },
+        };
+
+        localDataHandler.AddDataContainer(container);
+        localDataHandler.AddErrorEntries([new TimeEntry { id = "n1", userId = "u1", workspaceId = "ws1", project = project, tags = [tag], customFieldValues = entry.customFieldValues, timeInterval = new TimeInterval { start = entry.timeInterval.start } }]);
+        localDataHandler.LoadDataContainer();
+
+        var loaded = localDataHandler.DataContainer;
+        Assert.Equal(("u1", "Europe/Berlin"), (loaded.User.id, loaded.User.settings.timeZone));
+        Assert.Equal("DEFAULT", Assert.Single(loaded.Workspaces).workspaceSettings.timeTrackingMode);
+        var loadedProject = Assert.Single(loaded.Projects);
+        Assert.Equal(("Acme", "Design"), (loadedProject.client.name, Assert.Single(loadedProject.tasks).name));
+        var loadedEntry = Assert.Single(loaded.Data.timeEntriesList);
+        Assert.Equal(("Homepage", "Urgent", "Design", "T-1"), (loadedEntry.description, Assert.Single(loadedEntry.tags).name, loadedEntry.task.name, (string)loadedEntry.customFieldValues.Single().value.value));
+        Assert.Equal("PT1H", loaded.Data.durationMap["2026-12-01"]);
+        var notSynced = Assert.Single(localDataHandler.GetErrorEntries("u1", "ws1"));
+        Assert.Equal(("Website", "Urgent", "T-1"), (notSynced.project.name, notSynced.tags.Single().name, (string)notSynced.customFieldValues.Single().value.value));
+
+        localDataHandler.UpdateDataContainer();
+        localDataHandler.LoadDataContainer();
+        Assert.Single(localDataHandler.DataContainer.Data.timeEntriesList);
+    }
+
+    [Fact]
+    public async Task AutoTrackerPomodoroAnalyticsScreenshotsAndUpdates_AreStored()
+    {
+        using var services = new TestServices();
+        var autoTracker = services.Get<IAutoTrackerDataBaseHandler>();
+        var pomodoro = services.Get<IPomodoroBreakEntriesHandler>();
+
+        autoTracker.SaveTrackingItem(new TrackingItem { id = "t1", Name = "editor", AppTitle = "notes.txt" });
+        pomodoro.AddPomodoroBreakEntries("u1", "ws1", "b1", "b2");
+        pomodoro.RemovePomodoroBreakEntry("b2");
+        services.Get<IDataAnalyticsRepositoryEF>().Add(new DataAnalytics { id = "a1", @event = "START_TIMER" });
+        services.Get<IScreenshotsRepositoryEF>().Add(new ScreenshotModel { id = "s1", entryId = "e1", content = [1, 2, 3] });
+        await services.Get<IScreenshotsRepositoryEF>().ReplaceTimeEntryIdAsync("e1", "e2");
+        services.Get<IAppUpdateRepositoryEF>().Add(new AppUpdateInfo { id = "v1", Version = "1.2.0" });
+
+        Assert.Equal("notes.txt", Assert.Single(await autoTracker.GetAllTrackingItemsAsync()).AppTitle);
+        Assert.True(pomodoro.IsPomodoroBreakEntry("b1"));
+        Assert.False(pomodoro.IsPomodoroBreakEntry("b2"));
+        Assert.Equal("START_TIMER", Assert.Single(await services.Get<IDataAnalyticsRepositoryEF>().GetAllAsync()).@event);
+        Assert.Equal(new byte[] { 1, 2, 3 }, Assert.Single(services.Get<IScreenshotsRepositoryEF>().GetAll()).content);
+        Assert.Equal("e2", services.Get<IScreenshotsRepositoryEF>().GetAll().Single().entryId);
+        Assert.Equal("1.2.0", services.Get<IAppUpdateRepositoryEF>().GetLatestVersion().Version);
+    }
+
+    [Fact]
+    public void LegacyDatabase_IsImported()
+    {
+        using var services = new TestServices();
+        var oldDatabasePath = Path.Combine(services.Folder, "GarlelioDB.db");
+        new TokenRepository(oldDatabasePath).Insert(new AuthToken { token = "access", refreshToken = "refresh", userId = "u1" });
+        new BootRepository(oldDatabasePath).Insert(new BootData { endpoint = "http://127.0.0.1:5000/api", SocketUrl = "ws://127.0.0.1:5000/ws" });
+        new AutoTrackerRepository(oldDatabasePath).Insert(new TrackingItem { id = "t1", Name = "editor", Start = DateTime.UtcNow, End = DateTime.UtcNow });
+        new ScreenshotsRepository(oldDatabasePath).Insert(new ScreenshotModel { name = "shot.png", workspaceId = "ws1", entryId = "e1" });
+        SqliteConnection.ClearAllPools();
+
+        services.Get<IDbMigratorService>().MigrateGlobalRepositoriesToEF(oldDatabasePath);
+
+        Assert.Equal("refresh", services.Get<ITokenHandler>().GetToken().refreshToken);
+        Assert.Equal("http://127.0.0.1:5000/api", services.Get<IBootHandler>().GetBoot().endpoint);
+        Assert.Equal("editor", Assert.Single(services.Get<IAutoTrackerRepositoryEF>().GetAll()).Name);
+        Assert.Equal("shot.png", Assert.Single(services.Get<IScreenshotsRepositoryEF>().GetAll()).name);
+    }
+
+    private static List<string> Tables(DbContext context)
+    {
+        var connection = context.Database.GetDbConnection();
+        connection.Open();
+        using var command = connection.CreateCommand();
+        command.CommandText = "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite_%'";
+        using var reader = command.ExecuteReader();
+        var tables = new List<string>();
+        while (reader.Read())
+            tables.Add(reader.GetString(0));
+        return tables;
+    }
+}
