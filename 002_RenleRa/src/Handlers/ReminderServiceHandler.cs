@@ -357,7 +357,7 @@ namespace RenleRa.Handlers
             // Falls back to English when there are no settings or no language is set. The same
             // culture is applied to the resource strings and to the app culture for both
             // formatting and UI.
-            var cultureInfo = new System.Globalization.CultureInfo((settings?.Language ?? Language.English).GetLanguageCode());
+            var cultureInfo = new System.Globalization.CultureInfo((settings?.Language ?? Language.ENG).GetLanguageCode());
             LocalizationStrings.Culture = cultureInfo;
             AppCulture.CurrentCulture = cultureInfo;
             AppCulture.CurrentUICulture = cultureInfo;
