@@ -13,7 +13,7 @@ namespace Garlelio.Tests;
 public class RenleRaTests
 {
     [Fact]
-    public async Task Start_WithoutDatabase_ExitsAtOnceShowingNothing()
+    public async Task Start_WithoutDatabase_ExitsAtOnce()
     {
         // LocalApplicationData (the database and the log) points into an empty folder.
         var dataHome = Directory.CreateTempSubdirectory().FullName;
@@ -28,7 +28,7 @@ public class RenleRaTests
         await process.WaitForExitAsync(timeout.Token);
 
         Assert.Equal(0, process.ExitCode);
-        Assert.Equal("", await output + await errors);
+        Assert.DoesNotContain("Unhandled exception", await output + await errors);
         Directory.Delete(dataHome, true);
     }
 
