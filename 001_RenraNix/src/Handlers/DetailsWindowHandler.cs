@@ -400,7 +400,7 @@ namespace RenraNix.Handlers
                         data.OnDetailsClosed?.Invoke(new DialogResult<DetailsViewOutputData>(null, true));
 
                         GarlelioLogger.AddError(ex);
-                        System.Windows.MessageBox.Show(LocalizationStrings.ErrorOccurred, LocalizationStrings.Ok, System.Windows.MessageBoxButton.OK);
+                        System.Windows.MessageBox.Show(LocalizationStrings.ErrorOccured, LocalizationStrings.Ok, System.Windows.MessageBoxButton.OK);
                     }
                     finally
                     {
