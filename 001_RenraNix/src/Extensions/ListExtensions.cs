@@ -1,6 +1,5 @@
 using Garlelio.Shared.Model.Base;
 using RenraNix.Helpers;
-using RenraNix.Models;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Controls;

@@ -10,13 +10,13 @@ public static class ShortcutExtensions
 {
     /// <summary>
     /// LOCAL_ONLY matches non-global shortcuts, GLOBAL_ONLY matches global ones, and
-    /// LOCAL_AND_GLOBAL matches every shortcut.
+    /// ALL_SHORTCUTS matches every shortcut.
     /// </summary>
     public static bool BelongToGroup(this ShortcutModel shortcut, ShortcutsGroup group)
     {
         return group switch
         {
-            ShortcutsGroup.LOCAL_AND_GLOBAL => true,
+            ShortcutsGroup.ALL_SHORTCUTS => true,
             ShortcutsGroup.LOCAL_ONLY when shortcut.IsGlobal is false => true,
             ShortcutsGroup.GLOBAL_ONLY when shortcut.IsGlobal => true,
             _ => false,

@@ -1,5 +1,4 @@
 using System.Windows.Media;
-using RenraNix.Controls;
 using Garlelio.Shared.Helpers;
 
 namespace RenraNix.Helpers

@@ -154,7 +154,7 @@ namespace RenraNix.Helpers
         /// <summary>
         /// This is HSV value (the largest channel divided by 255), not perceived luminance.
         /// </summary>
-        public static double GetBrightness(WindowsColor color)
+        public static double GetBrightness(this WindowsColor color)
         {
             return Math.Max(color.R, Math.Max(color.G, color.B)) / 255d;
         }
@@ -208,7 +208,7 @@ namespace RenraNix.Helpers
         }
 
         // gradinet for getting the black color
-        public static LinearGradientBrush GetBrightnessGradinetForColor(WindowsColor color, double? currentBrightness = null)
+        public static LinearGradientBrush GetBrightnessGradinetForColor(this WindowsColor color, double? currentBrightness = null)
         {
             var brightnessEffectGradient = new LinearGradientBrush()
             {
@@ -230,7 +230,7 @@ namespace RenraNix.Helpers
         /// <summary>
         /// Scales each channel, truncating toward zero, for brightness values in the range 0–1.
         /// </summary>
-        public static WindowsColor ApplyBrigthness(WindowsColor originalColor, double brightness)
+        public static WindowsColor ApplyBrigthness(this WindowsColor originalColor, double brightness)
         {
             if (brightness < 0 || brightness > 1)
             {

@@ -30,8 +30,8 @@ public interface IShortcutsHandler
     /// Each access builds a new model, so callers may change the result without altering the
     /// default.
     /// </summary>
-    static ShortcutModel DefaultStartStopTimerShortcut => new(Shortcuts.StartStop);
-    static ShortcutModel DefaultShowHideAppShortcut => new(Shortcuts.Toggle);
+    static ShortcutModel DefaultStartStopTimerShortcut => new(Shortcuts.START_STOP_TIMER, string.Empty);
+    static ShortcutModel DefaultShowHideAppShortcut => new(Shortcuts.SHOW_HIDE_APP, string.Empty);
 
     void InitializeShortcuts(Action<HotKey> handlerAction, bool register = true, params ShortcutModel[] globalShortcuts);
     void EnableShortcuts(ShortcutsGroup shortcutsGroup = ShortcutsGroup.ALL_SHORTCUTS);

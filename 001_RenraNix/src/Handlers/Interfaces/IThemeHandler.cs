@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using RenraNix.ViewModels.Interfaces;
-using WK.Libraries.WTL.ThemeListener;
+using static WK.Libraries.WTL.ThemeListener;
 
 namespace RenraNix.Handlers.Interfaces
 {

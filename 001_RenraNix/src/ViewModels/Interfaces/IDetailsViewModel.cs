@@ -12,7 +12,7 @@ namespace RenraNix.ViewModels.Interfaces
     /// The surface of the details dialog that editor dialogs and views can use to read and change
     /// the selection and tag state.
     /// </summary>
-    public interface IDetailsViewModel : IResultProducerViewModel<DetailsViewInputData, DetailsViewOutputData>
+    public partial interface IDetailsViewModel : IResultProducerViewModel<DetailsViewInputData, DetailsViewOutputData>
     {
         #region Properties
 
@@ -69,8 +69,6 @@ namespace RenraNix.ViewModels.Interfaces
         string TagWatermark { get; }
 
         string TaskWatermark { get; }
-
-        ITimeTrackerViewModel TimeTrackerViewModel { get; set; }
 
         #endregion
 

@@ -1,4 +1,3 @@
-using RenraNix.Common.Messenger.Interfaces;
 using System.Threading.Tasks;
 using System.Windows;
 
