@@ -1,25 +1,17 @@
 // Stand-in for Haley.Utils.LangUtils (not served here): registers the app's string resources
 // and sets the culture they are read in.
 using System.Globalization;
-using System.Reflection;
-using System.Resources;
-using System.Runtime.CompilerServices;
 
 namespace Haley.Utils;
 
 public static class LangUtils
 {
     /// <summary>
-    /// The resources registered last, read from the assembly that registered them.
+    /// The app reads the registered resources through its own generated strings class, which
+    /// follows the culture that ChangeCulture sets, so nothing more needs keeping here.
     /// </summary>
-    public static ResourceManager ResourceManager { get; private set; }
-
-    public static CultureInfo Culture { get; private set; }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public static void Register(string resourceBaseName)
     {
-        ResourceManager = new ResourceManager(resourceBaseName, Assembly.GetCallingAssembly());
     }
 
     /// <summary>
@@ -27,7 +19,6 @@ public static class LangUtils
     /// </summary>
     public static void ChangeCulture(CultureInfo culture)
     {
-        Culture = culture;
         CultureInfo.CurrentCulture = culture;
         CultureInfo.CurrentUICulture = culture;
         CultureInfo.DefaultThreadCurrentCulture = culture;

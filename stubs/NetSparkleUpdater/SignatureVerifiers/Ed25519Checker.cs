@@ -14,12 +14,11 @@ public class Ed25519Checker : ISignatureVerifier
 
     /// <summary>
     /// publicKey is the base64 key; when it is empty, publicKeyFile (relative to the app folder)
-    /// holds the base64 key.
+    /// holds the base64 key. The updater asks this checker about downloads only, which is what
+    /// SecurityMode.OnlyVerifySoftwareDownloads, the one mode, means.
     /// </summary>
     public Ed25519Checker(SecurityMode mode, string publicKey = null, string publicKeyFile = null)
     {
-        SecurityMode = mode;
-
         if (string.IsNullOrWhiteSpace(publicKey) && !string.IsNullOrWhiteSpace(publicKeyFile))
         {
             var path = Path.Combine(AppContext.BaseDirectory, publicKeyFile);
@@ -32,13 +31,9 @@ public class Ed25519Checker : ISignatureVerifier
         _publicKey = string.IsNullOrWhiteSpace(publicKey) ? null : publicKey.Trim();
     }
 
-    public SecurityMode SecurityMode { get; }
-
-    public bool HasPublicKey => _publicKey != null;
-
     public bool VerifySignature(string signature, byte[] dataToVerify)
     {
-        if (!HasPublicKey || string.IsNullOrWhiteSpace(signature) || dataToVerify == null)
+        if (_publicKey == null || string.IsNullOrWhiteSpace(signature) || dataToVerify == null)
         {
             return false;
         }
