@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Garlelio.Shared.Helpers;
 using RenraNix.Helpers;
-using RenraNix.Helpers.Runtime;
 using RenraNix.ViewModels;
 
 namespace RenraNix.Controls;

@@ -1,7 +1,6 @@
 using Garlelio.Shared.Extensions;
 using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Model.Base;
-using Garlelio.Shared.Model.UserPermissions;
 using Microsoft.Extensions.DependencyInjection;
 using System.Globalization;
 using System.Windows;

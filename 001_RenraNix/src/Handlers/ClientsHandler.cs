@@ -2,7 +2,6 @@ using Garlelio.Shared.EventArguments;
 using Garlelio.Shared.Extensions;
 using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Helpers;
-using Garlelio.Shared.Localization;
 using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Model.Base;

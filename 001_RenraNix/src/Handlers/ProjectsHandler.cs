@@ -1,4 +1,3 @@
-using Garlelio.Shared.Adapters.Interfaces;
 using Garlelio.Shared.Enums;
 using Garlelio.Shared.EventArguments;
 using Garlelio.Shared.Exceptions;
@@ -9,9 +8,7 @@ using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Model.Base;
 using Garlelio.Shared.Model.Setting;
-using Garlelio.Shared.Properties;
 using RenraNix.Controls.Snackbar;
-using RenraNix.CustomEventArgs;
 using RenraNix.DispatcherWrapper;
 using RenraNix.Extensions;
 using RenraNix.Handlers.Base;

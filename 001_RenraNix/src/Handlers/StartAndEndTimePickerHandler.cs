@@ -11,7 +11,6 @@ using Garlelio.Shared.Extensions;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Model;
 using RenraNix.Handlers.Interfaces;
-using RenraNix.TrayIcon;
 using RenraNix.ViewModels.Base;
 using RenraNix.ViewModels.Interfaces;
 

@@ -11,7 +11,6 @@ using RenraNix.Handlers;
 using RenraNix.Handlers.Base;
 using RenraNix.Handlers.HttpErrorHandlers;
 using RenraNix.Handlers.Interfaces;
-using RenraNix.Handlers.Navigation;
 using RenraNix.ViewModels.Base;
 using RenraNix.ViewModels.Interfaces;
 using Microsoft.Extensions.DependencyInjection;

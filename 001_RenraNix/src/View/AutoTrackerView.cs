@@ -1,16 +1,12 @@
-using Garlelio.Shared.Constants;
 using Garlelio.Shared.Enums;
 using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Logger;
-using Garlelio.Shared.Model.Details;
 using RenraNix.Controls.CustomDataGrid.Controls;
 using RenraNix.Controls.CustomDataGrid.Handlers;
 using RenraNix.DispatcherWrapper;
 using RenraNix.Extensions;
-using RenraNix.Globals;
 using RenraNix.Handlers.Interfaces;
-using RenraNix.Model;
 using RenraNix.View.Base;
 using RenraNix.View.Interfaces;
 using RenraNix.ViewModels;

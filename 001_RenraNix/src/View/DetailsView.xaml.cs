@@ -1,8 +1,5 @@
 using Garlelio.Shared.Enums;
 using Garlelio.Shared.Helpers;
-using Garlelio.Shared.Model.Details;
-using RenraNix.Controls.CustomDataGrid.SortBehaviour;
-using RenraNix.Controls.DatePicker;
 using RenraNix.DispatcherWrapper;
 using RenraNix.Extensions;
 using RenraNix.View.Base;

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using Garlelio.Shared.Enums;
-using RenraNix.Services.ShortcutsHandler;
 using RenraNix.View.Base;
 using RenraNix.ViewModels;
 

@@ -1,5 +1,3 @@
-using RenraNix.DB.Context.Mapping;
-using RenraNix.Delegates;
 using RenraNix.Handlers;
 using RenraNix.Handlers.Interfaces;
 using RenraNix.Helpers;
@@ -14,9 +12,8 @@ using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Services.Interfaces;
-using Garlelio.Shared.Services.Models;
 using Garlelio.Shared.Timers;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,18 +25,12 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using RenraNix.Controls.Snackbar;
-using RenraNix.DB;
 using Microsoft.Win32;
 using RenraNix.ViewModels.Base;
-using Garlelio.Shared.Constants;
 using System.Windows.Threading;
-using Garlelio.Shared.Injector;
-using RenraNix.Services.Interfaces;
 using System.Net.Http;
 using RenraNix.Extensions;
 using Task = System.Threading.Tasks.Task;
-using Microsoft.AppCenter.Ingestion.Models.Properties;
-using Garlelio.Shared.Models;
 
 namespace RenraNix.View
 {

@@ -23,8 +23,6 @@ using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
-using Garlelio.Shared.Model.ContainerModels;
-using Garlelio.Shared.Model.Logging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System;

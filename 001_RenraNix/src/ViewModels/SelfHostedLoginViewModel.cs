@@ -5,7 +5,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using RenraNix.Commands;
 using RenraNix.Handlers.Interfaces;
 using RenraNix.Helpers;
-using RenraNix.Properties;
 using RenraNix.ViewModels.Base;
 using HtmlAgilityPack;
 using System.Diagnostics.CodeAnalysis;

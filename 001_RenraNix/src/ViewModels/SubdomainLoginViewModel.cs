@@ -6,7 +6,6 @@ using RenraNix.Commands;
 using RenraNix.Handlers.Interfaces;
 using RenraNix.Helpers;
 using RenraNix.Localization;
-using RenraNix.Properties;
 using RenraNix.ViewModels.Base;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;

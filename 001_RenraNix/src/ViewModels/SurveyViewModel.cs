@@ -10,9 +10,6 @@ using RenraNix.View.Modals.Base;
 using Garlelio.Shared.Model.Survey;
 using RenraNix.DispatcherWrapper;
 using RenraNix.Localization;
-using RenraNix.Managers;
-using RenraNix.Managers.PubSub.Events;
-using RenraNix.Managers.PubSub.Services.Interfaces;
 using RenraNix.ViewModels.Base;
 using RenraNix.ViewModels.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -20,7 +17,6 @@ using Microsoft.Extensions.Logging;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using RenraNix.Extensions;
-using RenraNix.Managers.PubSub.Constants;
 
 namespace RenraNix.ViewModels
 {

@@ -1,9 +1,5 @@
 using Garlelio.Shared.Model;
 using RenraNix.DispatcherWrapper;
-using RenraNix.Managers;
-using RenraNix.Managers.PubSub.Events;
-using RenraNix.Managers.PubSub.Services.Interfaces;
-using RenraNix.Properties;
 using RenraNix.ViewModels.Base;
 using RenraNix.ViewModels.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;

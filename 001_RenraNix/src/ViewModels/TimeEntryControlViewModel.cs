@@ -29,7 +29,6 @@ using System.Windows.Media;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows.Shell;
-using RenraNix.Properties;
 using System.Diagnostics.CodeAnalysis;
 using RenraNix.ViewModels.Interfaces;
 

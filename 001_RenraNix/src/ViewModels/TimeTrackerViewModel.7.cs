@@ -1,9 +1,3 @@
-using Garlelio.Domain.DI;
-using Garlelio.DomainData.Models.Local;
-using Garlelio.Foundation.Extensions;
-using Garlelio.Shared.Analytics;
-using Garlelio.Shared.Analytics.Enums;
-using Garlelio.Shared.ApplicationStatistics;
 using Garlelio.Shared.Enums;
 using Garlelio.Shared.Exceptions;
 using Garlelio.Shared.Extensions;
@@ -13,7 +7,6 @@ using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Model.Config;
-using Haley.Models;
 using RenraNix.DispatcherWrapper;
 using RenraNix.Extensions;
 using RenraNix.Handlers;

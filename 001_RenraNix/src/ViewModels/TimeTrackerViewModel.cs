@@ -16,7 +16,6 @@ using RenraNix.DispatcherWrapper;
 using RenraNix.Handlers;
 using RenraNix.Handlers.Interfaces;
 using RenraNix.IdleDetection.Interface;
-using RenraNix.Managers;
 using RenraNix.Pomodoro;
 using RenraNix.Reminders;
 using RenraNix.ScreenshotRecording;
@@ -297,17 +296,7 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
 
 	[ObservableProperty] private System.Windows.Controls.Orientation _timerModeToggleStackOrientation = System.Windows.Controls.Orientation.Vertical;
 
-	[ObservableProperty] private bool _alwaysOnTop;
-
     [ObservableProperty] private bool _appStartingUp = true;
-
-    [ObservableProperty] private bool _currentEntryIsRegular;
-
-    [ObservableProperty] private object _currentEntryTagsToolTip;
-
-    [ObservableProperty] private string _currentEntryType;
-
-    [ObservableProperty] private bool _currentTimeEntryHasTags;
 
     [ObservableProperty] private string _detailsText;
 

@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 
-using Haley.Abstractions;
 
 namespace RenraNix.Controls.Snackbar;
 

@@ -1,6 +1,5 @@
 using System.Windows.Input;
 
-using Haley.Models;
 using Haley.Utils;
 
 namespace RenraNix.Controls.Snackbar;

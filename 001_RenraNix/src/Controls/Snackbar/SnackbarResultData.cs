@@ -1,4 +1,3 @@
-using Haley.Models;
 using Haley.Utils;
 
 namespace RenraNix.Controls.Snackbar;

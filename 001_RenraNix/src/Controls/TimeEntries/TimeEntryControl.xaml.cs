@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using RenraNix.ViewModels.Interfaces;
-using Haley.Abstractions;
 
 namespace RenraNix.Controls.TimeEntries;
 

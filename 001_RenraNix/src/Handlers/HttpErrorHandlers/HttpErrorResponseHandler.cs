@@ -7,7 +7,6 @@ using RenraNix.DispatcherWrapper;
 using RenraNix.Handlers.Interfaces;
 using RenraNix.Helpers;
 using RenraNix.Localization;
-using RenraNix.Reports.ViewModels;
 using RenraNix.ViewModels.Base;
 using RenraNix.ViewModels.Interfaces;
 using Garlelio.Shared.Enums;

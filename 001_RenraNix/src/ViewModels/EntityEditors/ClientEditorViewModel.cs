@@ -4,7 +4,6 @@ using RenraNix.Helpers;
 using RenraNix.View.Modals.Base;
 using RenraNix.ViewModels.Base;
 using RenraNix.ViewModels.Interfaces;
-using Garlelio.Shared.DbContext;
 using Garlelio.Shared.Enums;
 using Garlelio.Shared.Exceptions;
 using Garlelio.Shared.Extensions;
