@@ -23,7 +23,7 @@ namespace RenraNix.Controls
         public static readonly DependencyProperty StateProperty = DependencyProperty.Register(nameof(State),
             typeof(CheckBoxState),
             typeof(IntermediateStateCheckBox),
-            new PropertyMetadata(CheckBoxState.OFF));
+            new PropertyMetadata(CheckBoxState.UNCHECKED));
 
         public bool ClickOnIntermediateWillUncheck
         {
@@ -59,23 +59,23 @@ namespace RenraNix.Controls
 
             // ON → OFF and OFF → ON. INTERMEDIATE becomes OFF when ClickOnIntermediateWillUncheck
             // is set and ON otherwise, which is the fall-through below.
-            if (State == CheckBoxState.ON)
+            if (State == CheckBoxState.CHECKED)
             {
-                State = CheckBoxState.OFF;
+                State = CheckBoxState.UNCHECKED;
                 return;
             }
-            else if (State == CheckBoxState.OFF) // from OFF state change to ON
+            else if (State == CheckBoxState.UNCHECKED) // from OFF state change to ON
             {
-                State = CheckBoxState.ON;
+                State = CheckBoxState.CHECKED;
                 return;
             }
             else if (State == CheckBoxState.INTERMEDIATE && ClickOnIntermediateWillUncheck) // intermediate = on && clickonintermedaiewilluncheck => OFF
             {
-                State = CheckBoxState.OFF;
+                State = CheckBoxState.UNCHECKED;
                 return;
             }
 
-            State = CheckBoxState.ON;
+            State = CheckBoxState.CHECKED;
             return;
         }
     }

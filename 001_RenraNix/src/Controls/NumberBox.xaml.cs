@@ -435,7 +435,7 @@ namespace RenraNix.Controls
                         {
                             // Every mode other than Number, Decimal and Duration parses as a clock
                             // time.
-                            var type = Mode == InputType.Duration ? TimePickerInput.Duration : TimePickerInput.Time;
+                            var type = Mode == InputType.Duration ? TimePickerInput.DURATION : TimePickerInput.START_TIME;
                             var parsed = DateTimeUtil.TryParseTime(Text, type, ViewModelBase.DurationFormat, out var h, out var m, out var s);
                             if (!parsed)
                                 Text = GetCurrentDateAsString();

@@ -207,7 +207,7 @@ namespace RenraNix.Handlers {
                     GarlelioLogger.AddWarning($"[AppUpdate] Local path ({latestVersion.DownloadLocalPath}) for version" +
                         $"{latestVersion.Version} does not exist. Removed {deletedCount} record(s) from DB.");
 
-                    CurrentPendingUpdateStatus = PendingUpdateStatus.NoUpdate;
+                    CurrentPendingUpdateStatus = PendingUpdateStatus.NO_UPDATES;
                     _sparkleUpdater.CheckForUpdatesQuietly();
                     return;
                 }
@@ -361,14 +361,14 @@ namespace RenraNix.Handlers {
         private void RefreshCurrentUpdatePendingStatus() {
             try {
                 if (_downloadingInProgress) {
-                    CurrentPendingUpdateStatus = PendingUpdateStatus.DownloadingInProgress;
+                    CurrentPendingUpdateStatus = PendingUpdateStatus.DOWNLOADING_IN_PROGRESS;
                     return;
                 }
 
                 var dbLatestUpdates = _appUpdateRepository.GetAllOrderedByVersion();
 
                 if (dbLatestUpdates is null || !dbLatestUpdates.Any()) {
-                    CurrentPendingUpdateStatus = PendingUpdateStatus.NoUpdate;
+                    CurrentPendingUpdateStatus = PendingUpdateStatus.NO_UPDATES;
                 }
                 else {
                     var latestVersionInfo = dbLatestUpdates.First();
@@ -379,7 +379,7 @@ namespace RenraNix.Handlers {
                         var deletedCount = _appUpdateRepository.Delete(x => x.Version == latestVersionInfo.Version);
                         GarlelioLogger.AddWarning($"[AppUpdate] Local path ({latestVersionInfo.DownloadLocalPath}) for version {latestVersionInfo.Version} does not exist during status refresh." +
                             $" Removed {deletedCount} record(s) from DB.");
-                        CurrentPendingUpdateStatus = PendingUpdateStatus.NoUpdate;
+                        CurrentPendingUpdateStatus = PendingUpdateStatus.NO_UPDATES;
                         _sparkleUpdater.CheckForUpdatesQuietly();
                         return;
                     }
@@ -391,7 +391,7 @@ namespace RenraNix.Handlers {
                         currentAppVersion > latestVersionFromDb) {
                         // the latest update has been installed -> remove from DB if there is something
                         _appUpdateRepository.DeleteAll();
-                        CurrentPendingUpdateStatus = PendingUpdateStatus.NoUpdate;
+                        CurrentPendingUpdateStatus = PendingUpdateStatus.NO_UPDATES;
                         return;
                     }
 
@@ -404,7 +404,7 @@ namespace RenraNix.Handlers {
 
             // Rechecked after the work because a download may have started meanwhile.
             if (_downloadingInProgress) {
-                CurrentPendingUpdateStatus = PendingUpdateStatus.DownloadingInProgress;
+                CurrentPendingUpdateStatus = PendingUpdateStatus.DOWNLOADING_IN_PROGRESS;
             }
         }
 
@@ -468,9 +468,9 @@ namespace RenraNix.Handlers {
 
         internal static BannerType GetBannerType(PendingUpdateStatus updateStatus) {
             return updateStatus switch {
-                PendingUpdateStatus.NoUpdate or PendingUpdateStatus.HasPendingUpdate => BannerType.INFO,
-                PendingUpdateStatus.NiceToHaveUpdate => BannerType.WARNING,
-                PendingUpdateStatus.CriticalUpdate => BannerType.ERROR,
+                PendingUpdateStatus.NO_UPDATES or PendingUpdateStatus.REGULAR => BannerType.INFO,
+                PendingUpdateStatus.WARNING => BannerType.WARNING,
+                PendingUpdateStatus.CRITICAL => BannerType.ERROR,
                 _ => BannerType.INFO,
             };
         }
@@ -481,13 +481,13 @@ namespace RenraNix.Handlers {
             var daysSincePublication = (DateTime.Now.Date - publicationDate.Date).TotalDays;
 
             if (daysSincePublication < 15) {
-                return PendingUpdateStatus.HasPendingUpdate;
+                return PendingUpdateStatus.REGULAR;
             }
             if (daysSincePublication >= 15 && daysSincePublication < 30) {
-                return PendingUpdateStatus.NiceToHaveUpdate;
+                return PendingUpdateStatus.WARNING;
             }
 
-            return PendingUpdateStatus.CriticalUpdate;
+            return PendingUpdateStatus.CRITICAL;
         }
 
         internal static AppCastItem ToAppCastItem(AppUpdateInfo appUpdateInfo) {

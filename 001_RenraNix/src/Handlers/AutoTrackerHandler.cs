@@ -116,7 +116,7 @@ namespace RenraNix.Handlers
                             // pending for as long as no edited entry carries its TrackingItemId.
                             if (entry is null) continue;
 
-                            entry.EntryAction = EntryAction.UpdateAndSync;
+                            entry.EntryAction = EntryAction.MANUAL_ADD;
                             // The id is cleared so the entry is created as a new one; afterwards
                             // an empty id means no id was assigned during the send, which the
                             // check below looks for.
@@ -153,7 +153,7 @@ namespace RenraNix.Handlers
                             else
                             {
                                 // offline
-                                entry.SetSaveOperation(SaveOperation.NewEntryToSyncToServer);
+                                entry.SetSaveOperation(SaveOperation.INSERT);
                                 // Offline entries are marked to be synced later and get their
                                 // duration computed locally, since no server response will fill it
                                 // in.
@@ -232,25 +232,25 @@ namespace RenraNix.Handlers
 
             if (applicationName.Contains("chrome"))
             {
-                trackingItem.Browser = BrowserType.Chrome;
+                trackingItem.Browser = BrowserType.CHROME;
                 trackingItem.Name = "Google Chrome";
                 return true;
             }
             if (applicationName.Contains("msedge"))
             {
-                trackingItem.Browser = BrowserType.Edge;
+                trackingItem.Browser = BrowserType.EDGE;
                 trackingItem.Name = "Microsoft Edge";
                 return true;
             }
             if (applicationName.Contains("brave"))
             {
-                trackingItem.Browser = BrowserType.Brave;
+                trackingItem.Browser = BrowserType.BRAVE;
                 trackingItem.Name = "Brave";
                 return true;
             }
             if (applicationName.Contains("firefox"))
             {
-                trackingItem.Browser = BrowserType.FireFox;
+                trackingItem.Browser = BrowserType.FIREFOX;
                 trackingItem.Name = "Mozilla Firefox";
                 return true;
             }

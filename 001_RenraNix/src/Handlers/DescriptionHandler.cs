@@ -11,7 +11,7 @@ public class DescriptionHandler : IDescriptionHandler
 
     public void CacheDescription(string description, TimeTrackingMode timeTrackingMode)
     {
-        if (timeTrackingMode == TimeTrackingMode.Break)
+        if (timeTrackingMode == TimeTrackingMode.BREAK)
         {
             _cachedBreakDescription = description;
         }
@@ -25,7 +25,7 @@ public class DescriptionHandler : IDescriptionHandler
     {
         // Every mode other than Break shares one cached value, so timer and manual entries see
         // each other's typed description.
-        return timeTrackingMode == TimeTrackingMode.Break ? _cachedBreakDescription : _cachedTimerManualDescription;
+        return timeTrackingMode == TimeTrackingMode.BREAK ? _cachedBreakDescription : _cachedTimerManualDescription;
     }
 
     public void ResetCachedDescriptions()

@@ -217,7 +217,7 @@ namespace RenraNix.Handlers
 
                 // Any details window already open is closed first, so only one DetailsView exists
                 // at a time.
-                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DetailsView);
+                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
                 if (data.SetDefaultProject)
                 {
                     // The default project is set on the copied entry only when the opening reason
@@ -294,7 +294,7 @@ namespace RenraNix.Handlers
                                         // interval before the upsert.
                                         if (TimeTrackerViewModel.IsOffline)
                                         {
-                                            outputEntry.SetSaveOperation(SaveOperation.CREATE);
+                                            outputEntry.SetSaveOperation(SaveOperation.INSERT);
                                             outputEntry.userId = ViewModelBase.CurrentUser.id;
                                             outputEntry.workspaceId = ViewModelBase.ActiveWorkspace?.id;
                                             outputEntry.UpdateDuration();
@@ -317,7 +317,7 @@ namespace RenraNix.Handlers
                                             // update path.
                                             if (initialEntryHadMissingRequiredFields || !data.IsEditExistingEntry)
                                             {
-                                                outputEntry.EntryAction = EntryAction.SAVE;
+                                                outputEntry.EntryAction = EntryAction.MANUAL_ADD;
                                                 await _timeEntryHandler.SendTimeEntryRequestAsync(new SendEntryConfig(outputEntry, _httpErrorResponseHandler,
                                                     onErrorOccurred: ViewModelBase.WithForceTimer));
                                             }
@@ -330,7 +330,7 @@ namespace RenraNix.Handlers
                                                 // caller's callback.
                                                 if (missingRequiredFields is not null && missingRequiredFields.Count > 0)
                                                 {
-                                                    await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DetailsView);
+                                                    await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
                                                     return;
                                                 }
                                             }
@@ -385,7 +385,7 @@ namespace RenraNix.Handlers
                                     GarlelioLogger.AddError(ex);
 
                                 dialogResult.Exception = ex;
-                                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DetailsView);
+                                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
                             }
                             finally
                             {
@@ -442,8 +442,8 @@ namespace RenraNix.Handlers
             {
                 // Tag, client, task and project list windows are closed before their data is
                 // refreshed.
-                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.TagsListView, GarlelioWindowEnum.ClientsListView,
-                    GarlelioWindowEnum.TasksListView, GarlelioWindowEnum.ProjectsListView);
+                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.TAG_EDITOR, GarlelioWindowEnum.CLIENT_EDITOR,
+                    GarlelioWindowEnum.TASK_EDITOR, GarlelioWindowEnum.PROJECT_EDITOR);
 
                 if (socketMessage.Contains("project", StringComparison.OrdinalIgnoreCase))
                 {

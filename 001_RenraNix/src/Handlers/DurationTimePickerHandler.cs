@@ -36,7 +36,7 @@ namespace RenraNix.Handlers
             // is done typing.
             _durationTextBox.LostFocus += (s, e) =>
             {
-                ValidateInputAsValidDateTime(TimePickerInput.AmPm);
+                ValidateInputAsValidDateTime(TimePickerInput.DURATION);
             };
         }
 
@@ -73,14 +73,14 @@ namespace RenraNix.Handlers
             // Hours use TotalHours so spans over a day are not truncated to the Hours component;
             // the text is then parsed back, which sets the stored duration.
             _durationTextBox.Text = $"{(int)timeSpan.TotalHours}:{timeSpan.Minutes}:{timeSpan.Seconds}";
-            ValidateInputAsValidDateTime(TimePickerInput.AmPm);
+            ValidateInputAsValidDateTime(TimePickerInput.DURATION);
         }
 
         public bool ValidateInputAsValidDateTime(TimePickerInput timePickerInput)
         {
             // The parse always uses AmPm and ignores the timePickerInput argument; a failed parse
             // clears both the text and the stored duration to zero.
-            var isValid = DateTimeUtil.TryParseTime(_durationTextBox.Text, TimePickerInput.AmPm, CurrentDurationFormat, out var hour, out var minutes, out var seconds);
+            var isValid = DateTimeUtil.TryParseTime(_durationTextBox.Text, TimePickerInput.DURATION, CurrentDurationFormat, out var hour, out var minutes, out var seconds);
             if (!isValid)
             {
                 ResetDurationTime();

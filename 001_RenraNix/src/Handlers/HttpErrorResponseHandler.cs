@@ -45,7 +45,7 @@ namespace RenraNix.Handlers
                     // the exception below is thrown without waiting for them.
                     Task.Run(async () =>
                     {
-                        await TimeTrackerViewModel.SetIsOfflineAsync(true,true, OfflineSetStrategy.Disconnect);
+                        await TimeTrackerViewModel.SetIsOfflineAsync(true,true, OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE);
                         await TimeTrackerViewModel.LoadDataAsync(true);
                     });
                     throw new HttpWrapperException(httpResponse.Data);

@@ -44,13 +44,13 @@ namespace RenraNix.Handlers
             // language.
             _dataManger.PeriodTitleTranslations = new Dictionary<PeriodTitle, string>()
             {
-                { PeriodTitle.ThisWeek, LocalizationStrings.ThisWeekTotal },
-                { PeriodTitle.LastWeek, LocalizationStrings.LastWeek },
-                { PeriodTitle.ThisMonth, LocalizationStrings.ThisMonth },
-                { PeriodTitle.LastMonth, LocalizationStrings.LastMonth },
-                { PeriodTitle.NotSync, LocalizationStrings.NotSync },
-                { PeriodTitle.Today, LocalizationStrings.Today },
-                { PeriodTitle.Yesterday, LocalizationStrings.Yesterday }
+                { PeriodTitle.THIS_WEEK, LocalizationStrings.ThisWeekTotal },
+                { PeriodTitle.LAST_WEEK, LocalizationStrings.LastWeek },
+                { PeriodTitle.THIS_MONTH, LocalizationStrings.ThisMonth },
+                { PeriodTitle.LAST_MONTH, LocalizationStrings.LastMonth },
+                { PeriodTitle.NOT_SYNC, LocalizationStrings.NotSync },
+                { PeriodTitle.TODAY, LocalizationStrings.Today },
+                { PeriodTitle.YESTERDAY, LocalizationStrings.Yesterday }
             };
 
             // The list is rebuilt so the "set automatically" entry appears in the new language.
@@ -88,7 +88,7 @@ namespace RenraNix.Handlers
             // Works only while list order matches enum order; unknown names fall back to
             // SetAutomatically.
             var index = LanguagesStringList.IndexOf(language);
-            if (index < 0) return Language.SetAutomatically;
+            if (index < 0) return Language.AUTO;
             return (Language)index;
         }
 
@@ -122,13 +122,13 @@ namespace RenraNix.Handlers
         {
             // if language not set
             if (!language.HasValue)
-                return Language.SetAutomatically;
+                return Language.AUTO;
 
             // if language is in list of languages
             if (Enum.IsDefined(typeof(Language), language.Value))
                 return language.Value;
 
-            return Language.English;
+            return Language.ENG;
         }
 
         #endregion

@@ -645,7 +645,7 @@ namespace RenraNix.Handlers
                     // When offline, the change is marked for SyncProjectAsync. An existing New or
                     // Edit operation is kept.
                     project.NeedsFavoriteUpdate = true;
-                    if (project.SaveOperation == SaveOperation.None) project.SaveOperation = SaveOperation.Edit;
+                    if (project.SaveOperation == SaveOperation.NONE) project.SaveOperation = SaveOperation.UPDATE;
                 }
             }
             catch (Exception exception)
@@ -682,7 +682,7 @@ namespace RenraNix.Handlers
                 // Only the regular copy is marked as edited offline, so each project is pushed
                 // once.
                 if (!proj.IsInFavoritesSection && TimeTrackerViewModel.IsOffline)
-                    proj?.SetSaveOperation(SaveOperation.Edit);
+                    proj?.SetSaveOperation(SaveOperation.UPDATE);
             }
         }
 
@@ -697,7 +697,7 @@ namespace RenraNix.Handlers
             if (task == null) return;
 
             task.name = updatedTask.name;
-            if (TimeTrackerViewModel.IsOffline) task.SetSaveOperation(SaveOperation.Edit);
+            if (TimeTrackerViewModel.IsOffline) task.SetSaveOperation(SaveOperation.UPDATE);
         }
 
         public bool ProjectIsValidAndAssignedToAnyEntry(string projectId)
@@ -775,7 +775,7 @@ namespace RenraNix.Handlers
             var originalId = project.id;
             var detectedSameProjectOnWeb = false;
             string newId;
-            if (project.SaveOperation == SaveOperation.New)
+            if (project.SaveOperation == SaveOperation.INSERT)
             {
                 // A project created offline may already exist on the server. If one has the same
                 // name and client, it is reused instead of creating a duplicate.
@@ -793,7 +793,7 @@ namespace RenraNix.Handlers
                     newId = await AddOrUpdateProjectAsync(project);
                 }
             }
-            else if (project.SaveOperation == SaveOperation.Edit && !project.NeedsFavoriteUpdate)
+            else if (project.SaveOperation == SaveOperation.UPDATE && !project.NeedsFavoriteUpdate)
             {
                 // Passing no previous value makes the patch send every field.
                 var response = await PatchProjectAsync(null, project);
@@ -830,7 +830,7 @@ namespace RenraNix.Handlers
                         task.id = existing.id;
                     else
                         task.id = await TasksHandlerInstance.AddOrUpdateTaskAsync(task);
-                    if (project.SaveOperation != SaveOperation.New || task.favorite)
+                    if (project.SaveOperation != SaveOperation.INSERT || task.favorite)
                     {
                         var favoriteTaskUpdated = await TasksHandlerInstance.TrySyncFavoriteTaskAsync(task);
                         if (favoriteTaskUpdated)
@@ -851,7 +851,7 @@ namespace RenraNix.Handlers
                 if (entry.task != null) entry.task = project.tasks.FirstOrDefault(x => x.name == entry.task.name);
                 // Saved entries that pointed to the old id are marked as edited so they get pushed
                 // with the new project id.
-                if (!entry.IsUnsaved() && newId != originalId && !project.NeedsFavoriteUpdate) entry.SaveOperation = SaveOperation.Edit;
+                if (!entry.IsUnsaved() && newId != originalId && !project.NeedsFavoriteUpdate) entry.SaveOperation = SaveOperation.UPDATE;
             }
 
             if (ShouldSyncFavoriteProject(project))
@@ -864,7 +864,7 @@ namespace RenraNix.Handlers
 
             // Reset last, so a failure part-way through leaves the project unsaved and it is
             // retried on the next sync.
-            project.SaveOperation = SaveOperation.None;
+            project.SaveOperation = SaveOperation.NONE;
         }
 
         private async Task<DefaultProjectResult> GetDefaultProjectResultForEntryAsync(TimeEntry timeEntry, Workspace activeWorkspace)
@@ -896,7 +896,7 @@ namespace RenraNix.Handlers
             {
                 switch (_settingsHandler.LocalWorkspaceSettings.DefaultProjectOption.Value)
                 {
-                    case DefaultProjectOption.Empty:
+                    case DefaultProjectOption.SpecificProject:
                         var defaultId = _settingsHandler.LocalWorkspaceSettings.DefaultProject;
                         if (string.IsNullOrEmpty(defaultId)) return new DefaultProjectResult(DefaultProjectResult.EMPTY_DEFAULT_PROJECT);
                         var defaultProject = await GetProjectAndAddToGlobalListIfNotExists(defaultId);
@@ -906,7 +906,7 @@ namespace RenraNix.Handlers
                         _settingsHandler.LocalWorkspaceSettings.DefaultProjectOption = null;
                         _settingsHandler.LocalWorkspaceSettings.IsDefaultProjectEnabled = false;
                         return new DefaultProjectResult(DefaultProjectResult.PROJECT_NOT_AVAILABLE);
-                    case DefaultProjectOption.Last:
+                    case DefaultProjectOption.LastUsedProject:
                         if (TimeTrackerViewModel.IsOffline)
                         {
                             if (!string.IsNullOrWhiteSpace(_settingsHandler.LocalWorkspaceSettings.LastUsedProject) &&
@@ -1013,7 +1013,7 @@ namespace RenraNix.Handlers
             if (project == null || !project.NeedsFavoriteUpdate || ViewModelBase.ActiveWorkspace?.workspaceSettings?.projectFavorites != true) return false;
             // A project created offline needs a favourite call only if it is a favourite, since a
             // new project starts as a non-favourite on the server.
-            if (project.SaveOperation == SaveOperation.New && !project.favorite) return false;
+            if (project.SaveOperation == SaveOperation.INSERT && !project.favorite) return false;
 
             return true;
         }

@@ -121,7 +121,7 @@ namespace RenraNix.Handlers
 
             foreach (var item in entriesToBeUpdated)
             {
-                item.SaveOperation = SaveOperation.Delete;
+                item.SaveOperation = SaveOperation.DELETE;
             }
 
             // The original is added back after the deletions are queued, so the next sync restores
@@ -136,7 +136,7 @@ namespace RenraNix.Handlers
             var first = new TimeEntry(originalEntry)
             {
                 id = IdUtil.GenerateIdForNewOfflineEntry(),
-                SaveOperation = SaveOperation.Put,
+                SaveOperation = SaveOperation.UPDATE,
                 timeInterval = new TimeInterval
                 {
                     start = originalEntry.timeInterval.start,
@@ -149,7 +149,7 @@ namespace RenraNix.Handlers
             var second = new TimeEntry(originalEntry)
             {
                 id = IdUtil.GenerateIdForNewOfflineEntry(),
-                SaveOperation = SaveOperation.Put,
+                SaveOperation = SaveOperation.UPDATE,
                 timeInterval = new TimeInterval
                 {
                     start = splitAt,
@@ -167,7 +167,7 @@ namespace RenraNix.Handlers
             }
             else
             {
-                originalEntry.SaveOperation = SaveOperation.Delete;
+                originalEntry.SaveOperation = SaveOperation.DELETE;
             }
 
             _localDataHandler.AddEntries([first, second]);

@@ -86,15 +86,15 @@ namespace RenraNix.Handlers
             }
             // Start is always written. End and duration are filled only when the entry has an end,
             // because otherwise there is no duration text to show.
-            SetCurrentValue(TimePickerInput.Start);
+            SetCurrentValue(TimePickerInput.START_TIME);
             if (_timeEntry.timeInterval.end.HasValue)
             {
-                SetCurrentValue(TimePickerInput.End);
+                SetCurrentValue(TimePickerInput.END_TIME);
                 // The text is cached before SetCurrentValue, because the duration box is filled
                 // from this cache and not from the interval.
                 _lastValidDuration = DateTimeUtil.FormatTimeSpan(_timeEntry.GetDuration(), ViewModelBase.DurationFormat, ViewModelBase.NumberFormat, ":", "", "", "");
-                SetCurrentValue(TimePickerInput.Duration);
-                ValidateInputAsValidDateTime(TimePickerInput.Duration);
+                SetCurrentValue(TimePickerInput.DURATION);
+                ValidateInputAsValidDateTime(TimePickerInput.DURATION);
             }
         }
 
@@ -117,8 +117,8 @@ namespace RenraNix.Handlers
             // gives an end of 23:30. A 3:00 span gives 01:00 on the next day.
             _timeEntry.timeInterval.end = _timeEntry.timeInterval.start.AddMinutes(timeSpan.TotalMinutes);
             _lastValidDuration = DateTimeUtil.FormatTimeSpan(timeSpan, CurrentDurationFormat, CurrentNumberFormat, ":", "", "", "");
-            SetCurrentValue(TimePickerInput.End);
-            SetCurrentValue(TimePickerInput.Duration);
+            SetCurrentValue(TimePickerInput.END_TIME);
+            SetCurrentValue(TimePickerInput.DURATION);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace RenraNix.Handlers
             // current text. This undoes a retyped value that has the same meaning.
             if (DateTimeUtil.EqualsByHourAndMinutes(_timeEntry.timeInterval.end.Value, newDateUtc))
             {
-                SetCurrentValue(TimePickerInput.End);
+                SetCurrentValue(TimePickerInput.END_TIME);
                 return;
             }
             // Seconds are cleared before the comparison in SetEndTime, so that the midnight
@@ -145,15 +145,15 @@ namespace RenraNix.Handlers
 
             var ts = _timeEntry.timeInterval.end.GetValueOrDefault() - _timeEntry.timeInterval.start;
             _lastValidDuration = DateTimeUtil.FormatTimeSpan(ts, CurrentDurationFormat, CurrentNumberFormat, ":", "", "", "");
-            SetCurrentValue(TimePickerInput.End);
-            SetCurrentValue(TimePickerInput.Duration);
+            SetCurrentValue(TimePickerInput.END_TIME);
+            SetCurrentValue(TimePickerInput.DURATION);
         }
 
         public void SetStartTime(DateTime newDateUtc)
         {
             if (_timeEntry.timeInterval is null || DateTimeUtil.EqualsByHourAndMinutes(_timeEntry.timeInterval.start, newDateUtc))
             {
-                SetCurrentValue(TimePickerInput.Start);
+                SetCurrentValue(TimePickerInput.START_TIME);
                 return;
             }
             SetSecondsToZeroForStartAndEndTime(_timeEntry);
@@ -276,7 +276,7 @@ namespace RenraNix.Handlers
                 }
                 // An unchanged duration is skipped. Reparsing its formatted text would otherwise
                 // rewrite the end even though nothing changed.
-                if (pickerInput == TimePickerInput.Duration && senderTextBox.Text.Equals(_lastValidDuration))
+                if (pickerInput == TimePickerInput.DURATION && senderTextBox.Text.Equals(_lastValidDuration))
                 {
                     return;
                 }
@@ -298,9 +298,9 @@ namespace RenraNix.Handlers
         {
             return timePickerInput switch
             {
-                TimePickerInput.Start => _startTimeTextBox,
-                TimePickerInput.End => _endTimeTextBox,
-                TimePickerInput.Duration => _durationTextBox,
+                TimePickerInput.START_TIME => _startTimeTextBox,
+                TimePickerInput.END_TIME => _endTimeTextBox,
+                TimePickerInput.DURATION => _durationTextBox,
                 _ => null
             };
         }
@@ -309,17 +309,17 @@ namespace RenraNix.Handlers
         {
             if (ReferenceEquals(textBox, _startTimeTextBox))
             {
-                return TimePickerInput.Start;
+                return TimePickerInput.START_TIME;
             }
 
             if (ReferenceEquals(textBox, _endTimeTextBox))
             {
-                return TimePickerInput.End;
+                return TimePickerInput.END_TIME;
             }
 
             if (ReferenceEquals(textBox, _durationTextBox))
             {
-                return TimePickerInput.Duration;
+                return TimePickerInput.DURATION;
             }
             return null;
         }
@@ -329,27 +329,27 @@ namespace RenraNix.Handlers
             // The typed time takes the local calendar day of the value it replaces. The end's day
             // is used when editing End, and the start's day otherwise. Rolling across midnight is
             // left to SetStartTime and SetEndTime.
-            var dateTimeUtc = timePickerInput == TimePickerInput.End && _timeEntry.timeInterval.end.HasValue ? _timeEntry.timeInterval.end.Value : _timeEntry.timeInterval.start;
+            var dateTimeUtc = timePickerInput == TimePickerInput.END_TIME && _timeEntry.timeInterval.end.HasValue ? _timeEntry.timeInterval.end.Value : _timeEntry.timeInterval.start;
             var dateTime = TimeZoneInfo.ConvertTimeFromUtc(dateTimeUtc, ApplicationTimeZone);
             // Seconds come from the typed text only for Duration. Start and End are always whole
             // minutes.
             var newDateTimeLocal = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, timeSpan.Hours,
-                timeSpan.Minutes, timePickerInput is TimePickerInput.Duration ? timeSpan.Seconds : 0);
+                timeSpan.Minutes, timePickerInput is TimePickerInput.DURATION ? timeSpan.Seconds : 0);
             // The new value is turned back into UTC before it is stored, so the interval never
             // holds local times.
             var newDateTimeUtc = TimeZoneInfo.ConvertTimeToUtc(newDateTimeLocal, ApplicationTimeZone);
 
             switch (timePickerInput)
             {
-                case TimePickerInput.Start:
+                case TimePickerInput.START_TIME:
                     SetStartTime(newDateTimeUtc);
                     break;
 
-                case TimePickerInput.End:
+                case TimePickerInput.END_TIME:
                     SetEndTime(newDateTimeUtc);
                     break;
 
-                case TimePickerInput.Duration:
+                case TimePickerInput.DURATION:
                     SetDurationTime(timeSpan);
                     break;
 
@@ -363,17 +363,17 @@ namespace RenraNix.Handlers
             var currentTimeValue = string.Empty;
             switch (pickerInput)
             {
-                case TimePickerInput.Start:
+                case TimePickerInput.START_TIME:
                     currentTimeValue = TimeZoneInfo.ConvertTimeFromUtc(_timeEntry.timeInterval.start, TimeZoneFormatInfo.TimeZone)
                           .ToString(TimeZoneFormatInfo.TimeFormat, AppCulture.CurrentCulture);
                     break;
 
-                case TimePickerInput.End:
+                case TimePickerInput.END_TIME:
                     currentTimeValue = TimeZoneInfo.ConvertTimeFromUtc(_timeEntry.timeInterval.end.GetValueOrDefault(),
                         TimeZoneFormatInfo.TimeZone).ToString(TimeZoneFormatInfo.TimeFormat, AppCulture.CurrentCulture);
                     break;
 
-                case TimePickerInput.Duration:
+                case TimePickerInput.DURATION:
                     currentTimeValue = _lastValidDuration;
                     break;
             }
@@ -424,7 +424,7 @@ namespace RenraNix.Handlers
             {
                 _timeEntry.timeInterval.start = newStartTimeUtc;
             }
-            SetCurrentValue(TimePickerInput.Start);
+            SetCurrentValue(TimePickerInput.START_TIME);
         }
 
         /// <summary>
@@ -438,9 +438,9 @@ namespace RenraNix.Handlers
             _lastValidDuration = DateTimeUtil.FormatTimeSpan(_timeEntry.timeInterval.end.GetValueOrDefault() - _timeEntry.timeInterval.start,
                 CurrentDurationFormat, CurrentNumberFormat, ":", "", "", "");
 
-            SetCurrentValue(TimePickerInput.Start);
-            SetCurrentValue(TimePickerInput.End);
-            SetCurrentValue(TimePickerInput.Duration);
+            SetCurrentValue(TimePickerInput.START_TIME);
+            SetCurrentValue(TimePickerInput.END_TIME);
+            SetCurrentValue(TimePickerInput.DURATION);
         }
 
         /// <summary>

@@ -86,24 +86,24 @@ namespace RenraNix.Handlers
             // validating focus loss matches the displayed text.
             _timeEntry.timeInterval.start = _timeEntry.timeInterval.start.GetDateIgnoreMiliseconds();
 
-            SetCurrentValue(TimePickerInput.Start);
+            SetCurrentValue(TimePickerInput.START_TIME);
             _lastValidDuration = DateTimeUtil.FormatTimeSpan(GetDurationForEntry(_timeEntry), CurrentDurationFormat, CurrentNumberFormat);
 
             if (_timeEntry.timeInterval.end.HasValue)
             {
                 _timeEntry.timeInterval.end = _timeEntry.timeInterval.end.Value.GetDateIgnoreMiliseconds();
-                SetCurrentValue(TimePickerInput.End);
-                SetCurrentValue(TimePickerInput.Duration);
+                SetCurrentValue(TimePickerInput.END_TIME);
+                SetCurrentValue(TimePickerInput.DURATION);
                 // On a finished entry this normalizes the end from the formatted duration, because
                 // the comparison above is skipped until _isSetUp is true.
-                ValidateInputAsValidDateTime(TimePickerInput.Duration);
+                ValidateInputAsValidDateTime(TimePickerInput.DURATION);
             }
             else
             {
                 // A running entry has no end to show. The duration box is instead refreshed by the
                 // live timer, with a first tick after 500 ms and then every second.
                 _endNumberBox.Text = "-- : --";
-                SetCurrentValue(TimePickerInput.Duration);
+                SetCurrentValue(TimePickerInput.DURATION);
                 _liveDurationTimer.Start(500);
             }
 
@@ -131,8 +131,8 @@ namespace RenraNix.Handlers
             // the start.
             _timeEntry.timeInterval.end = _timeEntry.timeInterval.start + timeSpan.GetTimeIgnoreMilliseconds();
             _lastValidDuration = DateTimeUtil.FormatTimeSpan(timeSpan, CurrentDurationFormat, CurrentNumberFormat);
-            SetCurrentValue(TimePickerInput.End);
-            SetCurrentValue(TimePickerInput.Duration);
+            SetCurrentValue(TimePickerInput.END_TIME);
+            SetCurrentValue(TimePickerInput.DURATION);
         }
 
         public void SetEndTime(DateTime newDateUtc)
@@ -146,7 +146,7 @@ namespace RenraNix.Handlers
             // model are not zeroed.
             if (_timeEntry.timeInterval.end.Value.EqualsByHourAndMinutes(newDateUtc))
             {
-                SetCurrentValue(TimePickerInput.End);
+                SetCurrentValue(TimePickerInput.END_TIME);
                 return;
             }
 
@@ -157,15 +157,15 @@ namespace RenraNix.Handlers
 
             TimeSpan duration = this._timeEntry.GetCalculatedDuration();
             _lastValidDuration = DateTimeUtil.FormatTimeSpan(duration, CurrentDurationFormat, CurrentNumberFormat);
-            SetCurrentValue(TimePickerInput.End);
-            SetCurrentValue(TimePickerInput.Duration);
+            SetCurrentValue(TimePickerInput.END_TIME);
+            SetCurrentValue(TimePickerInput.DURATION);
         }
 
         public void SetStartTime(DateTime newDateUtc)
         {
             if (_timeEntry.timeInterval == null || _timeEntry.timeInterval.start.EqualsByHourAndMinutes(newDateUtc))
             {
-                SetCurrentValue(TimePickerInput.Start);
+                SetCurrentValue(TimePickerInput.START_TIME);
                 return;
             }
 
@@ -192,7 +192,7 @@ namespace RenraNix.Handlers
                 return false;
             }
 
-            bool validateAsDurationInput = timePickerInput == TimePickerInput.Duration;
+            bool validateAsDurationInput = timePickerInput == TimePickerInput.DURATION;
             bool parsedWithoutErrors = DateTimeUtil.TryParseTime(numberBox.Text, timePickerInput, CurrentDurationFormat, out string days, out string hours, out string minutes);
 
             if (validateAsDurationInput)
@@ -222,9 +222,9 @@ namespace RenraNix.Handlers
 
         public void Refresh()
         {
-            SetCurrentValue(TimePickerInput.Start);
-            SetCurrentValue(TimePickerInput.End);
-            SetCurrentValue(TimePickerInput.Duration);
+            SetCurrentValue(TimePickerInput.START_TIME);
+            SetCurrentValue(TimePickerInput.END_TIME);
+            SetCurrentValue(TimePickerInput.DURATION);
         }
 
         public void Dispose()
@@ -245,7 +245,7 @@ namespace RenraNix.Handlers
             {
                 _endNumberBox.LostFocusCommand = new RelayCommand(new Action<object>((_) =>
                 {
-                    this.ValidateInputAsValidDateTime(TimePickerInput.End);
+                    this.ValidateInputAsValidDateTime(TimePickerInput.END_TIME);
                 }));
                 _endNumberBox.IncreaseCommand = IncreaseEndTimeCommand;
                 _endNumberBox.DecreaseCommand = DecreaseEndTimeCommand;
@@ -255,7 +255,7 @@ namespace RenraNix.Handlers
             {
                 _startNumberBox.LostFocusCommand = new RelayCommand(new Action<object>((_) =>
                 {
-                    this.ValidateInputAsValidDateTime(TimePickerInput.Start);
+                    this.ValidateInputAsValidDateTime(TimePickerInput.START_TIME);
                 }));
                 _startNumberBox.IncreaseCommand = IncreaseStartTimeCommand;
                 _startNumberBox.DecreaseCommand = DecreaseStartTimeCommand;
@@ -265,7 +265,7 @@ namespace RenraNix.Handlers
             {
                 _durationNumberBox.LostFocusCommand = new RelayCommand(new Action<object>((_) =>
                 {
-                    this.ValidateInputAsValidDateTime(TimePickerInput.Duration);
+                    this.ValidateInputAsValidDateTime(TimePickerInput.DURATION);
                 }));
                 // Steppers on the duration box move the end, which changes the duration by one
                 // minute for each step.
@@ -280,13 +280,13 @@ namespace RenraNix.Handlers
 
             switch (pickerInput)
             {
-                case TimePickerInput.Start:
+                case TimePickerInput.START_TIME:
                     newText = TimeZoneUtil.ConvertFromUtc(_timeEntry.timeInterval.start, _entryTimeZone).ToString(TimeZoneUtil.TimeFormat, AppCulture.CurrentCulture);
                     break;
-                case TimePickerInput.End:
+                case TimePickerInput.END_TIME:
                     newText = TimeZoneUtil.ConvertFromUtc(_timeEntry.timeInterval.end.GetValueOrDefault(), _entryTimeZone).ToString(TimeZoneUtil.TimeFormat, AppCulture.CurrentCulture);
                     break;
-                case TimePickerInput.Duration:
+                case TimePickerInput.DURATION:
 
                     newText = _lastValidDuration;
                     if (_durationChangedListener != null)
@@ -354,7 +354,7 @@ namespace RenraNix.Handlers
                 _timeEntry.timeInterval.start = newStartTimeUtc;
             }
 
-            SetCurrentValue(TimePickerInput.Start);
+            SetCurrentValue(TimePickerInput.START_TIME);
         }
 
         private void SetStartTimeWhenEndTimeIsEnabled(DateTime newStartTimeUtc)
@@ -362,16 +362,16 @@ namespace RenraNix.Handlers
             SetStartTime(_timeEntry, newStartTimeUtc, _entryTimeZone);
             // The duration is computed after SetStartTime may have shifted the end by a day.
             _lastValidDuration = DateTimeUtil.FormatTimeSpan(_timeEntry.timeInterval.end.GetValueOrDefault() - _timeEntry.timeInterval.start, CurrentDurationFormat, CurrentNumberFormat);
-            SetCurrentValue(TimePickerInput.Start);
-            SetCurrentValue(TimePickerInput.End);
-            SetCurrentValue(TimePickerInput.Duration);
+            SetCurrentValue(TimePickerInput.START_TIME);
+            SetCurrentValue(TimePickerInput.END_TIME);
+            SetCurrentValue(TimePickerInput.DURATION);
         }
 
         private void SelectedTimeChange(TimeSpan timeSpan, TimePickerInput timePickerInput)
         {
             // End edits are anchored to the current end's date, so an end after midnight stays on
             // its own day. Start and duration edits use the start's date.
-            DateTime baseTimeUtc = timePickerInput == TimePickerInput.End && _timeEntry.timeInterval.end.HasValue
+            DateTime baseTimeUtc = timePickerInput == TimePickerInput.END_TIME && _timeEntry.timeInterval.end.HasValue
                 ? _timeEntry.timeInterval.end.Value
                 : _timeEntry.timeInterval.start;
 
@@ -386,20 +386,20 @@ namespace RenraNix.Handlers
                 baseTimeConverted.Day,
                 timeSpan.Hours,
                 timeSpan.Minutes,
-                timePickerInput == TimePickerInput.Duration ? timeSpan.Seconds : 0);
+                timePickerInput == TimePickerInput.DURATION ? timeSpan.Seconds : 0);
 
             // Convert back to UTC
             converted = TimeZoneUtil.ConvertToUtc(converted, _entryTimeZone);
 
             switch (timePickerInput)
             {
-                case TimePickerInput.Start:
+                case TimePickerInput.START_TIME:
                     SetStartTime(converted);
                     break;
-                case TimePickerInput.End:
+                case TimePickerInput.END_TIME:
                     SetEndTime(converted);
                     break;
-                case TimePickerInput.Duration:
+                case TimePickerInput.DURATION:
                     SetDurationTime(timeSpan);
                     break;
                 default:
@@ -411,9 +411,9 @@ namespace RenraNix.Handlers
         {
             return timePickerInput switch
             {
-                TimePickerInput.Start => _startNumberBox,
-                TimePickerInput.End => _endNumberBox,
-                TimePickerInput.Duration => _durationNumberBox,
+                TimePickerInput.START_TIME => _startNumberBox,
+                TimePickerInput.END_TIME => _endNumberBox,
+                TimePickerInput.DURATION => _durationNumberBox,
                 _ => null,
             };
         }

@@ -213,8 +213,8 @@ namespace RenraNix.Handlers
 
                     switch (tag.SaveOperation)
                     {
-                        case SaveOperation.Add:
-                        case SaveOperation.Edit:
+                        case SaveOperation.INSERT:
+                        case SaveOperation.UPDATE:
 
                             var urlEncodedName = StringUtil.UrlEncode(tag.name);
                             var existingClientWithSameName = await _userHandler.GetTagByName(ActiveWorkspace?.id, urlEncodedName, CreateDefaultApiConfigData());
@@ -238,7 +238,7 @@ namespace RenraNix.Handlers
                     // Reached for every unsaved tag, including save operations the switch ignores;
                     // then newId is still null, so the tag's id is cleared here and no entry is
                     // repointed.
-                    Tags[unsavedTagsIndexes[i]].SaveOperation = SaveOperation.None;
+                    Tags[unsavedTagsIndexes[i]].SaveOperation = SaveOperation.NONE;
                     Tags[unsavedTagsIndexes[i]].id = newId;
 
                     // Update offline entries with the new ID
@@ -263,7 +263,7 @@ namespace RenraNix.Handlers
                                 // Marks the entry for upload so its changed tag list is sent,
                                 // without overriding a save operation it already has.
                                 if (!entry.IsUnsaved())
-                                    entry.SaveOperation = SaveOperation.Edit;
+                                    entry.SaveOperation = SaveOperation.UPDATE;
                             }
                         }
                     }
@@ -291,7 +291,7 @@ namespace RenraNix.Handlers
 
             // Renames made offline are flagged so SyncTagsAsync uploads them once back online.
             if (TimeTrackerViewModel.IsOffline)
-                existingTag.SetSaveOperation(SaveOperation.Edit);
+                existingTag.SetSaveOperation(SaveOperation.UPDATE);
         }
 
         #endregion

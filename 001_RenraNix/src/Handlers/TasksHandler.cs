@@ -230,7 +230,7 @@ public class TasksHandler
 					var tempId = project.tasks[index].id;
 					string newId = null;
 					var saveOperation = project.tasks[index].SaveOperation;
-					if (saveOperation == SaveOperation.Create || saveOperation == SaveOperation.Update)
+					if (saveOperation == SaveOperation.INSERT || saveOperation == SaveOperation.UPDATE)
 					{
 						var tName = StringUtil.UrlEncode(project.tasks[index].name);
 						var existingTask = await _userHandler.GetTaskByName(
@@ -250,7 +250,7 @@ public class TasksHandler
 							newId = await AddOrUpdateTaskAsync(project.tasks[index]);
 						}
 					}
-					project.tasks[index].SaveOperation = SaveOperation.None;
+					project.tasks[index].SaveOperation = SaveOperation.NONE;
 					// The id is overwritten even when no create or update ran, so a task with any
 					// other save operation ends with a null id here.
 					project.tasks[index].id = newId;
@@ -267,7 +267,7 @@ public class TasksHandler
 							te.task = !isActiveAndAssignedToUser ? null : project.tasks[index];
 							if (!te.IsUnsaved())
 							{
-								te.SaveOperation = SaveOperation.Update;
+								te.SaveOperation = SaveOperation.UPDATE;
 							}
 						}
 					}
@@ -344,7 +344,7 @@ public class TasksHandler
 				// is switched to Update.
 				if (!task.IsUnsaved())
 				{
-					task.SaveOperation = SaveOperation.Update;
+					task.SaveOperation = SaveOperation.UPDATE;
 				}
 			}
 		}

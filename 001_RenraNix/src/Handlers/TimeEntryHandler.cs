@@ -173,7 +173,7 @@ namespace RenraNix.Handlers
             if (entry == null) return;
 
             entry.SetSaveOperation(
-                entry.IsNew() ? SaveOperation.Insert : SaveOperation.Update
+                entry.IsNew() ? SaveOperation.INSERT : SaveOperation.UPDATE
             );
 
             // Fills the owner and workspace only when missing, so an entry that already has them
@@ -335,17 +335,17 @@ namespace RenraNix.Handlers
                             // removed locally in the finally block.
                             if (entryToDelete.IsNew() == false)
                             {
-                                if (entryToDelete.SaveOperation == SaveOperation.Update)
+                                if (entryToDelete.SaveOperation == SaveOperation.UPDATE)
                                 {
                                     // Records entries that had pending offline edits before being
                                     // deleted.
                                     DeletedTimeEntriesThatAreUpdatedInOfflineIds.Add(entryToDelete.id);
                                 }
 
-                                entryToDelete.SaveOperation = SaveOperation.Delete;
+                                entryToDelete.SaveOperation = SaveOperation.DELETE;
                                 // The copy is marked too, because the finally block filters on the
                                 // copies in deletedEntries, not on the local entries.
-                                deletedEntries.Last().SaveOperation = SaveOperation.Delete;
+                                deletedEntries.Last().SaveOperation = SaveOperation.DELETE;
                             }
 
                             localDataHandler.DataContainer.Data.UpdateEntryPeriodTotal(
@@ -370,7 +370,7 @@ namespace RenraNix.Handlers
                 {
                     localDataHandler.RemoveEntries(
                         deletedEntries
-                            .Where(x => x.SaveOperation != SaveOperation.Delete)
+                            .Where(x => x.SaveOperation != SaveOperation.DELETE)
                             .Select(x => x.id)
                             .ToList(),
                         save: true
@@ -774,7 +774,7 @@ namespace RenraNix.Handlers
                 TimeEntry timeEntry = localDataHandler.DataContainer?.Data?.timeEntriesList[newEntryIndex];
                 try
                 {
-                    timeEntry.EntryAction = EntryAction.OfflinePush;
+                    timeEntry.EntryAction = EntryAction.MANUAL_ADD;
 
                     // Left empty when nothing is sent, so the screenshot id replacement then gets
                     // an empty new id.
@@ -792,7 +792,7 @@ namespace RenraNix.Handlers
                     }
 
                     /* Entry has missing required fields (so no point of sending invalid data to the server), unless it is the running entry or it is marked for deletion */
-                    if (TimeEntryHandler.CheckIfHasMissingRequiredFields(timeEntry, forceProjects, forceTasks, forceTags) && !currentRunningTimeEntryNeedsToBeModified && timeEntry.SaveOperation != SaveOperation.Delete)
+                    if (TimeEntryHandler.CheckIfHasMissingRequiredFields(timeEntry, forceProjects, forceTasks, forceTags) && !currentRunningTimeEntryNeedsToBeModified && timeEntry.SaveOperation != SaveOperation.DELETE)
                     {
                         AddEntryToEntriesWithErrorsList(timeEntry);
                         continue;
@@ -800,8 +800,8 @@ namespace RenraNix.Handlers
 
                     switch (timeEntry.SaveOperation)
                     {
-                        case SaveOperation.Insert:
-                        case SaveOperation.Update:
+                        case SaveOperation.INSERT:
+                        case SaveOperation.UPDATE:
                             if (!timeEntry.HasMissingRequiredFields || currentRunningTimeEntryNeedsToBeModified)
                             {
                                 /* Scenario where entry was updated using projects handler. Note that TimeEntries doesn't store whole project object in the local db */
@@ -845,7 +845,7 @@ namespace RenraNix.Handlers
                                 oldId = await SendTimeEntryRequestAsync(new SendEntryConfig(timeEntry, null, fromShutDownEvent: true));
                             }
                             break;
-                        case SaveOperation.Delete:
+                        case SaveOperation.DELETE:
                             // Check if entry was new till it get's deleted. No external call is needed in this case.
                             if (timeEntry.IsNew() == false)
                             {
@@ -872,7 +872,7 @@ namespace RenraNix.Handlers
                 {
                     // Always resets the operation, even after a failure or a skip. A failed entry
                     // is therefore not retried by a later sync unless it is marked again.
-                    localDataHandler.DataContainer.Data.timeEntriesList[newEntryIndex].SaveOperation = SaveOperation.None;
+                    localDataHandler.DataContainer.Data.timeEntriesList[newEntryIndex].SaveOperation = SaveOperation.NONE;
                 }
             }
 
@@ -1092,8 +1092,8 @@ namespace RenraNix.Handlers
 
             if (!hasPredefinedEntry)
             {
-                TimeTrackerViewModel.CurrentTimeEntry.EntryAction = EntryAction.Start;
-                if (config.TimerType == TimerType.Break)
+                TimeTrackerViewModel.CurrentTimeEntry.EntryAction = EntryAction.START;
+                if (config.TimerType == TimerType.BREAK)
                 {
                     TimeTrackerViewModel.CurrentTimeEntry.description = LocalizationStrings.PomodoroBreak;
                 }
@@ -1392,7 +1392,7 @@ namespace RenraNix.Handlers
                     // The id is cleared so the entry is sent as an insert, and it is restored when
                     // the send fails so the stored record can still be found.
                     errorEntry.id = null;
-                    errorEntry.EntryAction = EntryAction.OfflinePush;
+                    errorEntry.EntryAction = EntryAction.MANUAL_ADD;
 
                     if (!string.IsNullOrWhiteSpace(await SendTimeEntryRequestAsync(new SendEntryConfig(errorEntry, null, fromShutDownEvent: true))))
                     {

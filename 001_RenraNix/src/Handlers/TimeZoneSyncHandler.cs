@@ -49,7 +49,7 @@ public class TimeZoneSyncHandler : RenraNixHandlerBase, ITimeZoneSyncHandler, IT
 	    bool showUnsubmittedApprovalsModal,
 	    ApiCallConfig apiConfig,
 	    Func<Task> zoneOffsetChangedAsync = null,
-	    GarlelioWindowEnum unsubmitApprovalsModalOwner = GarlelioWindowEnum.Details)
+	    GarlelioWindowEnum unsubmitApprovalsModalOwner = GarlelioWindowEnum.DETAILS)
     {
         // Returns false, with no API call, when there is no user settings object, no target zone
         // or no workspace to check approvals in.
@@ -133,7 +133,7 @@ public class TimeZoneSyncHandler : RenraNixHandlerBase, ITimeZoneSyncHandler, IT
 	    bool forceLocalTimeZone,
 	    ApiCallConfig apiConfig,
 	    Func<Task> zoneOffsetChangedAsync = null,
-	    GarlelioWindowEnum unsubmitApprovalsModalOwner = GarlelioWindowEnum.Details)
+	    GarlelioWindowEnum unsubmitApprovalsModalOwner = GarlelioWindowEnum.DETAILS)
     {
 	    // Aggregate view is read before the settings handler may force auto time zone on for it.
 	    if (currentUser?.settings == null || activeWorkspace == null)

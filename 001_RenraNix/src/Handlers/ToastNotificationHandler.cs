@@ -76,7 +76,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
 
             // Switches to manual mode before filling in the duration, so the value lands in the
             // manual duration field.
-            timeTrackerViewModel.SetTrackingMode(TimeTrackingMode.Manual, andNotify: true, initialize: true);
+            timeTrackerViewModel.SetTrackingMode(TimeTrackingMode.MANUAL, andNotify: true, initialize: true);
 
             await dispatcherWrapper.InvokeAsync(System.Windows.Application.Current, async () =>
             {
@@ -85,7 +85,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
                 var timeSpan = new TimeSpan(0, settingsHandler.TimeTrackingSettings.RemindMeEveryXMinutes, 0);
 
                 timeTrackerViewModel.ManualModeDurationTime = DateTimeUtil.FormatTimeSpan(timeSpan, ViewModelBase.DurationFormat, ViewModelBase.NumberFormat, ":", "", "", "", true);
-                timeTrackerViewModel.DurationTimePickerHandler.ValidateInputAsValidDateTime(TimePickerInput.Duration);
+                timeTrackerViewModel.DurationTimePickerHandler.ValidateInputAsValidDateTime(TimePickerInput.DURATION);
 
                 var timeEntry = new TimeEntry { description = timeTrackerViewModel.TimeEntryDescription };
                 timeEntry.timeInterval.start = timeEntry.timeInterval.start.AddMinutes(-settingsHandler.TimeTrackingSettings.RemindMeEveryXMinutes);
@@ -154,8 +154,8 @@ public class ToastNotificationHandler : IToastNotificationHandler
                 return;
             }
 
-            await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.MainWindow);
-            await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(TimerType.Online, true, null, null, true, true, null, null));
+            await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
+            await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(TimerType.REGULAR, true, null, null, true, true, null, null));
         }
         catch (Exception ex)
         {
@@ -186,7 +186,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
                 null,
                 false,
                 true,
-                new List<IdleOption> { IdleOption.Discard, IdleOption.Keep },
+                new List<IdleOption> { IdleOption.DISCARD, IdleOption.IGNORE },
                 null,
                 async stopTimerResult =>
                 {
@@ -197,7 +197,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
 
                     if (lastEntryFromList == null)
                     {
-                        await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(TimerType.Online, true, null, null, true, true, null, null));
+                        await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(TimerType.REGULAR, true, null, null, true, true, null, null));
                     }
                     else
                     {
@@ -206,7 +206,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
                         var newEntryToSave = new TimeEntry(lastEntryFromList)
                         {
                             id = string.Empty,
-                            EntryAction = EntryAction.Create
+                            EntryAction = EntryAction.MANUAL_ADD
                         };
 
                         // The timer type follows the copied entry, so a break entry continues as a
@@ -216,7 +216,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
                         await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(timerTypeForNewEntry, false, newEntryToSave, null, false, false, null, null));
                     }
 
-                    await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.MainWindow);
+                    await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
                 }));
         }
         catch (Exception ex)
@@ -239,7 +239,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
                 null,
                 false,
                 true,
-                new List<IdleOption> { IdleOption.Discard, IdleOption.Keep },
+                new List<IdleOption> { IdleOption.DISCARD, IdleOption.IGNORE },
                 null,
                 async stopTimerResult =>
                 {
@@ -248,8 +248,8 @@ public class ToastNotificationHandler : IToastNotificationHandler
                         return;
                     }
 
-                    await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(TimerType.Break, true, null, null, false, false, null, null));
-                    await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.MainWindow);
+                    await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(TimerType.BREAK, true, null, null, false, false, null, null));
+                    await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
                 }));
         }
         catch (Exception ex)
@@ -281,8 +281,8 @@ public class ToastNotificationHandler : IToastNotificationHandler
                         return;
                     }
 
-                    await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(TimerType.Online, true, null, null, true, true, null, null));
-                    await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.MainWindow);
+                    await timeTrackerViewModel.StartTimerAsync(new StartTimerConfig(TimerType.REGULAR, true, null, null, true, true, null, null));
+                    await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
                 }));
         }
         catch (Exception ex)
@@ -302,7 +302,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
 
             // The main window is restored before stopping, so any prompt the stop shows has a
             // visible window.
-            await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.MainWindow);
+            await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
             await timeTrackerViewModel.StopTimerAsync(new StopTimerConfig(false, null, false, true, null, null, null));
         }
         catch (Exception ex)

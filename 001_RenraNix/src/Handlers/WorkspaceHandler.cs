@@ -67,7 +67,7 @@ public class WorkspaceHandler : RenraNixHandlerBase, IWorkspaceHandler, ITimeTra
 
             // The settings window is closed whether or not the switch succeeded, so a refused
             // switch also dismisses it.
-            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.Settings);
+            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.PREFERENCES);
 
             // On false the local entry, timer and socket are left untouched; the old workspace
             // stays fully in effect.
@@ -117,7 +117,7 @@ public class WorkspaceHandler : RenraNixHandlerBase, IWorkspaceHandler, ITimeTra
         });
 
         // Runs after the modal's awaited show returns, or at once when one was already open.
-        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.WorkspaceLocked);
+        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.WORKSPACE_LOCKED_MODAL);
     }
 
     /// <summary>

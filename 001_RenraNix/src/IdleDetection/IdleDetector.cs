@@ -96,7 +96,7 @@ namespace RenraNix.IdleDetection
                 // Set before any await so callers can see handling is under way for the whole
                 // dialog and all server calls; the finally always clears it, even on failure.
                 HandlingIdleIsInProgress = true;
-                await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TimeTracker);
+                await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
 
                 // Snapshot both values before Reset, because Reset clears IdleTime and the modal
                 // may take a long time to be answered.
@@ -118,7 +118,7 @@ namespace RenraNix.IdleDetection
                 });
 
                 // Closing the modal without a choice is treated the same as KeepWorking.
-                var keepWorking = idleModalResult.Cancelled || idleModalResult.Result == IdleOption.KeepWorking;
+                var keepWorking = idleModalResult.Cancelled || idleModalResult.Result == IdleOption.IGNORE;
 
                 GarlelioLogger.AddInfo($"Idle option chosen {idleModalResult?.Result}. Idle modal opened from socket:{fromSocket}.");
 
@@ -233,18 +233,18 @@ namespace RenraNix.IdleDetection
 
             switch (selectedOption)
             {
-                case IdleOption.DiscardIdleTime:
+                case IdleOption.DISCARD:
                     // DiscardIdleTime just drops the idle span; it only resumes another entry if a
                     // non-blank continue id was supplied.
                     if (!string.IsNullOrWhiteSpace(timeEntryToContinue?.id))
                         await TimeTrackerViewModel.ContinueTimeEntryAsync(timeEntryToContinue.id);
                     break;
-                case IdleOption.KeepRunningEntryContinue:
+                case IdleOption.DISCARD_CONTINUE:
                     // Continuing restarts the stopped entry itself unless another entry was meant
                     // to be continued.
                     await TimeTrackerViewModel.ContinueTimeEntryAsync(timeEntryToContinue == null ? runningEntry.id : timeEntryToContinue.id);
                     break;
-                case IdleOption.AddTimeAsDifferentEntry:
+                case IdleOption.ADD_IDLE_AS_NEW_ENTRY:
                     await AddIdleEntryAsync(runningEntry, currentIdleTime);
                     await TimeTrackerViewModel.RefreshTimeEntriesListAsync();
                     if (timeEntryToContinue != null) await TimeTrackerViewModel.ContinueTimeEntryAsync(timeEntryToContinue.id);
@@ -259,11 +259,11 @@ namespace RenraNix.IdleDetection
 
             // KeepWorking from the web deletes the server entry and restarts a copy with the same
             // start, with no id, so the idle span stays inside the new running entry.
-            if (selectedOption == IdleOption.KeepWorking)
+            if (selectedOption == IdleOption.IGNORE)
             {
                 await _userHandler.DeleteTimeEntry(runningEntry.id, ViewModelBase.ActiveWorkspace?.id,
                     ViewModelBase.CreateDefaultApiConfigData(_httpErrorHandler, removeEntryFromLocal: true));
-                var entryToStart = new TimeEntry(runningEntry) { id = string.Empty, EntryAction = EntryAction.IdleTimeDiscarded };
+                var entryToStart = new TimeEntry(runningEntry) { id = string.Empty, EntryAction = EntryAction.START };
                 await TimeTrackerViewModel.StopTimerAsync(new StopTimerConfig(true, null, true, false, null, null, null)
                 { IgnoreStoppingAlreadyInProgress = true });
                 var timerType = entryToStart.GetTimerType(ViewModelBase.IsBreakModeEnabled, _pomodoroBreakEntriesHandler);
@@ -286,10 +286,10 @@ namespace RenraNix.IdleDetection
 
                 switch (selectedOption)
                 {
-                    case IdleOption.KeepRunningEntryContinue:
+                    case IdleOption.DISCARD_CONTINUE:
                         await TimeTrackerViewModel.ContinueTimeEntryAsync(runningEntry.id);
                         break;
-                    case IdleOption.AddTimeAsDifferentEntry:
+                    case IdleOption.ADD_IDLE_AS_NEW_ENTRY:
                         await AddIdleEntryAsync(runningEntry, currentIdleTime);
                         break;
                 }
@@ -303,8 +303,8 @@ namespace RenraNix.IdleDetection
         {
             // These two options must have been disabled in the modal for this path; reaching here
             // with either is treated as an error.
-            if (selectedOption == IdleOption.KeepWorking || selectedOption == IdleOption.KeepRunningEntryContinue)
-                throw new Exception($"When continue entry from web, idle modal should have {nameof(IdleOption.KeepRunningEntryContinue)} and {nameof(IdleOption.KeepWorking)} " +
+            if (selectedOption == IdleOption.IGNORE || selectedOption == IdleOption.DISCARD_CONTINUE)
+                throw new Exception($"When continue entry from web, idle modal should have {nameof(IdleOption.DISCARD_CONTINUE)} and {nameof(IdleOption.IGNORE)} " +
                                     $"options disabled.");
 
             if (TimeTrackerViewModel.IsOffline) return;
@@ -315,7 +315,7 @@ namespace RenraNix.IdleDetection
                 ViewModelBase.CreateDefaultApiConfigData(removeEntryFromLocal: true));
 
 
-            if (selectedOption == IdleOption.AddTimeAsDifferentEntry) await AddIdleEntryAsync(runningEntry, currentIdleTime);
+            if (selectedOption == IdleOption.ADD_IDLE_AS_NEW_ENTRY) await AddIdleEntryAsync(runningEntry, currentIdleTime);
 
             await TimeTrackerViewModel.RefreshTimeEntriesListAsync();
             // The server decides what runs next after a web continue, so the active entry is
@@ -343,7 +343,7 @@ namespace RenraNix.IdleDetection
                     end = originalTimeEntry.timeInterval.end + idleTime
                 },
                 description = LocalizationStrings.IdleInactiveTime,
-                EntryAction = EntryAction.IdleTimeAdded
+                EntryAction = EntryAction.MANUAL_ADD
             };
             return idleEntry;
         }
@@ -359,7 +359,7 @@ namespace RenraNix.IdleDetection
                 if (idleEntry.IsUnsaved()) return;
             }
             else
-                idleEntry.SetSaveOperation(SaveOperation.Create);
+                idleEntry.SetSaveOperation(SaveOperation.INSERT);
 
             _localDataHandler.UpsertTimeEntry(new UpsertEntryConfig(idleEntry, ViewModelBase.CurrentApprovalPeriod, ViewModelBase.CurrentUser,
                 originalEntry.GetEntryTimeZone(ViewModelBase.ActiveWorkspace?.workspaceSettings), true));

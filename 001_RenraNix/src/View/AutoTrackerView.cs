@@ -46,7 +46,7 @@ namespace RenraNix.View
         /// </summary>
         private Point _groupTableInitialMousePosition;
 
-        protected override GarlelioWindowEnum RenraNixEnum { get => GarlelioWindowEnum.AutotrackerView; }
+        protected override GarlelioWindowEnum RenraNixEnum { get => GarlelioWindowEnum.AUTO_TRACKER; }
 
         public AutoTrackerView(TimeTrackerViewModel timeTrackerViewModel, AutoTrackerViewModel autoTrackerViewModel, ISettingsHandler settingsHandler,
             IAutoTrackerDataBaseHandler autoTrackerDataBaseHandler, IAutoTrackerHandler autoTrackerHandler, IAutoLoggingHandler autoLoggingHandler,

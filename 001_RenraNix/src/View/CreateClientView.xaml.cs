@@ -14,7 +14,7 @@ public partial class CreateClientView : ModalViewBase<Client>
     /// Identifies this modal to the base view so it can be told apart from the other create
     /// dialogs.
     /// </summary>
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CreateClient;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CREATE_CLIENT;
 
     public CreateClientView(CreateClientViewModel viewModel)
         : base(viewModel, "ModalViewTemplate")

@@ -11,7 +11,7 @@ namespace RenraNix.View;
 /// </summary>
 public partial class CreateProjectView : ModalViewBase<Project>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CreateProject;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CREATE_PROJECT;
 
     public CreateProjectView(CreateProjectViewModel viewModel)
         : base(viewModel, "ModalViewTemplate")

@@ -14,7 +14,7 @@ public partial class CreateTagView : ModalViewBase<GarlelioTag>
     /// Identifies this modal to the base view so it can be told apart from the other create
     /// dialogs.
     /// </summary>
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CreateTag;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CREATE_TAG;
 
     public CreateTagView(CreateTagViewModel viewModel)
         : base(viewModel, "ModalViewTemplate")

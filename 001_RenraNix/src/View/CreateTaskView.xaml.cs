@@ -14,7 +14,7 @@ public partial class CreateTaskView : ModalViewBase<GarlelioTask>
     /// Identifies this modal to the base view so it can be told apart from the other create
     /// dialogs.
     /// </summary>
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CreateTask;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CREATE_TASK;
 
     public CreateTaskView(CreateTaskViewModel viewModel)
         : base(viewModel, "ModalViewTemplate")

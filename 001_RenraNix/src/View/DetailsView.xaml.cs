@@ -21,7 +21,7 @@ namespace RenraNix.View
     public partial class DetailsView : BaseWindow
     {
         public IDetailsViewModel DetailsViewModel { get => ViewModel as IDetailsViewModel; }
-        protected override GarlelioWindowEnum RenraNixEnum { get => GarlelioWindowEnum.DetailsView; }
+        protected override GarlelioWindowEnum RenraNixEnum { get => GarlelioWindowEnum.DETAILS; }
 
         public DetailsView(IDetailsViewModel detailsViewModel) : base(detailsViewModel)
         {

@@ -9,7 +9,7 @@ namespace RenraNix.View
     /// </summary>
     public partial class IdleView : ModalViewBase<IdleOption>
     {
-        protected override GarlelioWindowEnum RenraNixEnum { get => GarlelioWindowEnum.Idle; }
+        protected override GarlelioWindowEnum RenraNixEnum { get => GarlelioWindowEnum.IDLE_MODAL; }
 
         /// <summary>
         /// The modal's result is an IdleOption, and its layout comes from the "ModalViewTemplate"

@@ -15,7 +15,7 @@ namespace RenraNix.View
     /// </summary>
     public partial class LoginView : BaseWindow
     {
-        protected override GarlelioWindowEnum RenraNixEnum { get => GarlelioWindowEnum.LoginView; }
+        protected override GarlelioWindowEnum RenraNixEnum { get => GarlelioWindowEnum.LOGIN; }
 
         public LoginView(IUserHandler userHandler, ITokenHandler tokensHandler, ILanguageHandler languageHandler, IBootHandler bootHandler,
             IThemeHandler themeHandler, IDomainInfoHandler domainInfoHandler, INetworkService networkService)

@@ -8,7 +8,7 @@ namespace RenraNix.View
 {
     public partial class PreferencesView : BaseWindow
     {
-        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.Preferences;
+        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.PREFERENCES;
 
         public PreferencesView(PreferencesViewModel preferencesViewModel, bool openAutoTrackerTab) : base(preferencesViewModel)
         {

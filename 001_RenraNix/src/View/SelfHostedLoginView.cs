@@ -10,7 +10,7 @@ namespace RenraNix.View
 {
     public partial class SelfHostedLoginView : BaseWindow
     {
-        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.SelfHostedLogin;
+        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CUSTOM_DOMAIN_LOGIN;
 
         public SelfHostedLoginView(SelfHostedLoginViewModel viewModel) : base(viewModel)
         {

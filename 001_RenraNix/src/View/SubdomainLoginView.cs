@@ -12,7 +12,7 @@ namespace RenraNix.View
     public partial class SubdomainLoginView : BaseWindow
     {
         protected override GarlelioWindowEnum RenraNixEnum =>
-            GarlelioWindowEnum.SubdomainLogin;
+            GarlelioWindowEnum.SUBDOMAIN_LOGIN;
 
         public SubdomainLoginView(SubdomainLoginViewModel viewModel) : base(viewModel)
         {

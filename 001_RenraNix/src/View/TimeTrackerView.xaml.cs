@@ -46,7 +46,7 @@ namespace RenraNix.View
         {
             get => ViewModel as TimeTrackerViewModel;
         }
-        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.TIME_TRACKER_VIEW;
+        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.TIME_TRACKING;
 
         /// <summary>
         /// Completed in the finally of InitializeDashboardAsync, so the startup continuation in
@@ -313,7 +313,7 @@ namespace RenraNix.View
 
         private async Task CloseButtonClickAsync()
         {
-            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.REPORT_VIEW, GarlelioWindowEnum.TASK_LIST_VIEW, GarlelioWindowEnum.PROJECT_LIST_VIEW, GarlelioWindowEnum.TIME_TRACKER_VIEW);
+            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.AUTO_TRACKER, GarlelioWindowEnum.TASK_EDITOR, GarlelioWindowEnum.PROJECT_EDITOR, GarlelioWindowEnum.TIME_TRACKING);
         }
 
         /// <summary>
@@ -554,7 +554,7 @@ namespace RenraNix.View
         // Event handler for when the tray is left-clicked.
         private async void TrayIcon_TrayLeftMouseUp(object sender, RoutedEventArgs e)
         {
-            await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKER_VIEW);
+            await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
         }
 
         /// <summary>

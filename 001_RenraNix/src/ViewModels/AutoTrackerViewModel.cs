@@ -812,8 +812,8 @@ public partial class AutoTrackerViewModel : ViewModelBase, IAutoTrackerViewModel
                     dialogResult.Result.OutputEntries,
                     TimeTrackerViewModel.TimeEntryHandler);
 
-                await GarlelioWindow.CloseRenraNixSafeAsync([GarlelioWindowEnum.AutoTrackerWindow]);
-                await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TimeTrackerWindow);
+                await GarlelioWindow.CloseRenraNixSafeAsync([GarlelioWindowEnum.AUTO_TRACKER]);
+                await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
 			});
 
             return;
@@ -866,7 +866,7 @@ public partial class AutoTrackerViewModel : ViewModelBase, IAutoTrackerViewModel
                 }
 
                 SetSearchDate(SearchDate);
-                await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TimeTrackerWindow);
+                await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
             });
         }
         catch (Exception ex)

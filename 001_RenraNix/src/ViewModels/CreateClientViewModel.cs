@@ -87,7 +87,7 @@ public class CreateClientViewModel : CreateEntityModalViewModelBase<Client>
             // the server on a background thread.
             if (ViewModelBase._isOffline)
             {
-                client.SetSaveOperation(SaveOperation.Insert);
+                client.SetSaveOperation(SaveOperation.INSERT);
             }
             else
             {

@@ -99,7 +99,7 @@ public partial class CreateTaskViewModel : CreateEntityModalViewModelBase<Garlel
             // UPDATE so both are queued for saving.
             if (_isOffline)
             {
-                _task.SetSaveOperation(SaveOperation.ADD);
+                _task.SetSaveOperation(SaveOperation.INSERT);
                 DetailsViewModel.Entry.SetSaveOperation(SaveOperation.UPDATE);
             }
             else

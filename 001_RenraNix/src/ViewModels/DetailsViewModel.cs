@@ -202,7 +202,7 @@ namespace RenraNix.ViewModels
         }
 
         [RelayCommand]
-        async Task CloseAsync() => await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS_WINDOW);
+        async Task CloseAsync() => await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
 
         [RelayCommand]
         async Task DeleteDiscardAsync()
@@ -229,7 +229,7 @@ namespace RenraNix.ViewModels
 
                 // The window closes before the entry leaves the error list, so the dialog no
                 // longer refers to an entry that has been removed.
-                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS_WINDOW);
+                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
                 _timeEntryHandler.RemoveEntryFromErrorEntriesList(Entry);
                 TimeTrackerViewModel.UpdateDataManager(true);
             }
@@ -715,7 +715,7 @@ namespace RenraNix.ViewModels
 
         public void OnAccountSettingChanged(AccountSettingField accountSettingField)
         {
-            if (accountSettingField == AccountSettingField.TIME_ZONE)
+            if (accountSettingField == AccountSettingField.TimeZone)
             {
                 // Setting null and then the old date forces the setter to apply the date again, so
                 // the start and end times are recalculated in the new time zone.
@@ -724,14 +724,14 @@ namespace RenraNix.ViewModels
                 SelectedDate = null;
                 SelectedDate = previousDate;
             }
-            else if (accountSettingField == AccountSettingField.DATE_FORMAT)
+            else if (accountSettingField == AccountSettingField.DateFormat)
             {
                 CustomDatePicker datePicker = GarlelioWindow.DetailsWindow?.DatePicker;
                 if (datePicker is null || SelectedDate is null) return;
 
                 datePicker.DisplayText = SelectedDate.Value.ToString((CurrentUser?.settings?.dateFormat).GetValidDateFormat(), CultureInfo.InvariantCulture);
             }
-            else if (accountSettingField == AccountSettingField.TIME_FORMAT)
+            else if (accountSettingField == AccountSettingField.TimeFormat)
             {
                 StackPanel spStartEndControls = GarlelioWindow.DetailsWindow?.startEndDurationControlsStack;
                 if (spStartEndControls is null) return;

@@ -35,14 +35,14 @@ namespace RenraNix.ViewModels
             ButtonsAlignment = HorizontalAlignment.Right;
             // Preselected option; it is returned even if Discard is absent from the enabled
             // options.
-            _selectedOption = IdleOption.Discard;
+            _selectedOption = IdleOption.DISCARD;
         }
 
-        public bool AddIdleAsNewEntryOptionEnabled => _enabledOptions.Any(x => x == IdleOption.AddIdleAsNewEntry);
+        public bool AddIdleAsNewEntryOptionEnabled => _enabledOptions.Any(x => x == IdleOption.ADD_IDLE_AS_NEW_ENTRY);
 
-        public bool DiscardAndContinueOptionEnabled => _enabledOptions.Any(x => x == IdleOption.DiscardAndContinue);
+        public bool DiscardAndContinueOptionEnabled => _enabledOptions.Any(x => x == IdleOption.DISCARD_CONTINUE);
 
-        public bool DiscardOptionEnabled => _enabledOptions.Any(x => x == IdleOption.Discard);
+        public bool DiscardOptionEnabled => _enabledOptions.Any(x => x == IdleOption.DISCARD);
 
         public string Heading
         {
@@ -62,7 +62,7 @@ namespace RenraNix.ViewModels
             }
         }
 
-        public bool KeepIdleOptionEnabled => _enabledOptions.Any(x => x == IdleOption.KeepIdle);
+        public bool KeepIdleOptionEnabled => _enabledOptions.Any(x => x == IdleOption.IGNORE);
 
         public ITimeTrackerViewModel TimeTrackerViewModel { get; }
 
@@ -70,7 +70,7 @@ namespace RenraNix.ViewModels
         /// KeepIdle is the result when the dialog closes without OK, which can differ from the
         /// preselected Discard.
         /// </summary>
-        public override IdleOption DefaultModalResult => IdleOption.KeepIdle;
+        public override IdleOption DefaultModalResult => IdleOption.IGNORE;
 
         protected override Task<DialogResult<IdleOption>> GetOkModalResult()
         {

@@ -193,7 +193,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
                 // Removed from the pending list before being replaced by an empty shortcut; in the
                 // reverse order the shortcut being removed would no longer be known.
                 ShortcutsHandler?.RemoveFromTempList(HideShowGarlelioShortcut);
-                HideShowGarlelioShortcut = new ShortcutModel(Shortcuts.HideShowGarlelio, string.Empty);
+                HideShowGarlelioShortcut = new ShortcutModel(Shortcuts.SHOW_HIDE_APP, string.Empty);
             }
         });
     }
@@ -220,7 +220,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
             if (!value)
             {
                 ShortcutsHandler?.RemoveFromTempList(StartStopTimerShortcut);
-                StartStopTimerShortcut = new ShortcutModel(Shortcuts.StartStopGarlelio, string.Empty);
+                StartStopTimerShortcut = new ShortcutModel(Shortcuts.START_STOP_TIMER, string.Empty);
             }
         });
     }
@@ -560,7 +560,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
             {
                 _settingsHandler.LocalWorkspaceSettings.DefaultProject = string.Empty;
                 _settingsHandler.LocalWorkspaceSettings.DefaultTask = string.Empty;
-                _settingsHandler.LocalWorkspaceSettings.DefaultProjectOption = DefaultProjectOption.LastTracked;
+                _settingsHandler.LocalWorkspaceSettings.DefaultProjectOption = DefaultProjectOption.LastUsedProject;
                 DefaultTaskComboBoxVisible = false;
             }
         });
@@ -580,7 +580,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
 
             if (value)
             {
-                _settingsHandler.LocalWorkspaceSettings.DefaultProjectOption = DefaultProjectOption.Specific;
+                _settingsHandler.LocalWorkspaceSettings.DefaultProjectOption = DefaultProjectOption.SpecificProject;
                 await SetupTasksComboBoxAsync();
             }
 
@@ -971,7 +971,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
                     // locally and does not start an overlapping request; cleared in finally even
                     // when the sync throws.
                     UpdatingUserSettingsInProgress = true;
-                    var success = await _timeZoneSyncHandler.TrySyncTimeZoneAsync(value.IanaId, CurrentUser, ActiveWorkspace?.id, true, CreateDefaultApiConfigData(), senderWindowEnum: GarlelioWindowEnum.Preferences);
+                    var success = await _timeZoneSyncHandler.TrySyncTimeZoneAsync(value.IanaId, CurrentUser, ActiveWorkspace?.id, true, CreateDefaultApiConfigData(), senderWindowEnum: GarlelioWindowEnum.PREFERENCES);
                     await _dispatcherWrapper.InvokeAsync(Application.Current, () =>
                     {
                         if (success)
@@ -1109,7 +1109,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
                 try
                 {
                     UpdatingUserSettingsInProgress = true;
-                    var success = await _timeZoneSyncHandler.TrySyncTimeZoneAsync(localIanaId, CurrentUser, ActiveWorkspace?.id, true, CreateDefaultApiConfigData(), senderWindowEnum: GarlelioWindowEnum.Preferences);
+                    var success = await _timeZoneSyncHandler.TrySyncTimeZoneAsync(localIanaId, CurrentUser, ActiveWorkspace?.id, true, CreateDefaultApiConfigData(), senderWindowEnum: GarlelioWindowEnum.PREFERENCES);
                     await _dispatcherWrapper.InvokeAsync(Application.Current, () =>
                     {
                         if (success)
@@ -1255,8 +1255,8 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
         // All global shortcuts are disabled while the window is open so that pressing keys to
         // record a shortcut does not trigger them; ResetShortcuts on close turns them back on.
         ShortcutsHandler.DisableShortcuts(ShortcutsGroup.ALL_SHORTCUTS);
-        HideShowGarlelioShortcut = new ShortcutModel(ShortcutsHandler.GetShortcutByType(Shortcuts.HideShowGarlelio));
-        StartStopTimerShortcut = new ShortcutModel(ShortcutsHandler.GetShortcutByType(Shortcuts.StartStopGarlelio));
+        HideShowGarlelioShortcut = new ShortcutModel(ShortcutsHandler.GetShortcutByType(Shortcuts.SHOW_HIDE_APP));
+        StartStopTimerShortcut = new ShortcutModel(ShortcutsHandler.GetShortcutByType(Shortcuts.START_STOP_TIMER));
         HideShowGarlelioShortcutEnabled = _settingsHandler.GeneralSettings.IsHideShowShortcutChecked;
         StartStopTimerShortcutEnabled = _settingsHandler.GeneralSettings.IsStartStopGarlelioShortcutChecked;
         LoadSelectedTheme();
@@ -1369,7 +1369,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
         // disabling clears it, and .Value throws on null.
         switch (_settingsHandler.LocalWorkspaceSettings.DefaultProjectOption.Value)
         {
-            case DefaultProjectOption.Specific:
+            case DefaultProjectOption.SpecificProject:
                 UseSpecificProject = true;
                 if (!string.IsNullOrEmpty(_settingsHandler.LocalWorkspaceSettings.DefaultProject))
                 {
@@ -1380,7 +1380,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
                     SetDefaultProject(null);
                 }
                 break;
-            case DefaultProjectOption.LastTracked:
+            case DefaultProjectOption.LastUsedProject:
                 UseLastTrackedProject = true;
                 break;
         }

@@ -133,7 +133,7 @@ namespace RenraNix.ViewModels
                     // The missing required fields come back as a list of names. Two or more use
                     // the plural message, and one uses the singular. When no list is returned, the
                     // singular message is shown with an empty field name.
-                    if (splitModalResult.Result.SplitResult == SplitResult.RequiredFieldsMissing)
+                    if (splitModalResult.Result.SplitResult == SplitResult.MISSING_RF)
                     {
                         string messageStringFormat = string.Empty;
 
@@ -157,7 +157,7 @@ namespace RenraNix.ViewModels
 
                     if (DetailsWindowHandler.IsDetailsOpenedForTimeEntry(TimeEntry.id))
                     {
-                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DetailsViewWindow);
+                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
                     }
 
                     // The list is refreshed first so that the lookup for the row to expand finds

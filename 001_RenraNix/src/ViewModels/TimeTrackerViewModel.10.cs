@@ -145,7 +145,7 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
             }
 
             // The empty id makes the copy a new entry instead of an edit of the original.
-            var newEntry = new TimeEntry(timeEntry) { id = string.Empty, EntryAction = EntryAction.Continue };
+            var newEntry = new TimeEntry(timeEntry) { id = string.Empty, EntryAction = EntryAction.CONTINUE };
 
             // A pomodoro break entry is restarted as a break timer only when break mode is on and
             // the entry is not already flagged as a break.
@@ -153,7 +153,7 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
                 !timeEntry.IsBreakEntry() &&
                 _pomodoroBreakEntriesHandler.IsPomodoroBreakEntry(timeEntryId))
             {
-                await StartTimerAsync(new StartTimerConfig(TimerType.Break, false, newEntry, null, false, false, newEntry.type, default(TimeTrackingMode)));
+                await StartTimerAsync(new StartTimerConfig(TimerType.BREAK, false, newEntry, null, false, false, newEntry.type, default(TimeTrackingMode)));
             }
             else
             {

@@ -154,7 +154,7 @@ namespace RenraNix.ViewModels
 					// workspace's survey stays open.
 					if (! string.IsNullOrWhiteSpace(currentOpenedSurveyWorkspaceId) && currentOpenedSurveyWorkspaceId != workspaceId)
 					{
-						await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.SurveyModal);
+						await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.SURVEY_MODAL);
 					}
 
 					SurveyGetData? surveyData = IsOffline
@@ -239,7 +239,7 @@ namespace RenraNix.ViewModels
 				async () =>
 				{
 					await RefreshTimeEntriesListAsync(true);
-				}, GarlelioWindowEnum.ManualMode)
+				}, GarlelioWindowEnum.DETAILS)
 				.ConfigureAwait(false);
 			await RefreshAllAsync(new LoadDataConfig(true, true));
 		}
@@ -253,8 +253,8 @@ namespace RenraNix.ViewModels
 
 		private void UpdateTypeDetails(TimeTrackingMode timeTrackingMode)
 		{
-			CurrentEntryIsRegular = timeTrackingMode != TimeTrackingMode.BreakTimer;
-			CurrentEntryType = timeTrackingMode == TimeTrackingMode.BreakTimer ? LocalizationStrings.Break : LocalizationStrings.TimeEntry;
+			CurrentEntryIsRegular = timeTrackingMode != TimeTrackingMode.BREAK;
+			CurrentEntryType = timeTrackingMode == TimeTrackingMode.BREAK ? LocalizationStrings.Break : LocalizationStrings.TimeEntry;
 		}
 		
 		public void StopAutoTracker()
@@ -324,7 +324,7 @@ namespace RenraNix.ViewModels
 				case PowerModes.Resume:
 					// Resume work runs off the UI thread and is gated by the wake-up semaphore
 					// shared with unlock.
-					Task.Run(async () => {await WakeUpAsync(WakeUpTriggerSource.PowerMode); });
+					Task.Run(async () => {await WakeUpAsync(WakeUpTriggerSource.PowerResume); });
 					break;
 				case PowerModes.Suspend:
 					GarlelioLogger.AddDebug("Sleep started");
@@ -344,7 +344,7 @@ namespace RenraNix.ViewModels
 					UnsubscribeFromAllEventsOnSuspend();
 					_screenshots?.StopTakingScreenshots();
 					StopAutoTracker();
-					GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.SettingsWindow, GarlelioWindowEnum.ManualMode, GarlelioWindowEnum.ScreenshotConfirm);
+					GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.PREFERENCES, GarlelioWindowEnum.DETAILS, GarlelioWindowEnum.INFO_MODAL);
 					GarlelioLogger.AddDebug("Sleep finished.");
 					break;
 			}
@@ -367,11 +367,11 @@ namespace RenraNix.ViewModels
 					}
 
 					StopAutoTracker();
-					GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.SettingsWindow, GarlelioWindowEnum.ManualMode, GarlelioWindowEnum.ScreenshotConfirm);
+					GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.PREFERENCES, GarlelioWindowEnum.DETAILS, GarlelioWindowEnum.INFO_MODAL);
 					GarlelioLogger.AddDebug("Lock finished.");
 					break;
 				case SessionSwitchReason.SessionUnlock:
-					Task.Run(async () => {await WakeUpAsync(WakeUpTriggerSource.SessionSwitch); });
+					Task.Run(async () => {await WakeUpAsync(WakeUpTriggerSource.SessionUnlock); });
 					break;
 			}
 		}
@@ -409,7 +409,7 @@ namespace RenraNix.ViewModels
 					bool connected = await _networkService.IsConnectedAsync();
 					// An unlock uses TransitionOnly, while a resume respects the force-offline
 					// setting.
-					await SetIsOfflineAsync(! connected, true, triggerSource == WakeUpTriggerSource.SessionSwitch ? OfflineSetStrategy.TransitionOnly : OfflineSetStrategy.RespectForceOfflineSetting);
+					await SetIsOfflineAsync(! connected, true, triggerSource == WakeUpTriggerSource.SessionUnlock ? OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE : OfflineSetStrategy.REFRESH_ALL_IF_ONLINE);
 				}
 				
 				if (IsStarted && IsScreenShotsEnabled)
@@ -433,7 +433,7 @@ namespace RenraNix.ViewModels
 				
 				// The token timer was stopped only on suspend, so only a PowerMode wake restarts
 				// it. Without a Jwt the stored tokens are validated again.
-				if (triggerSource == WakeUpTriggerSource.PowerMode)
+				if (triggerSource == WakeUpTriggerSource.PowerResume)
 				{
 					if (Jwt != null)
 					{
@@ -610,7 +610,7 @@ namespace RenraNix.ViewModels
 				return;
 			}
 			
-			if (TimeTrackingMode == TimeTrackingMode.DefaultMode)
+			if (TimeTrackingMode == TimeTrackingMode.TIMER)
 			{
 				await _detailsWindowHandler.HandleDetailsWindowForExistingEntryAsync(mostRecentEntry, true, true);
 			}

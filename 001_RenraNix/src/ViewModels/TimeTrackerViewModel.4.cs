@@ -69,7 +69,7 @@ namespace RenraNix.ViewModels
 
                 // Detail and edit-project windows are closed because they may still show an entry
                 // that no longer exists.
-                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.Details, GarlelioWindowEnum.EditProject);
+                await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS, GarlelioWindowEnum.PROJECT_EDITOR);
 
                 // The load-more state is recomputed after the list has been updated, because the
                 // deletion changed how many entries are held locally.
@@ -89,7 +89,7 @@ namespace RenraNix.ViewModels
                 string message = deletedEntries != null && deletedEntries.Count > 1 ? LocalizationStrings.EntriesDeleted : LocalizationStrings.EntryDeleted;
                 // The snackbar lets the user undo for five seconds. The await completes only when
                 // the snackbar closes, so the cleanup below runs after the undo window has passed.
-                var snackbarResult = await GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbarAsync(new SnackbarData(message, LocalizationStrings.Undo, UndoCommand, new UndoEventArgs(EntryAction.Delete, deletedEntries), TimeSpan.FromSeconds(5), addTimerForDismissal: true, useCircularDismissButton: true));
+                var snackbarResult = await GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbarAsync(new SnackbarData(message, LocalizationStrings.Undo, UndoCommand, new UndoEventArgs(EntryAction.DELETE, deletedEntries), TimeSpan.FromSeconds(5), addTimerForDismissal: true, useCircularDismissButton: true));
 
                 // A snackbar replaced by the "entry restored" snackbar means undo brought the
                 // entries back. The method returns false so the restored entries keep their error
@@ -170,14 +170,14 @@ namespace RenraNix.ViewModels
             // still enabled after CheckIfBreakFeatureIsEnabled ran.
             if (isDiscardedTimeEntryBreak && IsBreakModeEnabled)
             {
-                SetTrackingMode(TimeTrackingMode.Break, predefinedPinState: false, startUserInterfaceAlsoIfFailure: true);
+                SetTrackingMode(TimeTrackingMode.BREAK, predefinedPinState: false, startUserInterfaceAlsoIfFailure: true);
             }
 
             OnPropertyChanged(nameof(DescriptionWatermark));
 
-            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.Details);
+            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
 
-            GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbar(new SnackbarData(LocalizationStrings.TimerCancelled, LocalizationStrings.Undo, UndoCommand, new UndoEventArgs(EntryAction.Discard, discardedEntries), TimeSpan.FromSeconds(5), addTimerForDismissal: true, useCircularDismissButton: true));
+            GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbar(new SnackbarData(LocalizationStrings.TimerCancelled, LocalizationStrings.Undo, UndoCommand, new UndoEventArgs(EntryAction.DISCARD, discardedEntries), TimeSpan.FromSeconds(5), addTimerForDismissal: true, useCircularDismissButton: true));
 
             // The event receives CurrentTimeEntry as it is after the clear, not the discarded copy
             // held in discardedEntries.
@@ -266,7 +266,7 @@ namespace RenraNix.ViewModels
                 // The project is kept only for admins, or when it exists in the loaded projects
                 // and IsAllowed is true. Otherwise the copy has no project.
                 clonedTimeEntry.SetProject(CurrentUser.isAdmin || project != null && project.IsAllowed ? project : null);
-                clonedTimeEntry.EntryAction = EntryAction.Duplicate;
+                clonedTimeEntry.EntryAction = EntryAction.DUPLICATE;
 
                 // With breaks turned off in the workspace, the copy becomes a regular entry even
                 // if the source was a break.
@@ -286,7 +286,7 @@ namespace RenraNix.ViewModels
                 {
                     // Offline, the copy is marked for creation so that a later sync sends it to
                     // the server.
-                    clonedTimeEntry.SaveOperation = SaveOperation.Create;
+                    clonedTimeEntry.SaveOperation = SaveOperation.INSERT;
                 }
                 else
                 {
@@ -375,7 +375,7 @@ namespace RenraNix.ViewModels
                     IsBusy = true;
 
                 if (config != null && config.CloseOtherWindows)
-                    await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.Details, GarlelioWindowEnum.CreateProject);
+                    await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS, GarlelioWindowEnum.CREATE_PROJECT);
 
                 WSChangeErrorVisible = false;
                 ManualModeDurationTime = DateTimeUtil.FormatTimeSpan(TimeSpan.Zero, DurationFormat, NumberFormat, ":", "", "", "", true);
@@ -453,7 +453,7 @@ namespace RenraNix.ViewModels
             try
             {
                 if(closeOpenedWindows)
-                    await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.Details);
+                    await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
 
                 IsLoaded = false;
                 // The page counter is reset so that LoadMoreAsync continues from the first page
@@ -560,10 +560,10 @@ namespace RenraNix.ViewModels
             {
                 switch (TimeTrackingMode)
                 {
-                    case TimeTrackingMode.Timer:
-                        await StartTimerAsync(new StartTimerConfig(timerType: TimerType.Regular, syncAutoTrackerForCurrentEntry: true));
+                    case TimeTrackingMode.TIMER:
+                        await StartTimerAsync(new StartTimerConfig(timerType: TimerType.REGULAR, syncAutoTrackerForCurrentEntry: true));
                         break;
-                    case TimeTrackingMode.Manual:
+                    case TimeTrackingMode.MANUAL:
                         // A new details window opens only when none is already active, so repeated
                         // shortcut presses do not stack windows.
                         if(GarlelioWindow.IsWindowActive<DetailsView>() == false)
@@ -572,8 +572,8 @@ namespace RenraNix.ViewModels
                         }
 
                         break;
-                    case TimeTrackingMode.Break:
-                        await StartTimerAsync(new StartTimerConfig(timerType: TimerType.Break, syncAutoTrackerForCurrentEntry: true));
+                    case TimeTrackingMode.BREAK:
+                        await StartTimerAsync(new StartTimerConfig(timerType: TimerType.BREAK, syncAutoTrackerForCurrentEntry: true));
                         break;
                     default:
                         break;
@@ -613,9 +613,9 @@ namespace RenraNix.ViewModels
                     }
                 }
                 else
-                    CurrentTimeEntry.SetSaveOperation(CurrentTimeEntry.IsNew() ? SaveOperation.Create : SaveOperation.Update);
+                    CurrentTimeEntry.SetSaveOperation(CurrentTimeEntry.IsNew() ? SaveOperation.INSERT : SaveOperation.UPDATE);
 
-                if (config.TimerType == TimerType.Pomodoro)
+                if (config.TimerType == TimerType.POMODORO_BREAK)
                 {
                     _pomodoroBreakEntriesHandler.AddPomodoroBreakEntry(new PomodoroBreakEntry(CurrentTimeEntry.id, ActiveWorkspace.id, CurrentUser.id));
                 }

@@ -136,7 +136,7 @@ namespace RenraNix.ViewModels
     {
       if (!ViewModelBase.ManualEnabled)
       {
-        SetTrackingMode(TimeTrackingMode.Timer);
+        SetTrackingMode(TimeTrackingMode.TIMER);
       }
       IsManualButtonEnabled = ViewModelBase.ManualEnabled;
     }
@@ -239,7 +239,7 @@ namespace RenraNix.ViewModels
         // The end time is set only after every blocking check has passed, so a refused stop leaves
         // the interval open. With a CustomDuration of 1h30m and a start of 09:00, the end becomes
         // 10:30; otherwise the end is the current UTC time.
-        CurrentTimeEntry.EntryAction = EntryAction.Stop;
+        CurrentTimeEntry.EntryAction = EntryAction.STOP;
         CurrentTimeEntry.timeInterval.end = config.CustomDuration.HasValue ? CurrentTimeEntry.timeInterval.start.Add(config.CustomDuration.Value) : DateTimeUtil.CurrentUtcTime;
 
         // This is read before ResetTimeEntryValues below, which may change CurrentTimeEntry, so it
@@ -262,7 +262,7 @@ namespace RenraNix.ViewModels
           }
           else
           {
-            CurrentTimeEntry.SaveOperation = CurrentTimeEntry.IsNew() ? SaveOperation.CreateAsLocal : SaveOperation.UpdateAsLocal;
+            CurrentTimeEntry.SaveOperation = CurrentTimeEntry.IsNew() ? SaveOperation.INSERT : SaveOperation.UPDATE;
           }
         }
 
@@ -303,17 +303,17 @@ namespace RenraNix.ViewModels
         // save above happens.
         if (!config.FromShutdownEvent)
         {
-          await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.MainWindow, GarlelioWindowEnum.Tray);
+          await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.TIME_TRACKING, GarlelioWindowEnum.TIME_TRACKING);
 
           ResetTimeEntryValues();
           UpdateDetailsForEntry(CurrentTimeEntry);
           if (isBreakEntry && ViewModelBase.IsBreakModeEnabled)
           {
-            SetTrackingMode(TimeTrackingMode.Break, Update: true);
+            SetTrackingMode(TimeTrackingMode.BREAK, Update: true);
           }
           else
           {
-            SetTrackingMode(ViewModelBase.CurrentUser.settings.timeTrackingManual ? TimeTrackingMode.Manual : TimeTrackingMode.Timer, Update: true);
+            SetTrackingMode(ViewModelBase.CurrentUser.settings.timeTrackingManual ? TimeTrackingMode.MANUAL : TimeTrackingMode.TIMER, Update: true);
           }
         }
 
@@ -342,7 +342,7 @@ namespace RenraNix.ViewModels
                             ViewModelBase.CreateDefaultApiConfigData(
                                _httpErrorHandler
                               ));
-          if (undoEventArgs.EntryAction == EntryAction.Delete)
+          if (undoEventArgs.EntryAction == EntryAction.DELETE)
           {
             await RefreshTimeEntriesListAsync(true);
           }
@@ -354,7 +354,7 @@ namespace RenraNix.ViewModels
         else
         {
           // offline undo
-          if (undoEventArgs.EntryAction == EntryAction.Delete)
+          if (undoEventArgs.EntryAction == EntryAction.DELETE)
           {
             foreach (var entry in undoEventArgs.Entries)
             {
@@ -363,8 +363,8 @@ namespace RenraNix.ViewModels
                 // A restored entry that was edited while offline keeps a pending local update.
                 // Otherwise it returns to its synced state. New entries keep their SaveOperation.
                 entry.SaveOperation = TimeEntryHandler.DeletedTimeEntriesThatAreUpdatedInOfflineIds?.Contains(entry.id) == true
-                  ? SaveOperation.UpdateAsLocal
-                  : SaveOperation.SyncedFromServer;
+                  ? SaveOperation.UPDATE
+                  : SaveOperation.NONE;
               }
               _localDataHandler.UpsertTimeEntry(new UpsertEntryConfig
              (
@@ -442,7 +442,7 @@ namespace RenraNix.ViewModels
           GarlelioLogger.AddInfo($"NetworkStatusChanged. " +
                       $"Connected to the internet:{connected}; Is offline set in preferences: {_settingsHandler.GeneralSettings.ForceOffline}");
           // The app stays offline whenever ForceOffline is set, even if the connection is up.
-          await SetIsOfflineAsync(_settingsHandler.GeneralSettings.ForceOffline || !connected, isOfflineAutoDetection: true, strategy: OfflineSetStrategy.ShowPromptAndImmediatelySet);
+          await SetIsOfflineAsync(_settingsHandler.GeneralSettings.ForceOffline || !connected, isOfflineAutoDetection: true, strategy: OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE);
           if (_localDataHandler?.DataContainer?.Data != null)
           {
             SetLoadMoreVisible();
@@ -489,7 +489,7 @@ namespace RenraNix.ViewModels
           GarlelioLogger.AddInfo("Connection recovery check: internet is reachable again, leaving offline mode.");
           _networkService.NotifyConnectionRestored();
           // isOfflineAutoDetection is false here, unlike the network-change path.
-          await SetIsOfflineAsync(isOffline: false, isOfflineAutoDetection: false, strategy: OfflineSetStrategy.ShowPromptAndImmediatelySet);
+          await SetIsOfflineAsync(isOffline: false, isOfflineAutoDetection: false, strategy: OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE);
 
           if (_localDataHandler?.DataContainer?.Data != null)
           {
@@ -570,7 +570,7 @@ namespace RenraNix.ViewModels
                // Only aggregate time view workspaces sync the local IANA zone. This runs after the
                // preferences window is shown.
                if (ViewModelBase.ActiveWorkspace?.IsAggregateTimeView() == true)
-               { await _timeZoneSyncHandler.TrySyncTimeZoneAsync(TimeZoneUtil.GetLocalIanaId(), ViewModelBase.CurrentUser, ViewModelBase.ActiveWorkspace.id, true, ViewModelBase.CreateDefaultApiConfigData(), null, GarlelioWindowEnum.Tray).ConfigureAwait(false); }
+               { await _timeZoneSyncHandler.TrySyncTimeZoneAsync(TimeZoneUtil.GetLocalIanaId(), ViewModelBase.CurrentUser, ViewModelBase.ActiveWorkspace.id, true, ViewModelBase.CreateDefaultApiConfigData(), null, GarlelioWindowEnum.TIME_TRACKING).ConfigureAwait(false); }
              }
              catch (Exception e)
              { GarlelioLogger.AddError(e); }
@@ -684,7 +684,7 @@ namespace RenraNix.ViewModels
       get
       {
         return _modeCommand ??
-              (_modeCommand = new RelayCommand(timerMode => { SetTrackingMode((timerMode is bool b && b) ? TimeTrackingMode.Timer : TimeTrackingMode.Manual, true, true); }));
+              (_modeCommand = new RelayCommand(timerMode => { SetTrackingMode((timerMode is bool b && b) ? TimeTrackingMode.TIMER : TimeTrackingMode.MANUAL, true, true); }));
       }
     }
     public ICommand NewEntrtyTrayCommand
@@ -693,7 +693,7 @@ namespace RenraNix.ViewModels
       {
         // Manual mode opens details, Timer mode starts the timer, and any other mode starts a
         // break.
-        return TimeTrackingMode == TimeTrackingMode.Manual ? OpenDetailsCommand : (TimeTrackingMode == TimeTrackingMode.Timer ? StartCommand : StartBreakCommand);
+        return TimeTrackingMode == TimeTrackingMode.MANUAL ? OpenDetailsCommand : (TimeTrackingMode == TimeTrackingMode.TIMER ? StartCommand : StartBreakCommand);
       }
     }
     public ICommand OpenDetailsCommand

@@ -91,7 +91,7 @@ public partial class TimeTrackerViewModel
             {
                 _dataAnalyticsHandler.SaveSingleDataAnalytics("Break", "Start The Break", "Break > Start");
             });
-            await StartTimerAsync(new(TimerType.Break));
+            await StartTimerAsync(new(TimerType.BREAK));
         }
         finally
         {
@@ -113,7 +113,7 @@ public partial class TimeTrackerViewModel
             {
                 _dataAnalyticsHandler.SaveSingleDataAnalytics("Time Tracker", "Start The Tracker", "Time Tracker > Start");
             });
-            await StartTimerAsync(new(TimerType.Start));
+            await StartTimerAsync(new(TimerType.REGULAR));
         }
         finally
         {
@@ -157,7 +157,7 @@ public partial class TimeTrackerViewModel
 
     public ICommand SwitchToBreakModeCommand => _switchToBreakModeCommand ??= new RelayCommand(_ =>
     {
-        SetTrackingMode(TimeTrackingMode.Break);
+        SetTrackingMode(TimeTrackingMode.BREAK);
     });
 
     public ICommand SwitchToLightDashboardCommand => _switchToLightDashboardCommand ??= new RelayCommand(async _ =>
@@ -223,7 +223,7 @@ public partial class TimeTrackerViewModel
 
     public async Task AddTimeEntryWithEnterAsync()
     {
-        if (!DurationTimePickerHandler.ValidateInputAsValidDateTime(TimePickerInput.Both))
+        if (!DurationTimePickerHandler.ValidateInputAsValidDateTime(TimePickerInput.DURATION))
         {
             return;
         }
@@ -236,7 +236,7 @@ public partial class TimeTrackerViewModel
             end = DurationTimePickerHandler.GetDurationTime(),
             timeZone = CurrentUser?.settings?.timeZone
         };
-        CurrentTimeEntry.EntryAction = EntryAction.CreateEntry;
+        CurrentTimeEntry.EntryAction = EntryAction.MANUAL_ADD;
         await ProjectsHandler.SetDefaultProjectToTimeEntryAsync(CurrentTimeEntry);
 
         if (!IsOffline)
@@ -248,7 +248,7 @@ public partial class TimeTrackerViewModel
         {
             // Offline, the entry is marked for creation and filled with user, workspace and
             // duration locally so the later sync can send it.
-            CurrentTimeEntry.SetSaveOperation(SaveOperation.ForCreate);
+            CurrentTimeEntry.SetSaveOperation(SaveOperation.INSERT);
             CurrentTimeEntry.userId = CurrentUser.id;
             CurrentTimeEntry.workspaceId = ActiveWorkspace?.id;
             CurrentTimeEntry.UpdateDuration();
@@ -273,7 +273,7 @@ public partial class TimeTrackerViewModel
         {
             await (_detailsWindowHandler.HandleDetailsWindowForExistingEntryAsync(CurrentTimeEntry, shouldRefreshTimeEntries: true));
         }
-        else if (TimeTrackingMode == TimeTrackingMode.Manual)
+        else if (TimeTrackingMode == TimeTrackingMode.MANUAL)
         {
             await (_detailsWindowHandler.HandleDetailsWindowForNewEntryAsync(TimeEntryDescription, ManualModeDurationTime));
         }
@@ -303,7 +303,7 @@ public partial class TimeTrackerViewModel
         CurrentTimeEntry = new();
         // The running display always uses the improved format, while the manual field uses the
         // user's chosen duration format.
-        DisplayTime = DateTimeUtil.FormatTimeSpan(TimeSpan.Zero, DurationFormat.Improved, NumberFormat, ":", "", "", "", true);
+        DisplayTime = DateTimeUtil.FormatTimeSpan(TimeSpan.Zero, DurationFormat.FULL, NumberFormat, ":", "", "", "", true);
         ManualModeDurationTime = DateTimeUtil.FormatTimeSpan(TimeSpan.Zero, DurationFormat, NumberFormat, ":", "", "", "", true);
         TimeEntryDescription = _descriptionHandler.GetCachedDescription(TimeTrackingMode);
     }
@@ -312,7 +312,7 @@ public partial class TimeTrackerViewModel
     {
         // Manual mode is refused when it is disabled, leaving the current mode and description
         // unchanged.
-        if (timeTrackingMode == TimeTrackingMode.Manual && !ManualEnabled)
+        if (timeTrackingMode == TimeTrackingMode.MANUAL && !ManualEnabled)
         {
             return;
         }
@@ -340,7 +340,7 @@ public partial class TimeTrackerViewModel
         {
             // The user's local setting is kept in step with the mode even offline; only the server
             // update depends on being online.
-            CurrentUser.settings.timeTrackingManual = _trackingMode == TimeTrackingMode.Manual;
+            CurrentUser.settings.timeTrackingManual = _trackingMode == TimeTrackingMode.MANUAL;
         }
         if (!IsOffline && syncWithServer && CurrentUser != null)
         {
@@ -348,7 +348,7 @@ public partial class TimeTrackerViewModel
             // the local mode may differ from the server if it fails.
             _ = Task.Run(async () =>
             {
-                return await(_userHandler.PutTrackingSettings(CurrentUser.id, timeTrackingMode == TimeTrackingMode.Manual,
+                return await(_userHandler.PutTrackingSettings(CurrentUser.id, timeTrackingMode == TimeTrackingMode.MANUAL,
                     CreateDefaultApiConfigData(_httpErrorHandler)));
             });
         }
@@ -384,7 +384,7 @@ public partial class TimeTrackerViewModel
 
         // Manual mode is restored only when the user prefers it and local entries exist; otherwise
         // the timer mode is used.
-        SetTrackingMode(CurrentUser.settings.timeTrackingManual && _localDataHandler.DataContainer.Data.timeEntriesList.Any() ? TimeTrackingMode.Manual : TimeTrackingMode.Timer, setCachedDescription: false);
+        SetTrackingMode(CurrentUser.settings.timeTrackingManual && _localDataHandler.DataContainer.Data.timeEntriesList.Any() ? TimeTrackingMode.MANUAL : TimeTrackingMode.TIMER, setCachedDescription: false);
     }
 
     private async Task CheckIfRunningEntryIsDiscarded()
@@ -404,7 +404,7 @@ public partial class TimeTrackerViewModel
         if (IsStarted && !isTimerRunning)
         {
             ClearCurrentTimeEntryAndStopTimer();
-            SetTrackingMode(TimeTrackingMode.Timer);
+            SetTrackingMode(TimeTrackingMode.TIMER);
         }
     }
 
@@ -438,7 +438,7 @@ public partial class TimeTrackerViewModel
             // Elapsed time is measured from the entry start, for example a start at 09:00:00 and
             // now 09:15:30 display 00:15:30.
             ClockTickSpan = DateTimeUtil.CurrentUtcTime - CurrentTimeEntry.timeInterval.start;
-            DisplayTime = DateTimeUtil.FormatTimeSpan(ClockTickSpan, DurationFormat.Improved, NumberFormat, ":", "", "", "", true);
+            DisplayTime = DateTimeUtil.FormatTimeSpan(ClockTickSpan, DurationFormat.FULL, NumberFormat, ":", "", "", "", true);
 
             TimerTimeChanged?.Invoke(ClockTickSpan, DisplayTime);
         }
@@ -464,7 +464,7 @@ public partial class TimeTrackerViewModel
 
     private async Task DescriptionComboBoxEnterAsync()
     {
-        if (TimeTrackingMode == TimeTrackingMode.Manual)
+        if (TimeTrackingMode == TimeTrackingMode.MANUAL)
         {
             if (ValidateTimeEntry(CurrentTimeEntry))
             {
@@ -514,7 +514,7 @@ public partial class TimeTrackerViewModel
                     _ = await (_userHandler.EntryActionAsync(new()
                     {
                         userId = CurrentUser.id,
-                        EntryAction = EntryAction.DiscardTimeEntry
+                        EntryAction = EntryAction.DISCARD
                     }, ActiveWorkspace?.id, ActiveWorkspace?.workspaceSettings?.timeViewMode, CreateDefaultApiConfigData(_httpErrorHandler)));
                 }
                 catch (Exception e)

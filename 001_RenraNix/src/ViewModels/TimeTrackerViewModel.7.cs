@@ -65,12 +65,12 @@ namespace RenraNix.ViewModels
                         }
 
                         // Another entry is now running on the server. The stop passes it along and
-                        // lists 403 and 404 as idle options, so those responses are treated
-                        // specially while stopping.
+                        // disables the keep-working and continue idle options, which cannot apply
+                        // when the web has already continued another entry.
                         if (entryFromServer != null)
                         {
                             await StopTimerAsync(
-                                new StopTimerConfig(true, entryFromServer, false, true, new List<IdleOption>() { IdleOption.StatusCode403, IdleOption.StatusCode404 }));
+                                new StopTimerConfig(true, entryFromServer, false, true, new List<IdleOption>() { IdleOption.IGNORE, IdleOption.DISCARD_CONTINUE }));
                         }
                         else
                         {
@@ -157,7 +157,7 @@ namespace RenraNix.ViewModels
                     case "APPROVAL_REQUEST_APPROVED":
                         // The approved entries become locked, so any detail or manual editors that
                         // are open are closed rather than refreshed.
-                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DetailsView, GarlelioWindowEnum.ManualView);
+                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS, GarlelioWindowEnum.DETAILS);
                         await RefreshTimeEntriesListAsync(true);
                         break;
 
@@ -178,7 +178,7 @@ namespace RenraNix.ViewModels
                         // closed instead of refreshed.
                         if (manualWasEnabled != ManualEnabled && GarlelioWindow.DetailsWindow != null)
                         {
-                            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DetailsView);
+                            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
                         }
                         else
                         {
@@ -210,7 +210,7 @@ namespace RenraNix.ViewModels
                             return;
                         }
 
-                        SetTrackingMode(CurrentUser.settings.timeTrackingManual ? TimeTrackingMode.Manual : TimeTrackingMode.Timer, false, true);
+                        SetTrackingMode(CurrentUser.settings.timeTrackingManual ? TimeTrackingMode.MANUAL : TimeTrackingMode.TIMER, false, true);
 
                         break;
 
@@ -387,7 +387,7 @@ namespace RenraNix.ViewModels
             // close. When they are missing, the reopen defaults to saving to the server with
             // validation enabled.
             var previousInputData = detailsWindow.DetailsViewModel?.InputData;
-            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DetailsView);
+            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
 
             if (previousInputData == null)
             {
@@ -640,7 +640,7 @@ namespace RenraNix.ViewModels
                     },
                 };
 
-                if (TimeTrackingMode == TimeTrackingMode.Manual)
+                if (TimeTrackingMode == TimeTrackingMode.MANUAL)
                 {
                     TimeEntryHandler.SetupTimeEntryFromSearchResult(timeEntryToUse, timeEntrySearchResult, ProjectsHandler.Projects);
                     await _detailsWindowHandler.HandleDetailsWindowForNewEntryFromSearchResultAsync(timeEntryToUse);
@@ -694,7 +694,7 @@ namespace RenraNix.ViewModels
                 {
                     _loggingOutInProgress = true;
                     await _userHandler.DeleteTokenAsync(CreateDefaultApiConfigData(), Jwt);
-                    await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.AtWindow);
+                    await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.AUTO_TRACKER);
 
                     if (infoModalData != null)
                     {

@@ -93,7 +93,7 @@ namespace RenraNix.ViewModels
 		/// </summary>
 		public static bool PcWakeUpInProgress => _pcWakeUpSemaphore.CurrentCount == 0;
 
-		public bool DetailsIsClickable => IsStarted || TimeTrackingMode == TimeTrackingMode.Manual;
+		public bool DetailsIsClickable => IsStarted || TimeTrackingMode == TimeTrackingMode.MANUAL;
 
 		public AutoTrackerViewModel AtViewModel { get; set; }
 
@@ -142,7 +142,7 @@ namespace RenraNix.ViewModels
 					return 20;
 			}
 		}
-		public string AutoTrackerShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.AutoTracker);
+		public string AutoTrackerShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.AUTO_TRACKER);
 
 		public IClientsHandler ClientsHandler { get; }
 
@@ -169,7 +169,7 @@ namespace RenraNix.ViewModels
             }
 		}
 
-		public string ContinueShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.Continue);
+		public string ContinueShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.CONTINUE_LAST);
 
 		public string ContinueTrayText => IsStarted ? LocalizationStrings.StopTimer : LocalizationStrings.ContinueWithLastEntry;
 
@@ -245,7 +245,7 @@ namespace RenraNix.ViewModels
 			}
 		}
 
-		public bool IsBreakModeOn => TimeTrackingMode == TimeTrackingMode.Break;
+		public bool IsBreakModeOn => TimeTrackingMode == TimeTrackingMode.BREAK;
 
 		public bool IsLoaded
 		{
@@ -273,7 +273,7 @@ namespace RenraNix.ViewModels
 				SetProperty(ref _isManualButtonEnabled, value);
 			}
 		}
-		public bool IsManualModeOn => TimeTrackingMode == TimeTrackingMode.Manual;
+		public bool IsManualModeOn => TimeTrackingMode == TimeTrackingMode.MANUAL;
 
 		/// <summary>
 		/// In Timer mode the manual tray item also needs ManualEnabled. In the other modes, tray
@@ -281,7 +281,7 @@ namespace RenraNix.ViewModels
 		/// </summary>
 		public bool IsManualModeTrayEnabled => TimeTrackingMode switch
 		{
-			TimeTrackingMode.Timer => TrayModeEnabled && ManualEnabled,
+			TimeTrackingMode.TIMER => TrayModeEnabled && ManualEnabled,
 			_ => TrayModeEnabled
 		};
 
@@ -374,8 +374,8 @@ namespace RenraNix.ViewModels
                 if (_started)
                 {
                     var timeTrackingMode = CurrentTimeEntry?.IsBreakEntry() == true && IsBreakModeEnabled
-                        ? TimeTrackingMode.Break
-                        : TimeTrackingMode.Timer;
+                        ? TimeTrackingMode.BREAK
+                        : TimeTrackingMode.TIMER;
 
 					if(TimeTrackingMode != timeTrackingMode)
                         SetTrackingMode(timeTrackingMode, false, false);
@@ -394,10 +394,10 @@ namespace RenraNix.ViewModels
 		}
 
 		public bool IsTimeEntryListVisible => CompleteDashboardVisible && IsThereAnyTimeEntry;
-		public bool IsTimerModeOn => TimeTrackingMode == TimeTrackingMode.Timer;
-		public bool IsTimerStopwatchModeOn => TimeTrackingMode != TimeTrackingMode.Manual;
+		public bool IsTimerModeOn => TimeTrackingMode == TimeTrackingMode.TIMER;
+		public bool IsTimerStopwatchModeOn => TimeTrackingMode != TimeTrackingMode.MANUAL;
 
-		public string LogOutShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.Logout);
+		public string LogOutShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.LOG_OUT);
 
 		public Thickness MainGridMargin
 		{
@@ -423,7 +423,7 @@ namespace RenraNix.ViewModels
 #pragma warning restore CA1002 // Do not expose generic lists
 		public IPomodoroFeature PomodoroFeature { get; }
 
-		public string PreferencesShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.Preferences);
+		public string PreferencesShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.PREFERENCES);
 
 		public BitmapImage ProfilePicture
 		{
@@ -458,7 +458,7 @@ namespace RenraNix.ViewModels
 
 		public IProjectsHandler ProjectsHandler { get; }
 
-		public string QuitShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.Quit);
+		public string QuitShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.QUIT);
 
 		public double RegionalServerOpacityValue
 		{
@@ -499,10 +499,10 @@ namespace RenraNix.ViewModels
 			}
 		}
 
-		public string StartStopTimerShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.StartStopTimer);
+		public string StartStopTimerShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.START_STOP_TIMER);
 
-		public string SwitchModeShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.SwitchMode);
-		public string SyncShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.Sync);
+		public string SwitchModeShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.MANUAL_TIMER_MODE);
+		public string SyncShortcutText => _shortcutsHandler?.GetShortcutTextByType(Shortcuts.SYNC);
 
 		public ITagsHandler TagsHandler { get; }
 
@@ -557,7 +557,7 @@ namespace RenraNix.ViewModels
 			}
 		}
 
-		public string UseManualText => TimeTrackingMode != TimeTrackingMode.Timer ? LocalizationStrings.UseTimerMode : LocalizationStrings.UseManualMode;
+		public string UseManualText => TimeTrackingMode != TimeTrackingMode.TIMER ? LocalizationStrings.UseTimerMode : LocalizationStrings.UseManualMode;
 
 		public string UserEmail
 		{
@@ -616,7 +616,7 @@ namespace RenraNix.ViewModels
 			TimeEntryHandler.RenderTimeEntries(EntriesStackPanel, TimeEntries);
 		}
 
-		public async Task SetIsOfflineAsync(bool isOffline, bool startBusyIndicator = true, OfflineSetStrategy setStrategy = OfflineSetStrategy.Auto)
+		public async Task SetIsOfflineAsync(bool isOffline, bool startBusyIndicator = true, OfflineSetStrategy setStrategy = OfflineSetStrategy.REFRESH_ALL_IF_ONLINE)
 		{
 			try
 			{
@@ -643,7 +643,7 @@ namespace RenraNix.ViewModels
 					// only when the previous state was offline. Because && binds tighter than ||,
 					// the previousIsOffline check applies only to the second branch, never to
 					// Auto.
-					if (setStrategy == OfflineSetStrategy.Auto || (setStrategy == OfflineSetStrategy.OnlyRefreshIfJustConnected && !_isOffline) && previousIsOffline)
+					if (setStrategy == OfflineSetStrategy.REFRESH_ALL_IF_ONLINE || (setStrategy == OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE && !_isOffline) && previousIsOffline)
 					{
 						appRefreshed = true;
 
@@ -692,9 +692,9 @@ namespace RenraNix.ViewModels
 
 		private string GetDescriptionWaterMark()
 		{
-			if (TimeTrackingMode == TimeTrackingMode.Timer)
+			if (TimeTrackingMode == TimeTrackingMode.TIMER)
 				return LocalizationStrings.WhatAreYouWorkingOn;
-			else if (TimeTrackingMode == TimeTrackingMode.Manual)
+			else if (TimeTrackingMode == TimeTrackingMode.MANUAL)
 				return LocalizationStrings.WhatHaveYouWorkedOn;
 
 			return LocalizationStrings.WhatDidYouDo;

@@ -26,6 +26,10 @@ namespace Garlelio.Shared.Enums
         WORKSPACE_LOCKED_MODAL,
         INFO_MODAL,
         ACCOUNT_VERIFICATION_MODAL,
-        UNSUBMIT_APPROVALS_MODAL
+        UNSUBMIT_APPROVALS_MODAL,
+        PROJECT_EDITOR,
+        CLIENT_EDITOR,
+        TAG_EDITOR,
+        TASK_EDITOR
     }
 }

@@ -16,10 +16,10 @@ namespace RenraNix.Handlers.Interfaces
         /// Takes an IANA zone id; zoneOffsetChangedAsync is an optional callback, and the modal
         /// owner defaults to the single entry overview.
         /// </summary>
-        Task<bool> TrySyncTimeZoneAsync (string targetZoneIana, User currentUser, string activeWorkspaceId, bool showUnsubmittedApprovalsModal, ApiCallConfig apiConfig, Func<Task> zoneOffsetChangedAsync = null, GarlelioWindowEnum unsubmitApprovalsModalOwner = GarlelioWindowEnum.SINGLE_ENTRY_OVERVIEW);
+        Task<bool> TrySyncTimeZoneAsync (string targetZoneIana, User currentUser, string activeWorkspaceId, bool showUnsubmittedApprovalsModal, ApiCallConfig apiConfig, Func<Task> zoneOffsetChangedAsync = null, GarlelioWindowEnum unsubmitApprovalsModalOwner = GarlelioWindowEnum.DETAILS);
         /// <summary>
         /// forceLocalTimeZone changes how the workspace time zone is checked.
         /// </summary>
-        Task CheckAndSyncWorkspaceTimeZoneAsync (User currentUser, Workspace activeWorkspace, bool forceLocalTimeZone, ApiCallConfig apiConfig, Func<Task> zoneOffsetChangedAsync = null, GarlelioWindowEnum unsubmitApprovalsModalOwner = GarlelioWindowEnum.SINGLE_ENTRY_OVERVIEW);
+        Task CheckAndSyncWorkspaceTimeZoneAsync (User currentUser, Workspace activeWorkspace, bool forceLocalTimeZone, ApiCallConfig apiConfig, Func<Task> zoneOffsetChangedAsync = null, GarlelioWindowEnum unsubmitApprovalsModalOwner = GarlelioWindowEnum.DETAILS);
     }
 }

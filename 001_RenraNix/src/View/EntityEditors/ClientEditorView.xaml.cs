@@ -7,7 +7,7 @@ using RenraNix.ViewModels.EntityEditors;
 namespace RenraNix.View.EntityEditors;
 public partial class ClientEditorView : ModalViewBase<Client>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.ClientEditor;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CLIENT_EDITOR;
 
     public ClientEditorView(ClientEditorViewModel viewModel) : base(viewModel)
     {

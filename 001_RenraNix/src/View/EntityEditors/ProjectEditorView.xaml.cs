@@ -11,7 +11,7 @@ namespace RenraNix.View.EntityEditors;
 
 public partial class ProjectEditorView : ModalViewBase<Project>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.ProjectEditor;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.PROJECT_EDITOR;
 
     public ProjectEditorView(ProjectEditorViewModel viewModel) : base(viewModel)
     {

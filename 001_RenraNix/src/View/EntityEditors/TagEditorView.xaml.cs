@@ -8,7 +8,7 @@ namespace RenraNix.View.EntityEditors
 {
     public partial class TagEditorView : ModalViewBase<GarlelioTag>
     {
-        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.TagEditor;
+        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.TAG_EDITOR;
 
         /// <summary>
         /// Passes the shared "ModalViewTemplate" key to the modal base; the view model supplies the

@@ -7,7 +7,7 @@ namespace RenraNix.View.EntityEditors
 {
     public partial class TaskEditorView : ModalViewBase<GarlelioTask>
     {
-        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.TaskEditor;
+        protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.TASK_EDITOR;
 
         /// <summary>
         /// Same modal template as the tag editor, so both editors share one frame.

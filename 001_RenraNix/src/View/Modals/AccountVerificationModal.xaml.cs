@@ -13,7 +13,7 @@ public partial class AccountVerificationModal : ModalViewBase<bool>
     /// Results are bools; the base reports the view model's default result, marked cancelled, when
     /// the window closes without one.
     /// </summary>
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.AccountVerificationModal;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.ACCOUNT_VERIFICATION_MODAL;
 
     /// <summary>
     /// Uses the parameterless base constructor, so the view model is attached only by setting

@@ -12,7 +12,7 @@ namespace RenraNix.View.Modals;
 
 public partial class CreateShortcutModal : ModalViewBase<ShortcutModel>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.AddShortcut;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.CREATE_SHORTCUT;
 
     public CreateShortcutModal(CreateShortcutViewModel vm)
         : base(vm)

@@ -11,7 +11,7 @@ using RenraNix.ViewModels;
 namespace RenraNix.View.Modals;
 public partial class FeedbackModal : ModalViewBase<HttpResponseData>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.Feedback;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.FEEDBACK_MODAL;
 
     public FeedbackModal(FeedbackViewModel vm)
         : base(vm)

@@ -9,7 +9,7 @@ namespace RenraNix.View.Modals;
 
 public partial class FeedbackSubmittedModal : ModalViewBase<bool>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.FeedbackSubmitted;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.FEEDBACK_SUBMITTED_MODAL;
 
     /// <summary>
     /// Every view in this group passes its view model to the base, which sets DataContext and wires

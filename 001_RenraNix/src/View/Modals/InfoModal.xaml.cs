@@ -8,7 +8,7 @@ namespace RenraNix.View.Modals;
 
 public partial class InfoModal : ModalViewBase<bool>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.InfoModal;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.INFO_MODAL;
 
     public InfoModal(InfoModalViewModel vm) : base(vm)
     {

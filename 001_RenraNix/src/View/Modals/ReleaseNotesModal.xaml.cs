@@ -7,7 +7,7 @@ namespace RenraNix.View.Modals;
 
 public partial class ReleaseNotesModal : ModalViewBase<bool>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.ReleaseNotes;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.RELEASE_NOTES_MODAL;
 
     public ReleaseNotesModal(AppUpdateInfo updateInfo, string releaseNotes)
         : base(new ReleaseNotesViewModel(updateInfo))

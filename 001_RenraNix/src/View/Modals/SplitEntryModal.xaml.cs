@@ -11,7 +11,7 @@ namespace RenraNix.View.Modals;
 
 public partial class SplitEntryModal : ModalViewBase<SplitEventArgs>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.SplitEntry;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.SPLIT_MODAL;
 
     public SplitEntryModal(SplitEntryModalViewModel vm)
         : base(vm)

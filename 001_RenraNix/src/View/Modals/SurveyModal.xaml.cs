@@ -8,7 +8,7 @@ namespace RenraNix.View.Modals;
 
 public partial class SurveyModal : ModalViewBase<SurveyPostData>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.SurveyModal;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.SURVEY_MODAL;
 
     /// <summary>
     /// The survey view model is passed to the base, which sets DataContext and wires closing.

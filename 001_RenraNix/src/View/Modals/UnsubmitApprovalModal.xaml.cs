@@ -9,7 +9,7 @@ namespace RenraNix.View.Modals;
 
 public partial class UnsubmitApprovalModal : ModalViewBase<bool>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.UnsubmitApprovalModal;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.UNSUBMIT_APPROVALS_MODAL;
 
     public UnsubmitApprovalModal(UnsubmitApprovalModalViewModel vm)
         : base(vm)

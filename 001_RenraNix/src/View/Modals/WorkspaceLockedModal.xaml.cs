@@ -8,7 +8,7 @@ namespace RenraNix.View.Modals;
 
 public partial class WorkspaceLockedModal : ModalViewBase<bool>
 {
-    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.WorkspaceLocked;
+    protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.WORKSPACE_LOCKED_MODAL;
 
     /// <summary>
     /// The view model wraps the time tracker view model passed in, rather than being injected.

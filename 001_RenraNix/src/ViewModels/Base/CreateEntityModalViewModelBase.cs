@@ -44,7 +44,7 @@ public abstract partial class CreateEntityModalViewModelBase<T> : ModalViewModel
     /// Whitespace-only or null names become empty, which disables the OK button.
     /// </summary>
     public string TrimmedName => !string.IsNullOrWhiteSpace(Name) ? Name.Trim() : string.Empty;
-    public bool IsFree2026Plan => ActiveWorkspace?.GetSubscriptionType() == SubscriptionType.FREE_2026;
+    public bool IsFree2026Plan => ActiveWorkspace?.GetSubscriptionType() == SubscriptionType.Free_2026;
     protected IDetailsViewModel DetailsViewModel { get; }
     protected IHttpErrorHandler HttpErrorHandler { get; }
     protected IUserHandler UserHandler { get; }

@@ -164,7 +164,7 @@ namespace RenraNix.ViewModels.EntityEditors
         // Offline clients are marked for insert so they can be saved later instead of being sent
         // now.
         if (ViewModelBase._isOffline)
-          client.SetSaveOperation(SaveOperation.Insert);
+          client.SetSaveOperation(SaveOperation.INSERT);
         else
           addClientTask = Task.Run(async () => client.id = await clientsHandler.AddOrUpdateClientAsync(client));
         // List updates and the badge run in the background after the add finishes; the dialog
@@ -244,8 +244,8 @@ namespace RenraNix.ViewModels.EntityEditors
             // If the update or refresh fails, the time entries page and timer windows are closed.
             await GarlelioWindow.CloseRenraNixSafeAsync(new GarlelioWindowEnum[2]
             {
-              GarlelioWindowEnum.TimeEntriesPage,
-              GarlelioWindowEnum.Timer
+              GarlelioWindowEnum.TIME_TRACKING,
+              GarlelioWindowEnum.TIME_TRACKING
             });
           }
         }));

@@ -436,7 +436,7 @@ namespace RenraNix.ViewModels.EntityEditors
                             GarlelioLogger.AddError(e);
                         }
                         await GarlelioWindow.CloseRenraNixSafeAsync(
-                            GarlelioWindowEnum.TimeTrackerWindow);
+                            GarlelioWindowEnum.TIME_TRACKING);
                     }
                 });
                 // The edited entity is returned before the background update completes. The dialog
@@ -459,7 +459,7 @@ namespace RenraNix.ViewModels.EntityEditors
                 {
                     // When offline, the project only gets a pending Create operation and keeps its
                     // locally generated id.
-                    _project.SetSaveOperation(SaveOperation.Create);
+                    _project.SetSaveOperation(SaveOperation.INSERT);
                 }
                 else
                 {
@@ -507,7 +507,7 @@ namespace RenraNix.ViewModels.EntityEditors
                             GarlelioLogger.AddError(e);
                         }
                         await GarlelioWindow.CloseRenraNixSafeAsync(
-                            GarlelioWindowEnum.TimeTrackerWindow);
+                            GarlelioWindowEnum.TIME_TRACKING);
                     }
                 });
                 // The same _project instance is returned that the background task changes later,

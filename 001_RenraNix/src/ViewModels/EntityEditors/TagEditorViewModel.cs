@@ -143,7 +143,7 @@ namespace RenraNix.ViewModels.EntityEditors
                             GarlelioLogger.AddError(ex);
                         }
 
-                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.AddEditTag);
+                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.TAG_EDITOR);
                     }
                 });
                 return Task.FromResult(new DialogResult<GarlelioTag>(EditEntity, false));
@@ -168,7 +168,7 @@ namespace RenraNix.ViewModels.EntityEditors
                 var addOrUpdateTagTask = Task.CompletedTask;
                 if (_isOffline)
                 {
-                    tag.SetSaveOperation(SaveOperation.Create);
+                    tag.SetSaveOperation(SaveOperation.INSERT);
                 }
                 else
                 {
@@ -211,7 +211,7 @@ namespace RenraNix.ViewModels.EntityEditors
 
                         // Closes the tag dialog on any failure. HttpWrapperException is not logged
                         // here.
-                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.AddEditTag);
+                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.TAG_EDITOR);
                     }
                 });
                 return Task.FromResult(new DialogResult<GarlelioTag>(tag, false));

@@ -209,7 +209,7 @@ namespace RenraNix.ViewModels.EntityEditors
                             GarlelioLogger.AddError(ex);
                         }
 
-                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.AddEditTask);
+                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.TASK_EDITOR);
                     }
                 });
                 return Task.FromResult(new DialogResult<GarlelioTask>(_task, false));
@@ -229,7 +229,7 @@ namespace RenraNix.ViewModels.EntityEditors
                 // sync.
                 if (_isOffline)
                 {
-                    _task.SetSaveOperation(SaveOperation.Create);
+                    _task.SetSaveOperation(SaveOperation.INSERT);
                 }
                 else
                 {
@@ -266,7 +266,7 @@ namespace RenraNix.ViewModels.EntityEditors
                             GarlelioLogger.AddError(ex);
                         }
 
-                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.AddEditTask);
+                        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.TASK_EDITOR);
                     }
                 });
                 return Task.FromResult(new DialogResult<GarlelioTask>(_task, false));

@@ -166,10 +166,10 @@ namespace RenraNix.ViewModels.Interfaces
 		Task SearchForTimeEntriesAsync(string searchText);
 
 		/// <summary>
-		/// setStrategy defaults to OfflineSetStrategy.Auto and startBusyIndicator to true, so a
+		/// setStrategy defaults to OfflineSetStrategy.REFRESH_ALL_IF_ONLINE and startBusyIndicator to true, so a
 		/// call with only isOffline uses both defaults.
 		/// </summary>
-		Task SetIsOfflineAsync(bool isOffline, bool startBusyIndicator = true, OfflineSetStrategy setStrategy = OfflineSetStrategy.Auto);
+		Task SetIsOfflineAsync(bool isOffline, bool startBusyIndicator = true, OfflineSetStrategy setStrategy = OfflineSetStrategy.REFRESH_ALL_IF_ONLINE);
 
 		void SetProjectColorFromEntry(TimeEntry timeEntry);
 
