@@ -35,9 +35,7 @@ using Microsoft.AppCenter.Crashes;
 using Application = System.Windows.Application;
 using Microsoft.Extensions.DependencyInjection;
 using static RenraNix.Helpers.GarlelioWindow;
-using ListExtension = RenraNix.Helpers.ListExtension;
 using RenraNix.Handlers;
-using static Garlelio.Shared.Constants.TimerConstants;
 
 namespace RenraNix.ViewModels
 {

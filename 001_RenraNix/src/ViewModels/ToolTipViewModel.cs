@@ -12,7 +12,6 @@ using RenraNix.Localization;
 using Garlelio.Shared.Handlers.Interfaces;
 using RenraNix.Helpers;
 using CommandBinding = System.Windows.Input.CommandBinding;
-using Parameter = RenraNix.Util.Parameter;
 
 namespace RenraNix.ViewModels;
 
