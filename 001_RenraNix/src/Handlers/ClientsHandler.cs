@@ -20,6 +20,13 @@ public class ClientsHandler : RenraNixHandlerBase, IClientsHandler, ITimeTracker
     private IHttpErrorHandler _httpErrorHandler;
     private ILocalDataHandler _localDataHandler;
 
+    public ClientsHandler(IUserHandler userHandler, IHttpErrorHandler httpErrorHandler, ILocalDataHandler localDataHandler) : base(userHandler)
+    {
+        _userHandler = userHandler;
+        _httpErrorHandler = httpErrorHandler;
+        _localDataHandler = localDataHandler;
+    }
+
     public ITimeTrackerViewModel TimeTrackerViewModel { get; set; }
 
     public List<Client> Clients { get; set; }

@@ -31,6 +31,15 @@ public class CustomFieldsHandler : RenraNixHandlerBase, ICustomFieldsHandler
 	private readonly static string[] CF_EXEPTIONS = new string[3] { "TXT", "LINK", "NUMBER" };
 	private readonly List<ICustomFieldControl> _currentCustomFieldControls;
 
+	public CustomFieldsHandler(IUserHandler userHandler, IHttpErrorHandler httpErrorHandler, ILocalDataHandler localDataHandler, IDispatcherWrapper dispatcherWrapper) : base(userHandler)
+	{
+		_userHandler = userHandler;
+		_httpErrorHandler = httpErrorHandler;
+		_localDataHandler = localDataHandler;
+		_dispatcherWrapper = dispatcherWrapper;
+		_currentCustomFieldControls = new List<ICustomFieldControl>();
+	}
+
 	public string CurrentTimeEntryId { get; private set; }
 
 	public List<CustomField> WorkspaceCustomFields { get; set; }

@@ -26,6 +26,14 @@ namespace RenraNix.Handlers
         private bool _noMoreTagsToLoad;
 
         #endregion
+
+        public TagsHandler(IUserHandler userHandler, IHttpErrorHandler httpErrorHandler, ILocalDataHandler localDataHandler) : base(userHandler)
+        {
+            _userHandler = userHandler;
+            _httpErrorHandler = httpErrorHandler;
+            _localDataHandler = localDataHandler;
+        }
+
         #region Public Proeprties
 
         public List<GarlelioTag> Tags { get; set; }

@@ -26,17 +26,11 @@ namespace RenraNix.Handlers;
 public class TasksHandler
 	: RenraNixHandlerBase, ITasksHandler, ITimeTrackerViewModelAware
 {
-	private IUserHandler _userHandler = OnlyClockInstanceContext.ServiceCollection
-		.BuildServiceProvider()
-		.GetRequiredService<IUserHandler>();
+	private IUserHandler _userHandler;
 
-	private IHttpErrorHandler _httpErrorHandler = OnlyClockInstanceContext.ServiceCollection
-		.BuildServiceProvider()
-		.GetRequiredService<IHttpErrorHandler>();
+	private IHttpErrorHandler _httpErrorHandler;
 
-	private IDispatcherWrapper _dispatcherWrapper = OnlyClockInstanceContext.ServiceCollection
-		.BuildServiceProvider()
-		.GetRequiredService<IDispatcherWrapper>();
+	private IDispatcherWrapper _dispatcherWrapper;
 
 	private readonly List<string> _favoriteTasksIdsToUpdate = new();
 
@@ -45,6 +39,13 @@ public class TasksHandler
 	private bool _noMoreTasksToLoad;
 
 	private Project _currentProjectForLoadMoreTasks;
+
+	public TasksHandler(IUserHandler userHandler, IHttpErrorHandler httpErrorHandler, IDispatcherWrapper dispatcherWrapper) : base(userHandler)
+	{
+		_userHandler = userHandler;
+		_httpErrorHandler = httpErrorHandler;
+		_dispatcherWrapper = dispatcherWrapper;
+	}
 
 	public ITimeTrackerViewModel TimeTrackerViewModel { get; set; }
 

@@ -49,6 +49,8 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
     /// remaining data, in that order. Later steps read ActiveWorkspace and CurrentUser, so they
     /// must not move above the loads that set them.
     /// </summary>
+    public Task AssignDataFromServerAsync(bool syncOfflineEntries = false) => OnGetUserOnStartError(null, syncOfflineEntries);
+
     public async Task OnGetUserOnStartError(Action startAction, bool syncOfflineEntries)
     {
         CurrentUser = await _userHandler.GetUser(CreateDefaultApiConfigData(httpErrorHandler: _httpErrorHandler), Jwt.userId).ConfigureAwait(false);

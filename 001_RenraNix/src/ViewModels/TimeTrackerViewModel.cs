@@ -335,6 +335,8 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
     [ObservableProperty] private bool _timeZoneMismatchErrorVisible;
 
     public bool IsAccountNotVerifiedError { get; set; }
+    public bool IsWorkspaceLockedError { get; set; }
+    public bool IsTooManyRequestsError { get; set; }
 
     public UserMembership UserMembership { get; set; }
 

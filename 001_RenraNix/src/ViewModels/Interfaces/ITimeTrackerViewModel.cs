@@ -47,6 +47,8 @@ namespace RenraNix.ViewModels.Interfaces
 		IIdleDetector IdleDetector { get; }
 
 		bool IsAccountNotVerifiedError { get; set; }
+		bool IsWorkspaceLockedError { get; set; }
+		bool IsTooManyRequestsError { get; set; }
 
 		bool IsApplicationEnabled { get; set; }
 
