@@ -12,6 +12,7 @@ using Garlelio.Shared.Model;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using static RenraNix.ViewModels.Base.ViewModelBase;
 
 namespace RenraNix.Handlers
 {

@@ -30,6 +30,7 @@ using RenraNix.ViewModels;
 using RenraNix.ViewModels.Base;
 using RenraNix.ViewModels.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
+using static RenraNix.ViewModels.Base.ViewModelBase;
 
 namespace RenraNix.Handlers
 {

@@ -19,6 +19,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
+using static RenraNix.ViewModels.Base.ViewModelBase;
 
 namespace RenraNix.Handlers;
 

@@ -121,7 +121,7 @@ public static class ExceptionExtensions
     /// <summary>
     /// Text-level check for the same DWM / render-thread / theme-teardown crashes.
     /// </summary>
-    public static bool IsSuppressedExceptionText(string? exceptionText)
+    public static bool IsSuppressedExceptionText(this string? exceptionText)
     {
         if (string.IsNullOrEmpty(exceptionText))
             return false;

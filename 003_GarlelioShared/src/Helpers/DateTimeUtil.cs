@@ -66,7 +66,7 @@ public static class DateTimeUtil
 	/// <param name="date1">First date.</param>
 	/// <param name="date2">Second date.</param>
 	/// <returns>True or false.</returns>
-	public static bool EqualsByHourAndMinutes(DateTime date1, DateTime date2)
+	public static bool EqualsByHourAndMinutes(this DateTime date1, DateTime date2)
 	{
 		// Seconds and Kind are ignored. Only the date, hour and minute must match.
 		if (date1.Date != date2.Date)
@@ -414,7 +414,7 @@ public static class DateTimeUtil
 	/// <param name="secondAbbreviation">Second abbreviation.</param>
 	/// <param name="zeroTimeString">Zero time string.</param>
 	/// <returns>Time duration as formatted string.</returns>
-	public static string GetDayTotalForTrackingItemsAsFormattedString(IList<TrackingItem> trackingItems, 
+	public static string GetDayTotalForTrackingItemsAsFormattedString(this IList<TrackingItem> trackingItems, 
 		DurationFormat durationFormat, string numberFormat, string minuteAbbreviation, string secondAbbreviation, string zeroTimeString = "-")
 	{
 		try
@@ -473,7 +473,7 @@ public static class DateTimeUtil
 	/// <returns>Formatted TimeSpan in a string.</returns>
 	public static string FormatTimeSpan
 		(
-			TimeSpan timeSpan, DurationFormat format, 
+			this TimeSpan timeSpan, DurationFormat format, 
 			string numberFormat, string delimiter = ":", 
 			string hourAbbreviation = "", string minuteAbbreviation = "", string secondAbbreviation = "",
 			bool showZeroTime = true)
@@ -915,18 +915,18 @@ public static class DateTimeUtil
         return millisecondsUntilMidnight;
     }
     
-    public static TimeSpan GetTimeIgnoreMilliseconds(TimeSpan timeSpan)
+    public static TimeSpan GetTimeIgnoreMilliseconds(this TimeSpan timeSpan)
     {
 	    return new TimeSpan(timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
     }
 
-    public static DateTime GetDateIgnoreSeconds(DateTime date)
+    public static DateTime GetDateIgnoreSeconds(this DateTime date)
     {
 	    // Kind is carried over so that UTC and local values stay distinguishable.
 	    return new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, 0, date.Kind);
     }
 
-    public static DateTime GetDateIgnoreMiliseconds(DateTime date)
+    public static DateTime GetDateIgnoreMiliseconds(this DateTime date)
     {
 	    return new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, date.Second, 0, date.Kind);
     }
@@ -942,7 +942,7 @@ public static class DateTimeUtil
 	    return new TimeSpan(offset.Hours, offset.Minutes, 0);
     }
     
-    public static string GetValidDateFormat(string format)
+    public static string GetValidDateFormat(this string format)
     {
 	    if (string.IsNullOrWhiteSpace(format))
 	    {
@@ -1046,7 +1046,7 @@ public static class DateTimeUtil
     /// <param name="timeSpan">Time span.</param>
     /// <param name="includeSeconds">Include seconds.</param>
     /// <returns>Date and time.</returns>
-    public static DateTime CombineDateAndTimeSpan(DateTime date, TimeSpan timeSpan, bool includeSeconds = false)
+    public static DateTime CombineDateAndTimeSpan(this DateTime date, TimeSpan timeSpan, bool includeSeconds = false)
     {
 	    // The Days part of the time span is dropped, and the result keeps the date's Kind.
 	    return new DateTime(

@@ -46,7 +46,7 @@ namespace Garlelio.Shared.Helpers
             return string.Empty;
         }
 
-        public static string UrlEncode(string name)
+        public static string UrlEncode(this string name)
         {
             if (!string.IsNullOrWhiteSpace(name))
                 return HttpUtility.UrlEncode(name);
@@ -97,7 +97,7 @@ namespace Garlelio.Shared.Helpers
         /// </summary>
         public static bool IsId(string str) => !string.IsNullOrWhiteSpace(str) && str.Length == 24 && IsOnlyLettersAndNumbers(str);
 
-        public static string RemoveNewLines(string str)
+        public static string RemoveNewLines(this string str)
         {
             // Only the platform's Environment.NewLine sequence is removed; a lone "\n" on Windows
             // stays.
@@ -117,7 +117,7 @@ namespace Garlelio.Shared.Helpers
             return true;
         }
 
-        public static string GetEntityPlaceholderText(string genericTranslation, string entityLabel)
+        public static string GetEntityPlaceholderText(this string genericTranslation, string entityLabel)
         {
             // German labels get a capital first letter and go before the generic text, e.g.
             // "Projekt auswählen"; other languages append the label.

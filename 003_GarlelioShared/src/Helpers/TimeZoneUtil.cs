@@ -152,7 +152,7 @@ namespace Garlelio.Shared.Helpers
             return DateTime.SpecifyKind(ldt.ToDateTimeUnspecified(), DateTimeKind.Unspecified);
         }
 
-        public static DateTime ConvertFromUtc(DateTime utc, TimeZoneInfo zone)
+        public static DateTime ConvertFromUtc(this DateTime utc, TimeZoneInfo zone)
         {
             if (zone is null)
                 return utc;
