@@ -71,6 +71,25 @@ public sealed class TestServices : IDisposable
 
     public T Get<T>() => Provider.GetRequiredService<T>();
 
+    /// <summary>
+    /// Stores the desktop app's App.config appSettings as the app does at start, with the API base
+    /// on this machine.
+    /// </summary>
+    public IUserHandler SignedInUserHandler()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Garlelio.sln")))
+            root = Path.GetDirectoryName(root);
+        var appSettings = new System.Collections.Specialized.NameValueCollection();
+        foreach (var add in System.Xml.Linq.XDocument.Load(Path.Combine(root, "001_RenraNix", "App.config")).Descendants("add"))
+            appSettings.Add((string)add.Attribute("key"), (string)add.Attribute("value"));
+        Get<IAppConfigHandler>().SaveConfiguration(appSettings);
+
+        var userHandler = Get<IUserHandler>();
+        userHandler.Boot = new Garlelio.Shared.Model.BootData { ApiUrl = "http://127.0.0.1:5000/api" };
+        return userHandler;
+    }
+
     public void Migrate()
     {
         using var context = Get<IDbContextFactory<AppDbContext>>().CreateDbContext();
