@@ -1,0 +1,11 @@
+namespace RenraNix.Controls.Snackbar;
+
+/// <summary>
+/// How a snackbar went away.
+/// </summary>
+public enum SnackbarClosedReason
+{
+    Dismissed,
+    SnackbarReplaced,
+    TimedOut
+}
