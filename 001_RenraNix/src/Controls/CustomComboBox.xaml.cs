@@ -14,6 +14,7 @@ using RenraNix.Extensions;
 using RenraNix.Localization;
 using Garlelio.Shared.Extensions;
 using Garlelio.Shared.Helpers;
+using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model.Base;
 using Microsoft.Extensions.Logging;
 

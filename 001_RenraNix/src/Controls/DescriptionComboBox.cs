@@ -1,4 +1,5 @@
 using Garlelio.Shared.Helpers;
+using Garlelio.Shared.Logger;
 using Garlelio.Shared.Timers;
 using RenraNix.Controls.Base;
 using Microsoft.Extensions.Logging;

@@ -9,6 +9,7 @@ using System.Windows.Interop;
 using Garlelio.Shared.Enums;
 using Garlelio.Shared.Extensions;
 using Garlelio.Shared.Helpers;
+using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
 using RenraNix.Handlers.Interfaces;
 using RenraNix.ViewModels.Base;
@@ -96,6 +97,13 @@ namespace RenraNix.Handlers
                 SetCurrentValue(TimePickerInput.DURATION);
                 ValidateInputAsValidDateTime(TimePickerInput.DURATION);
             }
+        }
+
+        public void Refresh()
+        {
+            SetCurrentValue(TimePickerInput.START_TIME);
+            SetCurrentValue(TimePickerInput.END_TIME);
+            SetCurrentValue(TimePickerInput.DURATION);
         }
 
         public void ResetDurationTime()

@@ -28,7 +28,7 @@ public class DetailsViewInputData
     /// <summary>
     /// Both editing an entry and changing the active time entry work on an existing entry.
     /// </summary>
-    public bool IsEditExistingEntry => OpeningReason is DetailsWindowOpeningReason.Edit or DetailsWindowOpeningReason.ChangeActiveTimeEntry;
+    public bool IsEditExistingEntry => OpeningReason is DetailsWindowOpeningReason.EDIT_EXISTING_ENTRY or DetailsWindowOpeningReason.EDIT_RUNNING_ENTRY;
 
     /// <summary>
     /// Called with the window's result when the details window closes.

@@ -94,7 +94,7 @@ namespace RenraNix.ViewModels
                 // A snackbar replaced by the "entry restored" snackbar means undo brought the
                 // entries back. The method returns false so the restored entries keep their error
                 // records and pomodoro-break links.
-                if (snackbarResult.ClosedReason == SnackbarClosedReason.DismissedByNewSnackbar)
+                if (snackbarResult.ClosedReason == SnackbarClosedReason.SnackbarReplaced)
                 {
                     if (snackbarResult.NewSnackbarData?.Message == LocalizationStrings.EntryRestored)
                     {

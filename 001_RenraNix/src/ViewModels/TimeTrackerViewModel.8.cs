@@ -13,6 +13,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using RenraNix.DispatcherWrapper;
+using Garlelio.Shared.Handlers.Interfaces;
 using RenraNix.Handlers.Interfaces;
 using RenraNix.Helpers;
 using RenraNix.IdleDetection.Interface;

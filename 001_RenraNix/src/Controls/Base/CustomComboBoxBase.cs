@@ -1,5 +1,6 @@
 #nullable enable
 using Garlelio.Shared.Helpers;
+using Garlelio.Shared.Logger;
 using RenraNix.Helpers;
 using System;
 using System.Threading.Tasks;
@@ -75,7 +76,7 @@ namespace RenraNix.Controls.Base
 			}
 			catch (Exception ex)
 			{
-				Garlelio.Shared.Helpers.GarlelioLogger.AddToLog($"Exception while fetching items stack: {ex}", Microsoft.Extensions.Logging.LogLevel.Error);
+				Garlelio.Shared.Logger.GarlelioLogger.AddToLog($"Exception while fetching items stack: {ex}", Microsoft.Extensions.Logging.LogLevel.Error);
 
 				return null;
 			}

@@ -1,3 +1,4 @@
+using RenraNix.Controls.Base;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Timers;
 using RenraNix.Extensions;
