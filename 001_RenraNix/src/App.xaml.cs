@@ -538,7 +538,7 @@ public partial class App : Application
                     if (!timeTrackerViewModel.IsStarted && timeTrackerViewModel.IsApplicationEnabled)
                     {
                         var result = await timeTrackerViewModel.StartTimerAsync(new(
-                            Garlelio.Shared.Enums.TimerType.ProjectlessTimer,
+                            Garlelio.Shared.Enums.TimerType.REGULAR,
                             true));
 
                         if (!result)

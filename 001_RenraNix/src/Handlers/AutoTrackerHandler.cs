@@ -207,6 +207,24 @@ namespace RenraNix.Handlers
         }
 
         /// <summary>
+        /// Ends a sending run: reports the items that were sent and the last server error, then
+        /// empties the lists so the next call starts a new run.
+        /// </summary>
+        private void FinishSendingItemsToServer()
+        {
+            var sentItems = _itemsSentToServer.ToList();
+            var error = _sendATItemError;
+
+            _itemsForSendingToServer.Clear();
+            _itemsSentToServer.Clear();
+            _entriesForAdding.Clear();
+            _sendATItemError = null;
+            _sendingToServerStarted = false;
+
+            OnItemsSentToServerFinished?.Invoke(sentItems, error);
+        }
+
+        /// <summary>
         /// This matches common browser process names by plain substring. The tracking item is not
         /// used.
         /// </summary>

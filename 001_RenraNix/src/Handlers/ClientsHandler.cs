@@ -71,7 +71,7 @@ public class ClientsHandler : RenraNixHandlerBase, IClientsHandler, ITimeTracker
         // online.
         if (TimeTrackerViewModel.IsOffline && client != null)
         {
-            client.SetSaveOperation(Garlelio.Shared.Enums.SaveOperation.Edit);
+            client.SetSaveOperation(Garlelio.Shared.Enums.SaveOperation.UPDATE);
         }
     }
 
@@ -183,8 +183,8 @@ public class ClientsHandler : RenraNixHandlerBase, IClientsHandler, ITimeTracker
                 string clientId = null;
                 switch (client.SaveOperation)
                 {
-                    case Garlelio.Shared.Enums.SaveOperation.Add:
-                    case Garlelio.Shared.Enums.SaveOperation.Edit:
+                    case Garlelio.Shared.Enums.SaveOperation.INSERT:
+                    case Garlelio.Shared.Enums.SaveOperation.UPDATE:
                         //check if client already exists
                         var existingClient = await _userHandler.GetClientByName(client.name, ViewModelBase.ActiveWorkspace?.id, ViewModelBase.CreateDefaultApiConfigData());
                         if (existingClient != null)
@@ -204,7 +204,7 @@ public class ClientsHandler : RenraNixHandlerBase, IClientsHandler, ITimeTracker
 
                 // This also runs when the save operation is neither Add nor Edit, and then
                 // clientId is still null, so the client's id is cleared.
-                Clients[unsavedClientIndexes[i]].SaveOperation = Garlelio.Shared.Enums.SaveOperation.None;
+                Clients[unsavedClientIndexes[i]].SaveOperation = Garlelio.Shared.Enums.SaveOperation.NONE;
                 Clients[unsavedClientIndexes[i]].id = clientId;
                 if (!string.IsNullOrEmpty(clientId) && projectsList != null)
                 {
@@ -223,7 +223,7 @@ public class ClientsHandler : RenraNixHandlerBase, IClientsHandler, ITimeTracker
                         // ones are marked Edit so they are uploaded with the new client link.
                         if (!project.IsUnsaved())
                         {
-                            project.SaveOperation = Garlelio.Shared.Enums.SaveOperation.Edit;
+                            project.SaveOperation = Garlelio.Shared.Enums.SaveOperation.UPDATE;
                         }
                     }
                 }

@@ -477,7 +477,7 @@ namespace RenraNix.Handlers
                 _dispatcherWrapper.Invoke(Application.Current, () =>
                 {
                     // Live display always uses the digit format, not the user's duration format.
-                    return _durationNumberBox.Text = DateTimeUtil.FormatTimeSpan(duration, DigitDurationFormat, CurrentNumberFormat);
+                    return _durationNumberBox.Text = DateTimeUtil.FormatTimeSpan(duration, DurationFormat.FULL, CurrentNumberFormat);
                 });
             }
             catch

@@ -1452,12 +1452,12 @@ namespace RenraNix.Handlers
                 {
                     // Adds the running time to the rendered total. For example, a period span of
                     // 5:00 with 0:30 running shows 5:30.
-                    _mostRecentPeriodTitleControl.totalTimeTextBlock.Text = DateTimeUtil.FormatTimeSpan(_mostRecentPeriodTitleControl.PeriodEntry.span.Add(timeOffset), DurationFormat, NumberFormat, ":", "", "", "", true);
+                    _mostRecentPeriodTitleControl.totalTimeTextBlock.Text = DateTimeUtil.FormatTimeSpan(_mostRecentPeriodTitleControl.PeriodEntry.span.Add(timeOffset), ViewModelBase.DurationFormat, NumberFormat, ":", "", "", "", true);
                 }
 
                 if (_todayTitleControl?.DayEntry != null)
                 {
-                    _todayTitleControl.totalTimeTextBlock.Text = DateTimeUtil.FormatTimeSpan(_todayTitleControl.DayEntry.Span.Add(timeOffset), DurationFormat, NumberFormat, ":", "", "", "", true);
+                    _todayTitleControl.totalTimeTextBlock.Text = DateTimeUtil.FormatTimeSpan(_todayTitleControl.DayEntry.Span.Add(timeOffset), ViewModelBase.DurationFormat, NumberFormat, ":", "", "", "", true);
                 }
             });
         }

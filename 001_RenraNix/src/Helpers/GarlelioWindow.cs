@@ -43,6 +43,11 @@ namespace RenraNix.Helpers
         public static AccountVerificationModal AccountVerificationModal
             => GetWindowOfType<AccountVerificationModal>();
 
+        /// <summary>
+        /// Set by the auto-tracker settings window while it is open.
+        /// </summary>
+        public static AutoTrackerSettingsView AutoTrackerSettingsView { get; set; }
+
         public static AutoTrackerView AutotrackerWindow
             => GetWindowOfType<AutoTrackerView>();
 
@@ -75,6 +80,8 @@ namespace RenraNix.Helpers
 
         public static SurveyModal SurveyModal
             => GetWindowOfType<SurveyModal>();
+
+        public static void CloseWindowSafe(Window window) => _ = CloseWindowSafeAsync(window);
 
         /// <summary>
         /// A null window is a no-op. The close runs on the window's own dispatcher, and owned

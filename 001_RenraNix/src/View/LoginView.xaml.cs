@@ -23,7 +23,7 @@ namespace RenraNix.View
         {
             // English and the system theme are applied before InitializeComponent, so the login
             // window is built with that language and theme.
-            languageHandler.ChangeLanguage(Garlelio.Shared.Enums.Language.English, true);
+            languageHandler.ChangeLanguage(Garlelio.Shared.Enums.Language.ENG, true);
             themeHandler.SetSystemDefaultTheme();
             InitializeComponent();
             Closed += LoginView_Closed;

@@ -462,6 +462,18 @@ public partial class AutoTrackerViewModel : ViewModelBase, IAutoTrackerViewModel
 
     #region Public methods
 
+    /// <summary>
+    /// Takes the values the auto-tracker settings window saved and stores them.
+    /// </summary>
+    public void SaveAtSettings(GarlelioAutoTracker settings)
+    {
+        _settingsHandler.AutoTrackerSettings.TrackUrLs = settings.TrackUrLs;
+        _settingsHandler.AutoTrackerSettings.HideAddedItems = settings.HideAddedItems;
+        _settingsHandler.AutoTrackerSettings.MinSeconds = settings.MinSeconds;
+        _settingsHandler.AutoTrackerSettings.IsGroupViewVisible = settings.IsGroupViewVisible;
+        _settingsHandler.UpdateAutoTrackerSettings();
+    }
+
     public void RefreshAll()
     {
         try

@@ -91,7 +91,7 @@ public class CreateClientViewModel : CreateEntityModalViewModelBase<Client>
             }
             else
             {
-                addClientTask = Task.Run(async () => client.id = await _clientsHandler.AddClientAsync(client));
+                addClientTask = Task.Run(async () => client.id = await _clientsHandler.AddOrUpdateClientAsync(client));
             }
 
             //NOTE: Fire-and-forget

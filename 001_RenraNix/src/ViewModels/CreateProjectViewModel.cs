@@ -214,7 +214,7 @@ namespace RenraNix.ViewModels
                 // for a later save.
                 if (_isOffline)
                 {
-                    _project.SetSaveOperation(Garlelio.Shared.Enums.SaveOperation.Add);
+                    _project.SetSaveOperation(Garlelio.Shared.Enums.SaveOperation.INSERT);
                 }
                 else
                 {

@@ -68,13 +68,13 @@ namespace RenraNix.ViewModels
                 // later saving.
                 if (_isOffline)
                 {
-                    tag.SetSaveOperation(Garlelio.Shared.Enums.SaveOperation.Add);
+                    tag.SetSaveOperation(Garlelio.Shared.Enums.SaveOperation.INSERT);
                 }
                 else
                 {
                     addOrUpdateTagTask = Task.Run(async () =>
                     {
-                        tag.id = await _tagsHandler.AddTagAsync(tag);
+                        tag.id = await _tagsHandler.AddOrUpdateTagAsync(tag);
                     });
                 }
 

@@ -119,7 +119,7 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
 
         try
         {
-            var timeEntry = await TimeEntryHandler.GetTimeEntryForContinueByIdAsync(timeEntryId, _localDataHandler.DataContainer.Data,
+            var timeEntry = await RenraNix.Handlers.TimeEntryHandler.GetTimeEntryForContinueByIdAsync(timeEntryId, _localDataHandler.DataContainer.Data,
                                                                               CurrentUser, ActiveWorkspace, ProjectsHandler);
 
             if (timeEntry is null)

@@ -7,6 +7,7 @@ using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Model.Base;
+using RenraNix.ViewModels.Base;
 using Garlelio.Shared.Model.Config;
 using RenraNix.Controls.Snackbar;
 using RenraNix.DispatcherWrapper;

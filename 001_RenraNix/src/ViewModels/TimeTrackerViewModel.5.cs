@@ -119,6 +119,14 @@ namespace RenraNix.ViewModels
     /// interleave. Aggregate time view workspaces group entries by TimeZoneUtil.TimeZone; all
     /// others use the machine's local zone.
     /// </summary>
+    /// <summary>
+    /// Entries changed in the local container are regrouped and shown again.
+    /// </summary>
+    private void EntryFromContainerModified(string[] entryIds, ResourceStatus resourceStatus)
+    {
+      _dispatcherWrapper.Invoke(Application.Current, () => UpdateDataManager());
+    }
+
     public void UpdateDataManager(bool renderEntries = true)
     {
       using (_updateDataManagerLock.EnterScope())

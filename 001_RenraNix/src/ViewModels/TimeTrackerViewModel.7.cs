@@ -6,6 +6,7 @@ using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
+using Garlelio.Shared.Model.Token;
 using Garlelio.Shared.Model.Config;
 using RenraNix.DispatcherWrapper;
 using RenraNix.Extensions;
@@ -659,7 +660,7 @@ namespace RenraNix.ViewModels
 
                 if (!IsOffline)
                 {
-                    await _userHandler.UpdateRunningEntryBySelectionChange(ActiveWorkspace.id, TimeEntryHandler.CreateTimeEntryUpdate(timeEntryToUse, CurrentTimeEntry), CreateDefaultApiConfigData(_httpErrorHandler));
+                    await _userHandler.UpdateRunningEntryBySelectionChange(ActiveWorkspace.id, RenraNix.Handlers.TimeEntryHandler.CreateTimeEntryUpdate(timeEntryToUse, CurrentTimeEntry), CreateDefaultApiConfigData(_httpErrorHandler));
                 }
 
                 // Marks the selection so that the focus loss that follows skips a duplicate

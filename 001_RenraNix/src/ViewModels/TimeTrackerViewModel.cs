@@ -288,7 +288,7 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
     /// </summary>
     private const double ConnectionRecoveryIntervalMs = 60_000;
 
-    [ObservableProperty] private string _displayTime = DateTimeUtil.FormatTimeSpan(TimeSpan.Zero, Garlelio.Shared.Model.DurationFormat.Full, NumberFormat, ":", "", "", "");
+    [ObservableProperty] private string _displayTime = DateTimeUtil.FormatTimeSpan(TimeSpan.Zero, Garlelio.Shared.Model.DurationFormat.FULL, NumberFormat, ":", "", "", "");
 
     [ObservableProperty] private string _manualModeDurationTime = DateTimeUtil.FormatTimeSpan(TimeSpan.Zero, DurationFormat, NumberFormat, ":", "", "", "");
 

@@ -18,7 +18,17 @@ namespace Garlelio.Shared.EventArguments
             SplitResult = splitResult;
         }
 
+        public SplitEventArgs(TimeEntry originalEntry, List<TimeEntry> splittedEntries, DateTime splitAt)
+            : this(originalEntry, SplitResult.SUCCESS, splittedEntries?.ElementAtOrDefault(0), splittedEntries?.ElementAtOrDefault(1))
+        {
+            SplittedEntries = splittedEntries;
+        }
+
         public TimeEntry OriginalEntry { get; }
+        /// <summary>
+        /// Every entry the split produced, in order.
+        /// </summary>
+        public List<TimeEntry> SplittedEntries { get; }
         public TimeEntry SplitEntry1 { get; }
         public TimeEntry SplitEntry2 { get; }
         public SplitResult SplitResult { get; }

@@ -69,7 +69,7 @@ namespace RenraNix.ViewModels.Base
         public string TrimmedName => !string.IsNullOrWhiteSpace(Name) ? Name.Trim() : string.Empty;
 
         public bool IsFree2026Plan =>
-            ViewModelBase.ActiveWorkspace?.GetSubscriptionType() == Garlelio.Shared.Enums.SubscriptionType.Free2026;
+            ViewModelBase.ActiveWorkspace?.GetSubscriptionType() == Garlelio.Shared.Enums.SubscriptionType.Free_2026;
 
         protected IDetailsViewModel DetailsViewModel { get; }
 

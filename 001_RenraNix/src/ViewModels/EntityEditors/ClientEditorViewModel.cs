@@ -179,7 +179,7 @@ namespace RenraNix.ViewModels.EntityEditors
             createProjectViewModel.SelectedClient = client;
             clientsHandler.Clients?.Add(client);
             GarlelioLogger.AddInfo($"Client with name {TrimmedName} successfully added!");
-            ViewModelBase._badgeHandler.ShowEntityCreatedOrUpdatedBadge("Client", HttpErrorHandler);
+            ShowEntityUpdatedSnackbarMessage();
           }
           catch (Exception e)
           {
