@@ -1,10 +1,16 @@
+using System.Collections.Specialized;
 using System.Diagnostics;
+using System.IdentityModel.Tokens.Jwt;
 using System.Reflection;
 using Garlelio.Shared.Handlers;
 using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Model;
+using Garlelio.Shared.Model.Config;
 using Garlelio.Shared.Model.Setting;
+using Garlelio.Shared.Model.Token;
+using Garlelio.Shared.Repositories.Base;
 using Garlelio.Shared.Repositories.EFRepositories;
+using Garlelio.Shared.Services.Interfaces;
 using RenleRa.Handlers;
 using RenleRa.Services;
 
@@ -30,6 +36,41 @@ public class RenleRaTests
         Assert.Equal(0, process.ExitCode);
         Assert.DoesNotContain("Unhandled exception", await output + await errors);
         Directory.Delete(dataHome, true);
+    }
+
+    [Theory]
+    [InlineData(false, 1, "ws1", false)] // no stored token
+    [InlineData(true, -1, "ws1", false)] // the refresh token has expired
+    [InlineData(true, 1, null, false)]   // no active workspace
+    [InlineData(true, 1, "ws1", true)]   // a complete stored session
+    public async Task Initialize_Offline_StartsOnlyWithACompleteStoredSession(bool storeToken, int refreshExpiresInHours, string activeWorkspaceId, bool expected)
+    {
+        using var services = new TestServices();
+        if (storeToken)
+            services.Get<ITokenHandler>().SaveToken(new AuthToken { userId = "u1", token = Jwt(1), refreshToken = Jwt(refreshExpiresInHours) });
+        services.Get<IBootHandler>().SaveBoot(new BootData { endpoint = "http://127.0.0.1:9/api", SocketUrl = "ws://127.0.0.1:9/ws" });
+        services.Get<IDomainInfoHandler>().ReplaceDomainInfo(new DomainInfo { SubdomainName = "team", ActiveWorkspaceId = activeWorkspaceId });
+        services.Get<IAppConfigHandler>().SaveConfiguration(new NameValueCollection { { "WebSocketAppName", "reminder" }, { "WebSocketClientId", "c1" } });
+        services.Get<ILocalDataHandler>().AddDataContainer(new GarlelioContainer
+        {
+            User = new User { id = "u1", email = "user@example.test", settings = new Settings() },
+            Workspaces = [new Workspace { id = "ws1", workspaceSettings = new WorkspaceSettings { timeTrackingMode = "DEFAULT" } }],
+            Projects = [], Tags = [], Clients = [], CustomFields = [], Permissions = [], Currencies = [], Roles = new RolesResult(),
+            Data = new TimeEntriesBulk { timeEntriesList = [new TimeEntry { id = "e1", userId = "u1", workspaceId = "ws1", timeInterval = new TimeInterval { start = DateTime.UtcNow.AddHours(-1) } }] }
+        });
+        var settings = services.Get<ISettingsHandler>();
+        await settings.LoadLocalUserSettingsAsync("u1", "ws1", new ApiCallConfig("access", null, obtainNewTokenIfCurrentIsInvalid: false));
+        settings.TimeTrackingSettings.IsReminderOn = true;
+        settings.UpdateTimeTrackingSettings();
+
+        // As RenleRa registers it, with the stored rows read anew, no network and no socket.
+        var handler = new ReminderServiceHandler(services.Get<ITokenHandler>(), services.Get<IUserHandler>(), new SettingsHandler(services.Get<IUserHandler>(), services.Get<IUnitOfWork>()),
+            Fake<ISocketService>.With(new() { ["StartSocketAsync"] = Task.CompletedTask, ["get_CurrentSocket"] = null }), services.Get<IBootHandler>(), new HttpErrorHandler(), services.Get<IAppConfigHandler>(),
+            new LocalDataHandler(services.Get<IGarlelioContainerRepositoryEF>(), services.Get<IUnitOfWork>()), services.Get<IDomainInfoHandler>(),
+            Fake<INetworkService>.With(new() { ["IsConnectedAsync"] = Task.FromResult(false) }));
+
+        Assert.Equal(expected, await handler.InitializeAsync());
+        Assert.Equal(expected, handler.IsManualEnabled && handler.IsTimerStarted); // the cached workspace and running entry were read
     }
 
     [Fact]
@@ -97,6 +138,9 @@ public class RenleRaTests
         localData.LoadDataContainer();
         return new RecordingReminderService(handler, Fake<ISettingsHandler>.With(new() { ["get_TimeTrackingSettings"] = settings }), localData);
     }
+
+    private static string Jwt(int expiresInHours) =>
+        new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(expires: DateTime.UtcNow.AddHours(expiresInHours)));
 
     /// <summary>RenleRa's ReminderService with the Windows toast replaced by a record of the minutes it would show.</summary>
     private class RecordingReminderService(IReminderServiceHandler handler, ISettingsHandler settings, ILocalDataHandler localData)
