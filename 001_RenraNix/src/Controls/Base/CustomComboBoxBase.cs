@@ -1,6 +1,9 @@
 #nullable enable
+using Garlelio.Shared.Extensions;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Logger;
+using Garlelio.Shared.Model.Base;
+using RenraNix.Extensions;
 using RenraNix.Helpers;
 using System;
 using System.Threading.Tasks;
@@ -23,10 +26,54 @@ namespace RenraNix.Controls.Base
 		protected const string SCROLL_VIEWER_NAME = "DropDownScrollViewer";
 		protected const double DEFAULT_ITEM_HEIGHT = 32.62;
 		protected const int TYPING_DELAY_MILISECONDS = 600;
+		protected const string PopupName = "PART_Popup";
 
-		public TextBox? EditableTextBox => this.GetTemplateChildOrDefault<TextBox>(EDITABLE_TEXT_BOX_NAME);
+		public static readonly DependencyProperty SelectedItemCustomProperty = DependencyProperty.Register(
+			nameof(SelectedItemCustom),
+			typeof(object),
+			typeof(CustomComboBoxBase),
+			new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
-		public ScrollViewer? ScrollViewer => this.GetTemplateChildOrDefault<ScrollViewer>(SCROLL_VIEWER_NAME);
+		protected CustomComboBoxBase()
+		{
+			Loaded += (_, _) => OnLoaded();
+			Unloaded += (_, _) => OnUnloaded();
+		}
+
+		/// <summary>
+		/// The item the subclass selects itself; SelectedItem only follows the highlighted row of the
+		/// drop-down.
+		/// </summary>
+		public object? SelectedItemCustom
+		{
+			get { return GetValue(SelectedItemCustomProperty); }
+			set { SetValue(SelectedItemCustomProperty, value); }
+		}
+
+		public TextBox? EditableTextBox => this.GetTemplateChildOrDefault<TextBox>(EditableTextBoxName);
+
+		public ScrollViewer? ScrollViewerControl => this.GetTemplateChildOrDefault<ScrollViewer>(SCROLL_VIEWER_NAME);
+
+		/// <summary>
+		/// Completed once the template is applied, so the template parts can be awaited.
+		/// </summary>
+		protected TaskCompletionSource<bool> TemplateApplyTaskCompletionSource { get; } = new TaskCompletionSource<bool>();
+
+		protected virtual string EditableTextBoxName => EDITABLE_TEXT_BOX_NAME;
+
+		public override void OnApplyTemplate()
+		{
+			base.OnApplyTemplate();
+
+			// A CustomRichTextBox in the template reports its clearing to the subclass.
+			if (this.GetChildOfType<CustomRichTextBox>() is CustomRichTextBox customRichTextBox)
+			{
+				customRichTextBox.OnTextCleared -= CustomRichTextBoxOnTextCleared;
+				customRichTextBox.OnTextCleared += CustomRichTextBoxOnTextCleared;
+			}
+
+			TemplateApplyTaskCompletionSource.TrySetResult(true);
+		}
 
 		/// <summary>
 		/// <para>
@@ -84,7 +131,7 @@ namespace RenraNix.Controls.Base
 
 		public async Task ScrollToTheTopAsync()
 		{
-			if (ScrollViewer == null)
+			if (ScrollViewerControl == null)
 			{
 				return;
 			}
@@ -93,7 +140,7 @@ namespace RenraNix.Controls.Base
 			// the scroll can be lost.
 			await Task.Delay(200);
 
-			ScrollViewer.ScrollToHome();
+			ScrollViewerControl.ScrollToHome();
 		}
 
 		/// <summary>
@@ -140,6 +187,99 @@ namespace RenraNix.Controls.Base
 			}));
 
 			return result;
+		}
+
+		/// <summary>
+		/// A left click on an item of the drop-down goes to HandleLeftMouseClickAsync; a click
+		/// elsewhere, for example in the text box, keeps the default handling.
+		/// </summary>
+		protected override async void OnPreviewMouseLeftButtonUp(MouseButtonEventArgs e)
+		{
+			base.OnPreviewMouseLeftButtonUp(e);
+
+			var clickedFrameworkElement = (DependencyObject)e.OriginalSource;
+			if (ContainerFromElement(clickedFrameworkElement) is not ComboBoxItem itemContainer)
+			{
+				return;
+			}
+
+			Task<bool> handleLeftMouseClickTask = HandleLeftMouseClickAsync(ItemContainerGenerator.ItemFromContainer(itemContainer), clickedFrameworkElement);
+
+			// A click that is not taken at once keeps the combo box's own selection.
+			if (handleLeftMouseClickTask.IsCompletedSuccessfully && !handleLeftMouseClickTask.Result)
+			{
+				return;
+			}
+
+			// Marked handled before the await, because the item would otherwise select itself first.
+			e.Handled = true;
+			await handleLeftMouseClickTask;
+		}
+
+		/// <summary>
+		/// Returns true when the click was handled and the combo box's own selection must not run.
+		/// </summary>
+		protected virtual Task<bool> HandleLeftMouseClickAsync(object? clickedItem, DependencyObject clickedFrameworkElement)
+		{
+			return Task.FromResult(false);
+		}
+
+		protected virtual void CustomRichTextBoxOnTextCleared()
+		{
+		}
+
+		protected virtual void OnLoaded()
+		{
+		}
+
+		protected virtual void OnUnloaded()
+		{
+		}
+
+		protected T? GetTemplateChildOrDefault<T>(string childName) where T : DependencyObject
+		{
+			return GetTemplateChild(childName) as T;
+		}
+
+		protected string? GetText()
+		{
+			return EditableTextBox?.Text;
+		}
+
+		protected void SetText(string text)
+		{
+			if (EditableTextBox != null)
+			{
+				EditableTextBox.Text = text;
+			}
+		}
+
+		protected void PositionCursorToTheEndOfTheText()
+		{
+			DeselectTextBox(EditableTextBox);
+		}
+
+		protected bool IsIndexInValidRange(int index)
+		{
+			return index >= 0 && index < Items.Count;
+		}
+
+		/// <summary>
+		/// Models are matched by id; other items by Equals.
+		/// </summary>
+		protected static bool AreItemsEqual(object? item1, object? item2)
+		{
+			if (item1 is IBaseModel model1 && item2 is IBaseModel model2)
+			{
+				return model1.id == model2.id;
+			}
+
+			return Equals(item1, item2);
+		}
+
+		protected static bool IsItemNullOrEmptyElement(object? item)
+		{
+			return item == null || (item is IBaseModel model && model.IsEmptyElement());
 		}
 	}
 }

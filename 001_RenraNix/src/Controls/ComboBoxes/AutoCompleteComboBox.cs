@@ -210,7 +210,7 @@ public class AutoCompleteComboBox : CustomComboBoxBase
         // Any key press restarts the typing delay, so a search runs only after the user pauses for
         // the timer's interval.
         _typingTimer.Stop();
-        if (!CanProceedKeyDown(e.Key))
+        if (!CanProceedKeyUp(e.Key))
         {
             return;
         }

@@ -431,7 +431,7 @@ namespace RenraNix.Controls.ComboBoxes
         {
             base.OnDropDownClosed(e);
             // Resets the scroll position so the next opening starts at the top of the list.
-            await ScrollToTopAsync();
+            await ScrollToTheTopAsync();
         }
 
         protected override void OnDropDownOpened(EventArgs e)
@@ -478,7 +478,7 @@ namespace RenraNix.Controls.ComboBoxes
             // the delay; Enter and the arrow keys never trigger a search.
             _typingTimer.Stop();
 
-            if (!CanProceedKeyDown(e.Key))
+            if (!CanProceedKeyUp(e.Key))
             {
                 return;
             }
