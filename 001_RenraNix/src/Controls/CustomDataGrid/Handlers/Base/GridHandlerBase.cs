@@ -84,6 +84,11 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
 
   private TItem ? _lastSelectedItem;
 
+  protected GridHandlerBase(DataGrid dataGrid)
+  {
+    _dataGrid = dataGrid;
+  }
+
   public virtual void Dispose()
   {
   }
@@ -122,6 +127,45 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
   }
 
   protected virtual bool CanProceedItemSelectionChanged(TItem item, MouseButtonEventArgs args) => true;
+
+  /// <summary>
+  /// A click on the checkbox or with Ctrl toggles the item. Shift checks the range from
+  /// GetStartEndShiftSelectionIndex and unchecks the rest. A plain click checks only this item.
+  /// </summary>
+  public void ItemSelectionChanged(TItem item, MouseButtonEventArgs args)
+  {
+    if (!CanProceedItemSelectionChanged(item, args))
+      return;
+
+    if (CtrlKeyDown || IsMouseOverCheckBox())
+    {
+      SetCheckedStateToSingleItem(item, new bool?(!item.CheckedState.GetValueOrDefault()));
+    }
+    else if (ShiftKeyDown)
+    {
+      List<TItem> items = GetAllBy(x => true);
+      TItem? lastSelectedItem = _lastSelectedItem;
+
+      GetStartEndShiftSelectionIndex(
+        items.FindIndex(x => x.CheckedState.GetValueOrDefault()),
+        items.FindLastIndex(x => x.CheckedState.GetValueOrDefault()),
+        items.FindIndex(x => AreItemsEqual(x, item)),
+        lastSelectedItem == null ? -1 : items.FindIndex(x => AreItemsEqual(x, lastSelectedItem)),
+        out int startIndex,
+        out int endIndex);
+
+      SetCheckedStateToMultipleItems(items.Where((x, index) => index < startIndex || index > endIndex).ToList(), new bool?(false));
+      SetCheckedStateToMultipleItems(items.GetRange(startIndex, endIndex - startIndex + 1), new bool?(true));
+    }
+    else
+    {
+      SetCheckedStateToAllItems(new bool?(false));
+      SetCheckedStateToSingleItem(item, new bool?(true));
+    }
+
+    // Set last, because checking all or none through the header clears it.
+    _lastSelectedItem = item;
+  }
 
   /// <summary>
   /// This counts every source item, not just the filtered ones. Any item in the third state makes
