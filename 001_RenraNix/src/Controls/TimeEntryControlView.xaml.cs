@@ -41,7 +41,7 @@ namespace RenraNix.Controls
 			DataContext = timeEntryControlViewModel;
 		}
 
-		public bool HasMissingRequiredFields => timeEntryControlViewModel.HasMissingRequiredFields;
+		public bool HasMissingRequiredFields => timeEntryControlViewModel.IsNotSynchronized;
 
 		private readonly TimeEntryContainer _entry;
 		private readonly string _entryId;
