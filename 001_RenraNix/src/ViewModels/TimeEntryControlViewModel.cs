@@ -60,6 +60,8 @@ namespace RenraNix.ViewModels
         private string _parentEntryId;
 
         private readonly ITimeTrackerViewModel _timeTrackerViewModel;
+
+        public ITimeTrackerViewModel TimeTrackerViewModel => _timeTrackerViewModel;
         private readonly ITimeEntryHandler _timeEntryHandler;
         private readonly IDetailsWindowHandler _detailsWindowHandler;
         private readonly ILocalDataHandler _localDataHandler;
