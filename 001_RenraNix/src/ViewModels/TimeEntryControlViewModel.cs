@@ -60,8 +60,6 @@ namespace RenraNix.ViewModels
         private string _parentEntryId;
 
         private readonly ITimeTrackerViewModel _timeTrackerViewModel;
-
-        public ITimeTrackerViewModel TimeTrackerViewModel => _timeTrackerViewModel;
         private readonly ITimeEntryHandler _timeEntryHandler;
         private readonly IDetailsWindowHandler _detailsWindowHandler;
         private readonly ILocalDataHandler _localDataHandler;
