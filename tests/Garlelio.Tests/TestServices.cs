@@ -110,13 +110,13 @@ public sealed class TestServices : IDisposable
 public class TestHttpHandler : HttpMessageHandler
 {
     public Func<HttpRequestMessage, HttpResponseMessage> Respond { get; set; } = _ => new HttpResponseMessage(HttpStatusCode.NotFound);
-    public List<(HttpMethod Method, string Url, string Body)> Requests { get; } = new();
+    public List<(HttpMethod Method, string Url, string Body, string Headers)> Requests { get; } = new();
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
         var body = request.Content == null ? null : await request.Content.ReadAsStringAsync(cancellationToken);
         lock (Requests)
-            Requests.Add((request.Method, request.RequestUri?.ToString(), body));
+            Requests.Add((request.Method, request.RequestUri?.ToString(), body, request.Headers.ToString()));
         return Respond(request);
     }
 

@@ -81,6 +81,25 @@ public class UserHandlerRequestTests
     }
 
     [Fact]
+    public async Task Screenshot_IsUploadedAsMultipartWithItsSignature()
+    {
+        using var services = new TestServices();
+        var userHandler = services.SignedInUserHandler();
+        userHandler.Boot = new BootData { frontendUrl = "https://127.0.0.1:5000", screenShotsEndpoint = "/screenshots" };
+        services.Http.Respond = _ => new HttpResponseMessage(HttpStatusCode.OK);
+        var screenshot = new ScreenshotModel { workspaceId = "ws1", entryId = "e1", name = "shot.jpg", content = [1, 2, 3], dateCreated = "2026-12-01T09:00:00Z", resolution = "LOW", groupingByDate = 1764579600, signature = "sig", randomString = "req-1" };
+
+        Assert.True(await userHandler.PostScreenshotsAsync(screenshot, Config));
+
+        var sent = Assert.Single(services.Http.Requests);
+        Assert.Equal("https://127.0.0.1:5000/screenshots/workspaces/ws1/time-entries/e1/screenshots", sent.Url);
+        Assert.Contains("name=screenshot-data", sent.Body);
+        Assert.Contains("{\"createdAt\":\"2026-12-01T09:00:00Z\",\"screenshotType\":\"LOW\",\"timestampGroup\":1764579600}", sent.Body);
+        Assert.Contains("Signature: sig", sent.Headers);
+        Assert.Contains("Request-Id: req-1", sent.Headers);
+    }
+
+    [Fact]
     public async Task FailedRequest_GivesNoResult()
     {
         using var services = new TestServices();
