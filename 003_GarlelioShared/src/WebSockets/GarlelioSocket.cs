@@ -55,7 +55,10 @@ public class GarlelioSocket : IAsyncDisposable
             {
                 var result = await _webSocket.ReceiveAsync(buffer, _cts.Token).ConfigureAwait(false);
                 if (result.MessageType == WebSocketMessageType.Close)
+                {
+                    await _webSocket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None).ConfigureAwait(false);
                     break;
+                }
 
                 message.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
                 if (!result.EndOfMessage || result.MessageType != WebSocketMessageType.Text)
