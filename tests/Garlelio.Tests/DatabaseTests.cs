@@ -142,6 +142,29 @@ public class DatabaseTests
         Assert.Single(localDataHandler.DataContainer.Data.timeEntriesList);
     }
 
+    [Theory]
+    [InlineData(true, 1)]
+    [InlineData(false, 2)]
+    public void RemovedEntry_StaysRemovedAfterReload_OnlyWhenSaved(bool save, int entriesAfterReload)
+    {
+        using var services = new TestServices();
+        var localDataHandler = services.Get<ILocalDataHandler>();
+        TimeEntry Entry(string id) => new() { id = id, workspaceId = "ws1", userId = "u1", timeInterval = new TimeInterval { start = new DateTime(2026, 12, 1, 9, 0, 0, DateTimeKind.Utc), end = new DateTime(2026, 12, 1, 10, 0, 0, DateTimeKind.Utc) } };
+        localDataHandler.AddDataContainer(new GarlelioContainer
+        {
+            User = new User { id = "u1", settings = new Settings { timeZone = "Europe/Berlin", summaryReportSettings = new SummaryReportSettings() } },
+            Workspaces = [], Projects = [], Tags = [], Clients = [], CustomFields = [], Permissions = [], Currencies = [], Roles = new RolesResult(), UserWorkCapacity = new UserWorkCapacity(),
+            Data = new TimeEntriesBulk { allEntriesCount = 2, timeEntriesList = [Entry("e1"), Entry("e2")], durationMap = new(), weekStatusMap = new(), periodStatusMap = new() },
+        });
+        localDataHandler.LoadDataContainer();
+
+        localDataHandler.RemoveEntries(["e1"], save: save);
+        localDataHandler.LoadDataContainer();
+
+        Assert.Equal(entriesAfterReload, localDataHandler.DataContainer.Data.timeEntriesList.Count);
+        Assert.Equal(entriesAfterReload, localDataHandler.DataContainer.Data.allEntriesCount);
+    }
+
     [Fact]
     public async Task AutoTrackerPomodoroAnalyticsScreenshotsAndUpdates_AreStored()
     {

@@ -8,6 +8,12 @@ namespace Garlelio.Shared.EventArguments
     /// </summary>
     public class EnumerableChangedEventArgs<T> : EventArgs
     {
+        public EnumerableChangedEventArgs(IEnumerable<T> newList, IEnumerable<T> addedItems)
+        {
+            NewList = newList;
+            AddedItems = addedItems;
+        }
+
         public IEnumerable<T> NewList { get; private set; }
         public IEnumerable<T> AddedItems { get; private set; }
     }

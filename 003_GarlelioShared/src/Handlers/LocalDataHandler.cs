@@ -149,7 +149,7 @@ namespace Garlelio.Shared.Handlers
                 EntriesFromContainerModified?.Invoke([config.TimeEntry.id], ResourceStatus.MODIFIED);
         }
 
-        public void RemoveEntries(List<string> entryIds, bool fireEntriesModifiedEvent = true)
+        public void RemoveEntries(List<string> entryIds, bool fireEntriesModifiedEvent = true, bool save = false)
         {
             if (DataContainer?.Data?.timeEntriesList == null || entryIds == null || entryIds.Count <= 0)
                 return;
@@ -162,6 +162,9 @@ namespace Garlelio.Shared.Handlers
             // the count.
             int removedCount = DataContainer.Data.timeEntriesList.RemoveAll(x => entryIds.Contains(x.id));
             DataContainer.Data.allEntriesCount -= removedCount;
+
+            if (save)
+                UpdateDataContainer();
 
             //Fire container modifed event
             if (oldCount != DataContainer.Data.timeEntriesList?.Count && fireEntriesModifiedEvent)

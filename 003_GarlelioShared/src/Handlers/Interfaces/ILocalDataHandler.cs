@@ -38,9 +38,10 @@ namespace Garlelio.Shared.Handlers.Interfaces
 
       void UpsertTimeEntry(UpsertEntryConfig config);
       /// <summary>
-      /// Passing false stops the entries-modified event, which helps in bulk work.
+      /// Passing false stops the entries-modified event, which helps in bulk work. save also writes
+      /// the container to the database.
       /// </summary>
-      void RemoveEntries(List<string> entryIds, bool fireEntriesModifiedEvent = true);
+      void RemoveEntries(List<string> entryIds, bool fireEntriesModifiedEvent = true, bool save = false);
       /// <summary>
       /// forceAllDataCountIncreasing is passed on with the entries and changes how the stored total
       /// count is updated.

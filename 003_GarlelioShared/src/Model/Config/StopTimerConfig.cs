@@ -10,7 +10,7 @@ namespace Garlelio.Shared.Model.Config
     /// </summary>
     public class StopTimerConfig
     {
-        public StopTimerConfig(bool fromSocket = false, TimeEntry timeEntryToContinue = null, bool forceStop = false, bool renderEntries = true, List<IdleOption> disabledIdleOptions = null, TimeSpan? customDuration = null, Action<StopTimerResult> onTimerStopped = null)
+        public StopTimerConfig(bool fromSocket = false, TimeEntry timeEntryToContinue = null, bool forceStop = false, bool renderEntries = true, List<IdleOption> disabledIdleOptions = null, TimeSpan? customDuration = null, Action<StopTimerResult> onTimerStopped = null, bool alsoStopPomodoroTimers = true)
         {
             FromSocket = fromSocket;
             TimeEntryToContinue = timeEntryToContinue;
@@ -21,6 +21,7 @@ namespace Garlelio.Shared.Model.Config
             OnTimerStopped = onTimerStopped;
             // A null CustomDuration means no duration override is given.
             CustomDuration = customDuration;
+            AlsoStopPomodoroTimers = alsoStopPomodoroTimers;
         }
 
         public bool FromSocket { get; private set; }
@@ -30,6 +31,7 @@ namespace Garlelio.Shared.Model.Config
         public List<IdleOption> DisabledIdleOptions { get; private set; }
         public Action<StopTimerResult> OnTimerStopped { get; private set; }
         public TimeSpan? CustomDuration { get; private set; }
+        public bool AlsoStopPomodoroTimers { get; private set; }
         public bool FromShutdownEvent { get; set; }
         public bool IgnoreStoppingAlreadyInProgress { get; set; }
     }
