@@ -117,7 +117,7 @@ namespace RenraNix.Handlers {
 
             // Window work must run on the UI thread, since this may be called from a timer
             // callback.
-            _ = _dispatcherWrapper.Invoke(App.Current, () =>
+            _dispatcherWrapper.Invoke(App.Current, () =>
             {
                 // Only one verification modal may exist; a second call while it is open does
                 // nothing.

@@ -532,7 +532,7 @@ namespace RenraNix.Handlers {
 
         private void SparkleUpdater_CloseApplication() {
             // Shutdown must run on the UI thread.
-            _ = _dispatcherWrapper.Invoke(App.Current, Application.Current.Shutdown);
+            _dispatcherWrapper.Invoke(App.Current, Application.Current.Shutdown);
         }
     }
 

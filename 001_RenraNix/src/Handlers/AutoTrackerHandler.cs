@@ -171,7 +171,7 @@ namespace RenraNix.Handlers
                             // so a non-400 failure still ends up in local storage instead of being
                             // dropped.
                             _localDataHandler.UpsertTimeEntry(new UpsertEntryConfig(entry, ViewModelBase.CurrentApprovalPeriod,
-                                ViewModelBase.CurrentUser, _timeZone: TimeZoneUtil.TimeZone));
+                                ViewModelBase.CurrentUser, timeZoneInfo: TimeZoneUtil.TimeZone));
                             _itemsSentToServer.Add(item);
                             OnItemSentToServer?.Invoke(item, _itemsSentToServer.Count, _itemsForSendingToServer.Count);
                         }

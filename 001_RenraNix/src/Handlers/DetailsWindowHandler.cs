@@ -319,7 +319,7 @@ namespace RenraNix.Handlers
                                             {
                                                 outputEntry.EntryAction = EntryAction.MANUAL_ADD;
                                                 await _timeEntryHandler.SendTimeEntryRequestAsync(new SendEntryConfig(outputEntry, _httpErrorResponseHandler,
-                                                    onErrorOccurred: ViewModelBase.WithForceTimer));
+                                                    forceTimer: ViewModelBase.WithForceTimer));
                                             }
                                             else
                                             {
@@ -351,9 +351,9 @@ namespace RenraNix.Handlers
                                         TimeTrackerViewModel.UpdateDetailsForEntry(outputEntry);
                                     }
 
-                                    // The entries list is reloaded from local data after every
-                                    // save, online or offline.
-                                    await TimeTrackerViewModel.RefreshTimeEntriesListAsync(refreshFromLocal: true);
+                                    // The entries list is reloaded after every save, online or
+                                    // offline.
+                                    await TimeTrackerViewModel.RefreshTimeEntriesListAsync();
 
                                     // After a new entry is added while no timer runs, the
                                     // tracker's input fields are reset. While a timer runs they

@@ -74,7 +74,7 @@ namespace RenraNix.Handlers
                 // The language is switched only when asked and when it differs from the current
                 // one, avoiding a needless UI refresh.
                 ChangeLanguage(language, true);
-                timeTrackerViewModel?.UpdateDataManager(forceUpdateUI: true);
+                timeTrackerViewModel?.UpdateDataManager(renderEntries: true);
             }
 
             settingsHandler.GeneralSettings.Language = language;

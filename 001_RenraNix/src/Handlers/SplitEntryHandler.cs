@@ -52,7 +52,7 @@ namespace RenraNix.Handlers
                 return null;
             }
 
-            return new SplitEventArgs(originalEntry, result, splitAt);
+            return new SplitEventArgs(originalEntry, SplitResult.SUCCESS, result[0], result[1]);
         }
             
         private List<TimeEntry> SplitNotSyncEntry(TimeEntry originalEntry, DateTime splitAt)
@@ -89,7 +89,7 @@ namespace RenraNix.Handlers
             _localDataHandler.RemoveErrorEntry(originalEntry.id);
             _localDataHandler.RemoveEntries([originalEntry.id]);
             _localDataHandler.AddErrorEntries([first, second]);
-            _localDataHandler.AddEntries([first, second]);
+            _localDataHandler.AddEntries([first, second], forceAllDataCountIncreasing: true);
 
             return [first, second];
         }
@@ -102,7 +102,7 @@ namespace RenraNix.Handlers
                 // and the original goes back into both.
                 _localDataHandler.RemoveEntries(args.SplittedEntries.Select(x => x.id).ToList());
                 _localDataHandler.RemoveErrorEntries(args.SplittedEntries);
-                _localDataHandler.AddEntries([args.OriginalEntry]);
+                _localDataHandler.AddEntries([args.OriginalEntry], forceAllDataCountIncreasing: true);
                 _localDataHandler.AddErrorEntries([args.OriginalEntry]);
 
                 return true;
@@ -126,7 +126,7 @@ namespace RenraNix.Handlers
 
             // The original is added back after the deletions are queued, so the next sync restores
             // it in place of its pieces.
-            _localDataHandler.AddEntries(entriesToBeUpdated.Concat([args.OriginalEntry]).ToList());
+            _localDataHandler.AddEntries(entriesToBeUpdated.Concat([args.OriginalEntry]).ToList(), forceAllDataCountIncreasing: true);
 
             return true;
         }
@@ -170,7 +170,7 @@ namespace RenraNix.Handlers
                 originalEntry.SaveOperation = SaveOperation.DELETE;
             }
 
-            _localDataHandler.AddEntries([first, second]);
+            _localDataHandler.AddEntries([first, second], forceAllDataCountIncreasing: true);
 
             return [first, second];
         }

@@ -414,7 +414,7 @@ public class TasksHandler
 		{
 			if (!project.tasks.Any(x => x.id == timeEntry.task.id))
 			{
-				project.AddTask(timeEntry.task, accountChanges: false);
+				project.AddTask(timeEntry.task, incrementTaskCount: false);
 			}
 		}
 	}

@@ -187,7 +187,7 @@ namespace RenraNix.Handlers
             // without a connection.
             if (switchToOffline && TimeTrackerViewModel is { IsOffline: false })
             {
-                await TimeTrackerViewModel.SetIsOfflineAsync(true, manageTimer: false);
+                await TimeTrackerViewModel.SetIsOfflineAsync(true);
             }
         }
 
@@ -411,8 +411,8 @@ namespace RenraNix.Handlers
                         GarlelioWindow.OpenNewInfoModalSafeAsync(
                             GarlelioWindow.TimeTrackerWindow,
                             new BaseModalData(
-                                modalHeaderText: LocalizationStrings.Error,
-                                contentText: LocalizationStrings.RequiredFieldsAreMissing ?? "",
+                                subtitle: LocalizationStrings.Error,
+                                message: LocalizationStrings.RequiredFieldsAreMissing ?? "",
                                 okButtonText: LocalizationStrings.Ok
                             )
                         );
@@ -842,7 +842,7 @@ namespace RenraNix.Handlers
                                 // Sent with the shutdown flag set, so the call skips the semaphore
                                 // and retries and uses a short timeout. The returned value is the
                                 // server id.
-                                oldId = await SendTimeEntryRequestAsync(new SendEntryConfig(timeEntry, null, fromShutDownEvent: true));
+                                oldId = await SendTimeEntryRequestAsync(new SendEntryConfig(timeEntry, null) { FromShutdownEvent = true });
                             }
                             break;
                         case SaveOperation.DELETE:
@@ -1394,7 +1394,7 @@ namespace RenraNix.Handlers
                     errorEntry.id = null;
                     errorEntry.EntryAction = EntryAction.MANUAL_ADD;
 
-                    if (!string.IsNullOrWhiteSpace(await SendTimeEntryRequestAsync(new SendEntryConfig(errorEntry, null, fromShutDownEvent: true))))
+                    if (!string.IsNullOrWhiteSpace(await SendTimeEntryRequestAsync(new SendEntryConfig(errorEntry, null) { FromShutdownEvent = true })))
                     {
                         errorEntry.HasMissingRequiredFields = false;
                         // The original id is recorded, because the error store is keyed by it and

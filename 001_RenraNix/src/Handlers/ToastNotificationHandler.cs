@@ -76,7 +76,7 @@ public class ToastNotificationHandler : IToastNotificationHandler
 
             // Switches to manual mode before filling in the duration, so the value lands in the
             // manual duration field.
-            timeTrackerViewModel.SetTrackingMode(TimeTrackingMode.MANUAL, andNotify: true, initialize: true);
+            timeTrackerViewModel.SetTrackingMode(TimeTrackingMode.MANUAL);
 
             await dispatcherWrapper.InvokeAsync(System.Windows.Application.Current, async () =>
             {

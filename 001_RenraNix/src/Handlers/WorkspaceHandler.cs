@@ -81,10 +81,7 @@ public class WorkspaceHandler : RenraNixHandlerBase, IWorkspaceHandler, ITimeTra
             await TimeTrackerViewModel.InitializeSocketAsync();
 
             // Refetch required data
-            await TimeTrackerViewModel.RefreshAllAsync(new LoadDataConfig(
-                updateOnlyEntryList: false,
-                checkForEntryInProgress: true,
-                changeActiveWorkspaceInLeftSidebar: false));
+            await TimeTrackerViewModel.RefreshAllAsync(new LoadDataConfig());
         }
         catch (Exception ex)
         {
@@ -188,7 +185,7 @@ public class WorkspaceHandler : RenraNixHandlerBase, IWorkspaceHandler, ITimeTra
                     return false;
                 }
 
-                await TimeTrackerViewModel.LogoutUserAsync(caller: nameof(ChangeWorkspaceInternallyAsync));
+                await TimeTrackerViewModel.LogoutUserAsync();
                 // True so the caller goes on with its clean-up after the logout.
                 return true;
             }

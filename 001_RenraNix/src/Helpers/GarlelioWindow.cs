@@ -120,7 +120,7 @@ namespace RenraNix.Helpers
                     }
                     catch { /* No modals opened */ }
                 },
-                dispatcherCallData: dispatcherData);
+                data: dispatcherData);
         }
 
         /// <summary>

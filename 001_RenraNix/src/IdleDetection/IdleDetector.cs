@@ -136,8 +136,8 @@ namespace RenraNix.IdleDetection
                         if (stopResult.HasMissingRequiredFields)
                         {
                             var detailsWindowCompletionSource = new TaskCompletionSource();
-                            await _detailsWindowHandler.HandleDetailsWindowForExistingEntryAsync(runningEntry, withTimeEditMode: false,
-                                isTagsReadOnly: true, async detailsResult =>
+                            await _detailsWindowHandler.HandleDetailsWindowForExistingEntryAsync(runningEntry,
+                                onDetailsClosed: async detailsResult =>
                                 {
                                     try
                                     {
@@ -262,13 +262,13 @@ namespace RenraNix.IdleDetection
             if (selectedOption == IdleOption.IGNORE)
             {
                 await _userHandler.DeleteTimeEntry(runningEntry.id, ViewModelBase.ActiveWorkspace?.id,
-                    ViewModelBase.CreateDefaultApiConfigData(_httpErrorHandler, removeEntryFromLocal: true));
+                    ViewModelBase.CreateDefaultApiConfigData(_httpErrorHandler));
                 var entryToStart = new TimeEntry(runningEntry) { id = string.Empty, EntryAction = EntryAction.START };
                 await TimeTrackerViewModel.StopTimerAsync(new StopTimerConfig(true, null, true, false, null, null, null)
                 { IgnoreStoppingAlreadyInProgress = true });
                 var timerType = entryToStart.GetTimerType(ViewModelBase.IsBreakModeEnabled, _pomodoroBreakEntriesHandler);
-                await TimeTrackerViewModel.StartTimerAsync(new StartTimerConfig(timerType, fromWebSocket: false,
-                    forceStartEntry: entryToStart, newTimerStart: entryToStart.timeInterval.start, continueCurrentRunningEntry: false));
+                await TimeTrackerViewModel.StartTimerAsync(new StartTimerConfig(timerType,
+                    timeEntryToStart: entryToStart, startTime: entryToStart.timeInterval.start));
             }
             else
             {
@@ -282,7 +282,7 @@ namespace RenraNix.IdleDetection
                 runningEntry.timeInterval.end = runningEntry.timeInterval.start.Add(runningEntryDuration - currentIdleTime);
                 await _userHandler.PutTimeEntryField(ViewModelBase.ActiveWorkspace?.id, runningEntry.id, "end",
                     new EndTimeRequest() { end = runningEntry.timeInterval.end.Value.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture) },
-                    ViewModelBase.CreateDefaultApiConfigData(removeEntryFromLocal: true));
+                    ViewModelBase.CreateDefaultApiConfigData());
 
                 switch (selectedOption)
                 {
@@ -312,7 +312,7 @@ namespace RenraNix.IdleDetection
             runningEntry.timeInterval.end = runningEntry.timeInterval.start.Add(runningEntryDuration - currentIdleTime);
             await _userHandler.PutTimeEntryField(ViewModelBase.ActiveWorkspace?.id, runningEntry.id, "end",
                 new EndTimeRequest() { end = runningEntry.timeInterval.end.Value.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture) },
-                ViewModelBase.CreateDefaultApiConfigData(removeEntryFromLocal: true));
+                ViewModelBase.CreateDefaultApiConfigData());
 
 
             if (selectedOption == IdleOption.ADD_IDLE_AS_NEW_ENTRY) await AddIdleEntryAsync(runningEntry, currentIdleTime);

@@ -72,8 +72,8 @@ public class HttpErrorResponseHandler : IHttpErrorHandler, ITimeTrackerViewModel
                                     LocalizationStrings.YouHaveBeenLoggedOut,
                                     LocalizationStrings.LoggedOutAccountDisabled,
                                     LocalizationStrings.Logout,
-                                    ResourcesApp.GarlelioLogo,
-                                    containsHyperlinks: true),
+                                    ResourcesApp.GarlelioLogo)
+                                    { ContainsHyperlinks = true },
                                 nameof(HandleErrorResponseAsync));
                         }
                         else if (httpResponse.Data?.Exception is WorkspaceSuspendedException wse)
@@ -102,8 +102,7 @@ public class HttpErrorResponseHandler : IHttpErrorHandler, ITimeTrackerViewModel
                                             LocalizationStrings.Logout,
                                             LocalizationStrings.TokenIsNotValid,
                                             LocalizationStrings.Ok,
-                                            ResourcesApp.GarlelioLogo,
-                                            containsHyperlinks: false),
+                                            ResourcesApp.GarlelioLogo),
                                         nameof(HandleErrorResponseAsync));
                                     break;
                             }
@@ -127,8 +126,7 @@ public class HttpErrorResponseHandler : IHttpErrorHandler, ITimeTrackerViewModel
                                     LocalizationStrings.Error,
                                     httpResponse.Data.ServerMessage?.message ?? "",
                                     LocalizationStrings.Ok,
-                                    ResourcesApp.GarlelioLogo,
-                                    containsHyperlinks: false), 1000);
+                                    ResourcesApp.GarlelioLogo), 1000);
 
                             await TimeTrackerViewModel.RefreshAllAsync(new LoadDataConfig(true, true));
                         }
@@ -144,8 +142,7 @@ public class HttpErrorResponseHandler : IHttpErrorHandler, ITimeTrackerViewModel
                                     LocalizationStrings.Error,
                                     errrorMsg,
                                     LocalizationStrings.Ok,
-                                    ResourcesApp.GarlelioLogo,
-                                    containsHyperlinks: false), 1000);
+                                    ResourcesApp.GarlelioLogo), 1000);
 
                             await TimeTrackerViewModel.RefreshAllAsync(new LoadDataConfig(true, true));
                         }
@@ -192,8 +189,7 @@ public class HttpErrorResponseHandler : IHttpErrorHandler, ITimeTrackerViewModel
                         LocalizationStrings.WorkspaceBanned,
                         LocalizationStrings.WorkspaceBannedLoginToAnother,
                         LocalizationStrings.Ok,
-                        ResourcesApp.GarlelioLogo,
-                        containsHyperlinks: false),
+                        ResourcesApp.GarlelioLogo),
                     1000);
             }
         }
@@ -205,8 +201,8 @@ public class HttpErrorResponseHandler : IHttpErrorHandler, ITimeTrackerViewModel
                         LocalizationStrings.LoggedOutWorkspaceSuspended,
                         ViewModelBase.ActiveWorkspace?.name),
                     LocalizationStrings.Logout,
-                    ResourcesApp.GarlelioLogo,
-                    containsHyperlinks: true),
+                    ResourcesApp.GarlelioLogo)
+                    { ContainsHyperlinks = true },
                 nameof(HandleWorkspaceDisabledMessageAsync));
         }
     }
