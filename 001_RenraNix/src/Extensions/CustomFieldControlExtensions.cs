@@ -29,8 +29,8 @@ public static class CustomFieldControlExtensions
         return customFieldControl.Type switch
         {
             "NUMBER" => !StringUtil.AreEqual(
-                NumberFormatUtil.FormatNumber(customFieldControl.Content),
-                NumberFormatUtil.FormatNumber(customField.value?.value)),
+                NumberFormatUtil.FormatNumber(customFieldControl.Content, NumberFormatUtil.COMMA_PERIOD_FORMAT),
+                NumberFormatUtil.FormatNumber(customField.value?.value, NumberFormatUtil.COMMA_PERIOD_FORMAT)),
 
             "MULTI_SELECT" => !StringUtil.AreEqual(
                 customFieldControl.Content,

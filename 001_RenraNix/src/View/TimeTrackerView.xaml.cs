@@ -465,7 +465,7 @@ namespace RenraNix.View
                 await TimeTrackerViewModel.AccountVerificationHandler.CheckIfAccountIsVerifiedAsync();
                 if (TimeTrackerViewModel.IsAccountNotVerifiedError)
                 {
-                    TimeTrackerViewModel.AccountVerificationHandler.ShowAccountVerificationModal();
+                    TimeTrackerViewModel.AccountVerificationHandler.ShowAccountVerificationModal(null);
                     TimeTrackerViewModel.IsAccountNotVerifiedError = false;
                 }
 

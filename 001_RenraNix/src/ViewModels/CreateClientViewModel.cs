@@ -152,7 +152,7 @@ public class CreateClientViewModel : CreateEntityModalViewModelBase<Client>
         // The name is URL-encoded because it is sent as part of the request.
         var encodedClientName = StringUtil.UrlEncode(TrimmedName);
         var client = await UserHandler.GetClientByName(encodedClientName, ViewModelBase.ActiveWorkspace?.id,
-            ViewModelBase.CreateDefaultApiConfigData(HttpErrorHandler, showIgnoreRetryDialog: true));
+            ViewModelBase.CreateDefaultApiConfigData(HttpErrorHandler));
         if (client == null)
         {
             return false;

@@ -78,7 +78,7 @@ public partial class CreateShortcutViewModel : ModalViewModelBase<ShortcutModel>
 
     protected override Task<DialogResult<ShortcutModel>> GetOkModalResult()
     {
-        return Task.FromResult(new DialogResult<ShortcutModel>(Shortcut, isCancelled: false));
+        return Task.FromResult(new DialogResult<ShortcutModel>(Shortcut, cancelled: false));
     }
 
     protected override bool IsOkButtonEnabled()

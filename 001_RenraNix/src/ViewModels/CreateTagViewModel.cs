@@ -1,5 +1,6 @@
 using Garlelio.Shared.Exceptions;
 using Garlelio.Shared.Extensions;
+using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Logger;
 using Garlelio.Shared.Model;
@@ -21,6 +22,14 @@ namespace RenraNix.ViewModels
     {
         private IDetailsViewModel _detailsViewModel;
         private ITagsHandler _tagsHandler;
+
+        public CreateTagViewModel(IDetailsViewModel detailsViewModel, ITagsHandler tagsHandler, IUserHandler userHandler,
+            IHttpErrorHandler httpErrorHandler, IDispatcherWrapper dispatcherWrapper)
+            : base(userHandler, detailsViewModel, httpErrorHandler, dispatcherWrapper)
+        {
+            _detailsViewModel = detailsViewModel;
+            _tagsHandler = tagsHandler;
+        }
 
         protected override string EntityName => LocalizationStrings.Tag;
 

@@ -122,7 +122,7 @@ public partial class CreateTaskViewModel : CreateEntityModalViewModelBase<Garlel
                     // The bound Tasks collection is changed on the UI thread through the
                     // dispatcher.
                     await DispatcherWrapper.InvokeAsync(Application.Current, () => DetailsViewModel.Tasks?.Add(_task));
-                    await DetailsViewModel.SetSelectedTaskAsync(_task, sendChangedMessage: true);
+                    await DetailsViewModel.SetSelectedTaskAsync(_task, callTaskSelectionChanged: true);
                     await DetailsViewModel.RefreshTasksListAsync();
                 }
                 catch (Exception e)
@@ -187,8 +187,8 @@ public partial class CreateTaskViewModel : CreateEntityModalViewModelBase<Garlel
         // Needs to be here because we don't automatically add existing task
         DetailsViewModel.Tasks?.Add(task);
 
-        // Added with addedByUser false because it already exists on the server.
-        DetailsViewModel.GetSelectedProject()?.AddTask(task, addedByUser: false);
+        // The task count is not incremented because the task already exists on the server.
+        DetailsViewModel.GetSelectedProject()?.AddTask(task, incrementTaskCount: false);
         await DetailsViewModel.RefreshTasksListAsync();
     }
 }

@@ -237,7 +237,7 @@ namespace RenraNix.ViewModels
             {
                 await TimeTrackerViewModel.DeleteAsync(Entry.id, GarlelioWindow.DetailsWindow);
             }
-            await GarlelioWindow.RestoreGarlelioWindowAsync();
+            await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
         }
 
         [RelayCommand]
@@ -907,7 +907,7 @@ namespace RenraNix.ViewModels
             await base.OnClosedAsync(closeFromTitleBar);
             if (!FromAutoTracker)
             {
-                await GarlelioWindow.RestoreGarlelioWindowAsync();
+                await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
             }
         }
 

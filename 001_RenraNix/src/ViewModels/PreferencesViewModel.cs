@@ -272,7 +272,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
 
             // Settings are saved before going offline or online, so the sync started by the switch
             // reads the new ForceOffline value. The returned task is not awaited.
-            TimeTrackerViewModel.SetIsOfflineAsync(isOffline: value, executeSync: true);
+            TimeTrackerViewModel.SetIsOfflineAsync(isOffline: value);
         });
     }
 
@@ -306,7 +306,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
         {
             var selectedLanguage = LanguageHandler.GetLanguageByName(value);
             _settingsHandler.GeneralSettings.Language = selectedLanguage;
-            // Offline, only the local language is switched. Online, the language is synced first,
+            // Offline, only the local language is switched. Online, the language is switched first,
             // then workspaces are reloaded and the language is applied again so that names loaded
             // from the server pick it up.
             if (_isOffline)
@@ -315,11 +315,11 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
             }
             else
             {
-                LanguageHandler.ChangeLanguage(selectedLanguage, syncWithCake: true);
+                LanguageHandler.ChangeLanguage(selectedLanguage);
                 // The reload is not awaited, so the handler returns before the workspaces refresh.
                 _ = _dispatcherWrapper.InvokeAsync(Application.Current, async () =>
                 {
-                    await TimeTrackerViewModel.LoadWorkspacesAsync(showMainProgressBar: false);
+                    await TimeTrackerViewModel.LoadWorkspacesAsync();
                     _projectsHandler.SetValidClientsToProjects(TimeTrackerViewModel.ClientsHandler.Clients, TimeTrackerViewModel);
                     LanguageHandler.ChangeLanguage(selectedLanguage);
                 });
@@ -971,7 +971,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
                     // locally and does not start an overlapping request; cleared in finally even
                     // when the sync throws.
                     UpdatingUserSettingsInProgress = true;
-                    var success = await _timeZoneSyncHandler.TrySyncTimeZoneAsync(value.IanaId, CurrentUser, ActiveWorkspace?.id, true, CreateDefaultApiConfigData(), senderWindowEnum: GarlelioWindowEnum.PREFERENCES);
+                    var success = await _timeZoneSyncHandler.TrySyncTimeZoneAsync(value.IanaId, CurrentUser, ActiveWorkspace?.id, true, CreateDefaultApiConfigData(), unsubmitApprovalsModalOwner: GarlelioWindowEnum.PREFERENCES);
                     await _dispatcherWrapper.InvokeAsync(Application.Current, () =>
                     {
                         if (success)
@@ -1109,7 +1109,7 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
                 try
                 {
                     UpdatingUserSettingsInProgress = true;
-                    var success = await _timeZoneSyncHandler.TrySyncTimeZoneAsync(localIanaId, CurrentUser, ActiveWorkspace?.id, true, CreateDefaultApiConfigData(), senderWindowEnum: GarlelioWindowEnum.PREFERENCES);
+                    var success = await _timeZoneSyncHandler.TrySyncTimeZoneAsync(localIanaId, CurrentUser, ActiveWorkspace?.id, true, CreateDefaultApiConfigData(), unsubmitApprovalsModalOwner: GarlelioWindowEnum.PREFERENCES);
                     await _dispatcherWrapper.InvokeAsync(Application.Current, () =>
                     {
                         if (success)

@@ -140,7 +140,7 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
             // rather than done below.
             if (IsStarted && stopRunningEntryFirst)
             {
-                await StopTimerAsync(new StopTimerConfig(checkTimeInOutMode: false, timeEntry));
+                await StopTimerAsync(new StopTimerConfig(fromSocket: false, timeEntry));
                 return;
             }
 
@@ -157,7 +157,7 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
             }
             else
             {
-                await StartTimerAsync(new StartTimerConfig(timeEntry.GetTimerType(IsBreakModeEnabled, _pomodoroBreakEntriesHandler), timeEntry: newEntry));
+                await StartTimerAsync(new StartTimerConfig(timeEntry.GetTimerType(IsBreakModeEnabled, _pomodoroBreakEntriesHandler), timeEntryToStart: newEntry));
             }
         }
         catch (Exception e)

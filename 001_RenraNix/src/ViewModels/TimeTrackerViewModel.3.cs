@@ -190,7 +190,7 @@ namespace RenraNix.ViewModels
 					// the catch leaves the pending survey in place for a later retry.
 					await _userHandler.PostSurveyAsync(dialogResult.Result, workspaceId, CreateDefaultApiConfigData(_httpErrorHandler));
 					await _localDataHandler.RemoveSurveyOfflineDataAsync(workspaceId);
-					await GarlelioWindow.RestoreGarlelioWindowAsync();
+					await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
 				}
 				catch
 				{
@@ -616,7 +616,7 @@ namespace RenraNix.ViewModels
 			}
 			else
 			{
-				await ContinueTimeEntryAsync(mostRecentEntry.id);
+				await ContinueTimeEntryAsync(mostRecentEntry.id, true);
 			}
 		}
 	}

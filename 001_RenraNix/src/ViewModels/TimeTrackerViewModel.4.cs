@@ -73,7 +73,7 @@ namespace RenraNix.ViewModels
 
                 // The load-more state is recomputed after the list has been updated, because the
                 // deletion changed how many entries are held locally.
-                UpdateDataManager(doUpdate: true);
+                UpdateDataManager(renderEntries: true);
                 SetLoadMoreVisible();
 
                 CheckNoEntries();
@@ -89,7 +89,7 @@ namespace RenraNix.ViewModels
                 string message = deletedEntries != null && deletedEntries.Count > 1 ? LocalizationStrings.EntriesDeleted : LocalizationStrings.EntryDeleted;
                 // The snackbar lets the user undo for five seconds. The await completes only when
                 // the snackbar closes, so the cleanup below runs after the undo window has passed.
-                var snackbarResult = await GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbarAsync(new SnackbarData(message, LocalizationStrings.Undo, UndoCommand, new UndoEventArgs(EntryAction.DELETE, deletedEntries), TimeSpan.FromSeconds(5), addTimerForDismissal: true, useCircularDismissButton: true));
+                var snackbarResult = await GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbarAsync(new SnackbarData(message, LocalizationStrings.Undo, UndoCommand, new UndoEventArgs(EntryAction.DELETE, deletedEntries), TimeSpan.FromSeconds(5)));
 
                 // A snackbar replaced by the "entry restored" snackbar means undo brought the
                 // entries back. The method returns false so the restored entries keep their error
@@ -170,14 +170,14 @@ namespace RenraNix.ViewModels
             // still enabled after CheckIfBreakFeatureIsEnabled ran.
             if (isDiscardedTimeEntryBreak && IsBreakModeEnabled)
             {
-                SetTrackingMode(TimeTrackingMode.BREAK, predefinedPinState: false, startUserInterfaceAlsoIfFailure: true);
+                SetTrackingMode(TimeTrackingMode.BREAK);
             }
 
             OnPropertyChanged(nameof(DescriptionWatermark));
 
             await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
 
-            GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbar(new SnackbarData(LocalizationStrings.TimerCancelled, LocalizationStrings.Undo, UndoCommand, new UndoEventArgs(EntryAction.DISCARD, discardedEntries), TimeSpan.FromSeconds(5), addTimerForDismissal: true, useCircularDismissButton: true));
+            GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbar(new SnackbarData(LocalizationStrings.TimerCancelled, LocalizationStrings.Undo, UndoCommand, new UndoEventArgs(EntryAction.DISCARD, discardedEntries), TimeSpan.FromSeconds(5)));
 
             // The event receives CurrentTimeEntry as it is after the clear, not the discarded copy
             // held in discardedEntries.
@@ -341,7 +341,7 @@ namespace RenraNix.ViewModels
                 timeEntriesBulk.timeEntriesList = timeEntriesBulk.timeEntriesList.Where(t => t.timeInterval.end != null).ToList();
                 ModelsExtensions.Merge(_localDataHandler.DataContainer.Data, timeEntriesBulk, CurrentApprovalPeriod);
                 SetLoadMoreVisible();
-                UpdateDataManager(doUpdate: true);
+                UpdateDataManager(renderEntries: true);
             }
             finally
             {
@@ -382,7 +382,7 @@ namespace RenraNix.ViewModels
 
                 // config is dereferenced here without a null check. A null config ends in the
                 // catch block, where the logout is then skipped.
-                await LoadDataAsync(new LoadDataConfig(loadEntitiesForCurrentUser: true, logoutOnException: config.LogoutOnException, syncOfflineEntries: config.SyncOfflineEntries));
+                await LoadDataAsync(new LoadDataConfig(logoutOnException: config.LogoutOnException, syncOfflineEntries: config.SyncOfflineEntries));
 
                 CheckIfManualModeIsDisabled();
                 
@@ -448,14 +448,15 @@ namespace RenraNix.ViewModels
             }
         }
 
-        public async Task RefreshTimeEntriesListAsync(bool closeOpenedWindows = true)
+        public async Task RefreshTimeEntriesListAsync(bool closeOpenedWindows = true, bool showLoader = true)
         {
             try
             {
                 if(closeOpenedWindows)
                     await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.DETAILS);
 
-                IsLoaded = false;
+                if (showLoader)
+                    IsLoaded = false;
                 // The page counter is reset so that LoadMoreAsync continues from the first page
                 // after this reload.
                 _currentTimeEntriesListPage = 0;
@@ -464,7 +465,7 @@ namespace RenraNix.ViewModels
 
                 SetLoadMoreVisible();
 
-                UpdateDataManager(doUpdate: true);
+                UpdateDataManager(renderEntries: true);
                 CheckNoEntries();
             }
             catch (Exception ex)
@@ -473,7 +474,8 @@ namespace RenraNix.ViewModels
             }
             finally
             {
-                IsLoaded = true;
+                if (showLoader)
+                    IsLoaded = true;
             }
         }
 
@@ -554,14 +556,14 @@ namespace RenraNix.ViewModels
             {
                 // Stopping from the shortcut leaves pomodoro timers running and allows the idle
                 // prompt.
-                await StopTimerAsync(new StopTimerConfig(alsoStopPomodoroTimers: false,promptIdle: true));
+                await StopTimerAsync(new StopTimerConfig(alsoStopPomodoroTimers: false));
             }
             else
             {
                 switch (TimeTrackingMode)
                 {
                     case TimeTrackingMode.TIMER:
-                        await StartTimerAsync(new StartTimerConfig(timerType: TimerType.REGULAR, syncAutoTrackerForCurrentEntry: true));
+                        await StartTimerAsync(new StartTimerConfig(timerType: TimerType.REGULAR));
                         break;
                     case TimeTrackingMode.MANUAL:
                         // A new details window opens only when none is already active, so repeated
@@ -573,7 +575,7 @@ namespace RenraNix.ViewModels
 
                         break;
                     case TimeTrackingMode.BREAK:
-                        await StartTimerAsync(new StartTimerConfig(timerType: TimerType.BREAK, syncAutoTrackerForCurrentEntry: true));
+                        await StartTimerAsync(new StartTimerConfig(timerType: TimerType.BREAK));
                         break;
                     default:
                         break;
@@ -597,7 +599,7 @@ namespace RenraNix.ViewModels
 
                 // An explicit tracking mode in the config takes priority over the mode derived
                 // from the timer type.
-                SetTrackingMode(trackingMode: config.PredefinedTrackingMode ?? config.TimerType.GetTrackingMode(IsBreakModeEnabled), syncTrackingModeWithServer: config.SyncTrackingModeWithServer, setCachedDescription: config.SetCachedDescription);
+                SetTrackingMode(timeTrackingMode: config.PredefinedTrackingMode ?? config.TimerType.GetTrackingMode(IsBreakModeEnabled), syncWithServer: config.SyncTrackingModeWithServer, setCachedDescription: config.SetCachedDescription);
 
                 CustomFieldsHandler?.SetupCustomFieldsForEntry(CurrentTimeEntry);
 
@@ -624,7 +626,7 @@ namespace RenraNix.ViewModels
 
                 PomodoroFeature?.HandlePomodoroTimersOnStartedChanged(true, CurrentTimeEntry);
 
-                _localDataHandler.UpsertTimeEntry(new UpsertEntryConfig(CurrentTimeEntry, CurrentApprovalPeriod, CurrentUser, CurrentTimeEntry.GetEntryTimeZone(ActiveWorkspace?.workspaceSettings), doConfigureUpsertTimeEntryBeforeSaving: true));
+                _localDataHandler.UpsertTimeEntry(new UpsertEntryConfig(CurrentTimeEntry, CurrentApprovalPeriod, CurrentUser, CurrentTimeEntry.GetEntryTimeZone(ActiveWorkspace?.workspaceSettings)));
                 UpdateDetailsForEntry(CurrentTimeEntry);
 
                 return true;

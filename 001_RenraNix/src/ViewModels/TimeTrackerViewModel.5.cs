@@ -82,9 +82,8 @@ namespace RenraNix.ViewModels
           // is cancelled, OnTimerStopped is never called on this path.
           await _detailsWindowHandler.HandleDetailsWindowForExistingEntryAsync(
               CurrentTimeEntry,
-              stopFocusedTimer: false,
-              checkForMissingFields: true,
-              onClosed: async result =>
+              saveButtonValidationEnabled: true,
+              onDetailsClosed: async result =>
               {
                 if (result.IsSuccess)
                 {
@@ -279,7 +278,10 @@ namespace RenraNix.ViewModels
           _settingsHandler.UpdateLocalWorkspaceSettings();
         }
 
-        PomodoroFeature?.HandlePomodoroTimersOnStartedChanged(false, CurrentTimeEntry);
+        if (config.AlsoStopPomodoroTimers)
+        {
+          PomodoroFeature?.HandlePomodoroTimersOnStartedChanged(false, CurrentTimeEntry);
+        }
 
         // The clock stops and IsStarted is cleared before the local upsert and re-render, so the
         // list is drawn with the entry as stopped.
@@ -309,11 +311,11 @@ namespace RenraNix.ViewModels
           UpdateDetailsForEntry(CurrentTimeEntry);
           if (isBreakEntry && ViewModelBase.IsBreakModeEnabled)
           {
-            SetTrackingMode(TimeTrackingMode.BREAK, Update: true);
+            SetTrackingMode(TimeTrackingMode.BREAK);
           }
           else
           {
-            SetTrackingMode(ViewModelBase.CurrentUser.settings.timeTrackingManual ? TimeTrackingMode.MANUAL : TimeTrackingMode.TIMER, Update: true);
+            SetTrackingMode(ViewModelBase.CurrentUser.settings.timeTrackingManual ? TimeTrackingMode.MANUAL : TimeTrackingMode.TIMER);
           }
         }
 
@@ -396,7 +398,7 @@ namespace RenraNix.ViewModels
 
         string text = undoEventArgs?.Entries?.Count > 1 ? LocalizationStrings.EntriesRestored : LocalizationStrings.EntryRestored;
         GarlelioWindow.TimeTrackerWindow.snackbar.ShowSnackbar(
-         new SnackbarData(text, contentColor: null, iconColor: null, icon: null, life: TimeSpan.FromSeconds(2.75), canbeClosed: false, showProgressBarWhenActive: true));
+         new SnackbarData(text, null, null, null, TimeSpan.FromSeconds(2.75), canDismiss: false));
       }
       catch (Exception e)
       {
@@ -434,7 +436,7 @@ namespace RenraNix.ViewModels
         await _networkChangeSemaphore.WaitAsync();
         try
         {
-          bool connected = await _networkService.IsConnectedAsync(retryCount: 2, delayBetweenRetriesInMs: 800);
+          bool connected = await _networkService.IsConnectedAsync(maxRetries: 2, delayBetweenRetriesMiliseconds: 800);
 
           if (connected) { _networkService.NotifyConnectionRestored(); }
           else { _networkService.NotifyConnectionLost(); }
@@ -442,7 +444,7 @@ namespace RenraNix.ViewModels
           GarlelioLogger.AddInfo($"NetworkStatusChanged. " +
                       $"Connected to the internet:{connected}; Is offline set in preferences: {_settingsHandler.GeneralSettings.ForceOffline}");
           // The app stays offline whenever ForceOffline is set, even if the connection is up.
-          await SetIsOfflineAsync(_settingsHandler.GeneralSettings.ForceOffline || !connected, isOfflineAutoDetection: true, strategy: OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE);
+          await SetIsOfflineAsync(_settingsHandler.GeneralSettings.ForceOffline || !connected, setStrategy: OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE);
           if (_localDataHandler?.DataContainer?.Data != null)
           {
             SetLoadMoreVisible();
@@ -480,7 +482,7 @@ namespace RenraNix.ViewModels
             return;
           }
 
-          bool connected = await _networkService.IsConnectedAsync(retryCount: 1, delayBetweenRetriesInMs: 800);
+          bool connected = await _networkService.IsConnectedAsync(maxRetries: 1, delayBetweenRetriesMiliseconds: 800);
           if (!connected)
           {
             return;
@@ -488,8 +490,7 @@ namespace RenraNix.ViewModels
 
           GarlelioLogger.AddInfo("Connection recovery check: internet is reachable again, leaving offline mode.");
           _networkService.NotifyConnectionRestored();
-          // isOfflineAutoDetection is false here, unlike the network-change path.
-          await SetIsOfflineAsync(isOffline: false, isOfflineAutoDetection: false, strategy: OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE);
+          await SetIsOfflineAsync(isOffline: false, setStrategy: OfflineSetStrategy.REFRESH_ALL_ONLY_IF_COME_BACK_ONLINE);
 
           if (_localDataHandler?.DataContainer?.Data != null)
           {
@@ -559,7 +560,7 @@ namespace RenraNix.ViewModels
                }
                else
                {
-                 preferencesView = new PreferencesView(new PreferencesViewModel(this, _themeHandler, _shortcutsHandler, ProjectsHandler, TasksHandler, _localDataHandler, _languageHandler, PomodoroFeature, _autoLoggingHandler, _settingsHandler, ReminderService, _userHandler, _timeZoneSyncHandler, RedirectionHandler, _dispatcherWrapper))
+                 preferencesView = new PreferencesView(new PreferencesViewModel(this, _themeHandler, _shortcutsHandler, ProjectsHandler, TasksHandler, _localDataHandler, _languageHandler, PomodoroFeature, _autoLoggingHandler, _settingsHandler, ReminderService, _userHandler, _timeZoneSyncHandler, RedirectionHandler, _dispatcherWrapper), false)
                  {
                    Owner = GarlelioWindow.TimeTrackerWindow
                  };

@@ -48,10 +48,10 @@ public partial class TimeTrackerViewModel
         if (!_settingsHandler.GeneralSettings.ForceOffline && IsOffline)
         {
             GarlelioLogger.AddDebug("Refresh app clicked. Force offline is off but there is no internet connection. Trying to establish internet connection and refresh the app...");
-            bool result = await _networkService.IsConnectedAsync(retryAttempts: 2, delayBetweenRetriesInMs: 800);
+            bool result = await _networkService.IsConnectedAsync(maxRetries: 2, delayBetweenRetriesMiliseconds: 800);
             // The offline flag is set to the negation of the connection result, so a successful
             // check leaves the app online.
-            await SetIsOfflineAsync(!result, syncWithUserProvider: true);
+            await SetIsOfflineAsync(!result);
         }
         else
         {
@@ -147,7 +147,7 @@ public partial class TimeTrackerViewModel
                     _dataAnalyticsHandler.SaveSingleDataAnalytics("Time Tracker", "Stop The Tracker", "Time Tracker > Stop");
                 });
             }
-            await StopTimerAsync(new(askForDescription: true));
+            await StopTimerAsync(new());
         }
         finally
         {
@@ -189,7 +189,7 @@ public partial class TimeTrackerViewModel
             return;
         }
 
-        await GarlelioWindow.RestoreGarlelioWindowAsync();
+        await GarlelioWindow.RestoreGarlelioWindowAsync(GarlelioWindowEnum.TIME_TRACKING);
 
         if (modalResult.Result?.IsSuccess ?? false)
         {
@@ -209,11 +209,10 @@ public partial class TimeTrackerViewModel
             await GarlelioWindow.OpenNewInfoModalSafeAsync(
                 timeTrackerWindow,
                 new BaseModalData(
-                    title: LocalizationStrings.Error,
-                    description: modalResultUIMessage,
-                    okBtnText: LocalizationStrings.Ok,
-                    category: "Garlelio",
-                    addReportProblemBtn: false));
+                    subtitle: LocalizationStrings.Error,
+                    message: modalResultUIMessage,
+                    okButtonText: LocalizationStrings.Ok,
+                    title: "Garlelio"));
         }
     }
 
@@ -271,7 +270,7 @@ public partial class TimeTrackerViewModel
         // typed description and duration; in other modes nothing happens.
         if (IsStarted)
         {
-            await (_detailsWindowHandler.HandleDetailsWindowForExistingEntryAsync(CurrentTimeEntry, shouldRefreshTimeEntries: true));
+            await (_detailsWindowHandler.HandleDetailsWindowForExistingEntryAsync(CurrentTimeEntry));
         }
         else if (TimeTrackingMode == TimeTrackingMode.MANUAL)
         {

@@ -698,7 +698,7 @@ namespace RenraNix.ViewModels
 
                     if (infoModalData != null)
                     {
-                        await GarlelioWindow.ForceInfoModalAsync(GarlelioWindow.TimeTrackerWindow, infoModalData, delayBeforeModal: 1000);
+                        await GarlelioWindow.ForceInfoModalAsync(GarlelioWindow.TimeTrackerWindow, infoModalData, waitFrequencyMiliseconds: 1000);
                     }
 
                     // Local data is cleared only after modals close, so the user sees the notice

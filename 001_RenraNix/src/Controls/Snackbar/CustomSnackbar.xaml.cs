@@ -185,9 +185,8 @@ public partial class CustomSnackbar
                 _snackbarClosedCompletionSource?.TrySetResult(new SnackbarResultData(SnackbarClosedReason.TimedOut));
             },
             new DispatcherWrapper.DispatcherCallData(
-                throwTaskCanceled: true,
-                DispatcherPriority.Normal,
-                _snackbarShowCancellationTokenSource.Token));
+                priority: DispatcherPriority.Normal,
+                cancellationToken: _snackbarShowCancellationTokenSource.Token));
     }
 
     /// <summary>

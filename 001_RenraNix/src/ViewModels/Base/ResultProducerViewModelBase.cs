@@ -12,6 +12,12 @@ public abstract class ResultProducerViewModelBase<TInputData, TResult> : ViewMod
     private bool _okButtonClicked;
     private ICommand _okButtonCommand;
 
+    protected ResultProducerViewModelBase(TInputData inputData, Action<DialogResult<TResult>> callback)
+    {
+        InputData = inputData;
+        Callback = callback;
+    }
+
     public Action<DialogResult<TResult>> Callback { get; protected set; }
 
     public TInputData InputData { get; protected set; }

@@ -120,7 +120,7 @@ public class LinkCustomFieldViewModel : CustomFieldViewModelBase
             await GarlelioWindow.OpenNewInfoModalSafeAsync(
                 GarlelioWindow.DetailsWindow,
                 new BaseModalData(LocalizationStrings.Error, LocalizationStrings.LinkFormatNotValid, LocalizationStrings.Ok, "Garlelio",
-                    IsCancelButtonActive: false)
+                    showCancelButton: false)
             );
             // Invalid input is wiped after the modal closes, and LinkIsPopulated is left as it
             // was.

@@ -155,7 +155,7 @@ namespace RenraNix.ViewModels.Interfaces
 
 		Task RefreshAllAsync(LoadDataConfig config);
 
-		Task RefreshTimeEntriesListAsync(bool closeOpenedWindows = true);
+		Task RefreshTimeEntriesListAsync(bool closeOpenedWindows = true, bool showLoader = true);
 
 		void RenderEntries();
 

@@ -84,6 +84,11 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
 
   private TItem ? _lastSelectedItem;
 
+  protected GridHandlerBase(DataGrid dataGrid)
+  {
+    _dataGrid = dataGrid;
+  }
+
   public virtual void Dispose()
   {
   }
