@@ -415,7 +415,7 @@ public class TasksHandler
 		{
 			if (!project.tasks.Any(x => x.id == timeEntry.task.id))
 			{
-				project.AddTask(timeEntry.task, accountChanges: false);
+				project.AddTask(timeEntry.task, incrementTaskCount: false);
 			}
 		}
 	}

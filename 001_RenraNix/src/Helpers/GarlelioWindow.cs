@@ -127,7 +127,7 @@ namespace RenraNix.Helpers
                     }
                     catch { /* No modals opened */ }
                 },
-                dispatcherCallData: dispatcherData);
+                data: dispatcherData);
         }
 
         /// <summary>

@@ -157,7 +157,7 @@ namespace RenraNix.ViewModels.Interfaces
 
 		Task RefreshAllAsync(LoadDataConfig config);
 
-		Task RefreshTimeEntriesListAsync(bool closeOpenedWindows = true);
+		Task RefreshTimeEntriesListAsync(bool closeOpenedWindows = true, bool showLoader = true);
 
 		void RenderEntries();
 
