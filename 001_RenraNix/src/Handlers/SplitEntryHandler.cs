@@ -52,7 +52,7 @@ namespace RenraNix.Handlers
                 return null;
             }
 
-            return new SplitEventArgs(originalEntry, SplitResult.SUCCESS, result[0], result[1]);
+            return new SplitEventArgs(originalEntry, result, splitAt);
         }
             
         private List<TimeEntry> SplitNotSyncEntry(TimeEntry originalEntry, DateTime splitAt)

@@ -85,7 +85,7 @@ public partial class TimeTrackerViewModel : ViewModelBase, ITimeTrackerViewModel
         await Task.WhenAll(taskArray).ConfigureAwait(false);
 
         // Runs only after workspaces have loaded, because it needs ActiveWorkspace.
-        await _timeZoneSyncHandler.CheckAndSyncWorkspaceTimeZoneAsync(CurrentUser, ActiveWorkspace, configData: CreateDefaultApiConfigData())
+        await _timeZoneSyncHandler.CheckAndSyncWorkspaceTimeZoneAsync(CurrentUser, ActiveWorkspace, forceLocalTimeZone: false, apiConfig: CreateDefaultApiConfigData())
                                   .ConfigureAwait(false);
 
         // Sync happens when the caller asks for it or when local data still holds unsaved entries.
