@@ -101,7 +101,7 @@ namespace RenraNix.Handlers
                 // This mirrors SplitNotSyncEntry in reverse: the pieces come out of both stores
                 // and the original goes back into both.
                 _localDataHandler.RemoveEntries(args.SplittedEntries.Select(x => x.id).ToList());
-                _localDataHandler.RemoveErrorEntries(args.SplittedEntries);
+                _localDataHandler.RemoveErrorEntries(args.SplittedEntries.Select(x => x.id));
                 _localDataHandler.AddEntries([args.OriginalEntry], forceAllDataCountIncreasing: true);
                 _localDataHandler.AddErrorEntries([args.OriginalEntry]);
 
