@@ -10,7 +10,7 @@ public class TokenTests
     private static readonly TokenHandler Handler = new(null, null, null, null, null);
 
     // An unsigned JWT, as the handler only reads it.
-    private static string Jwt(DateTime expires, params Claim[] claims)
+    internal static string Jwt(DateTime expires, params Claim[] claims)
     {
         return new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(claims: claims, expires: expires));
     }
@@ -70,5 +70,31 @@ public class TokenTests
     public void ParseTokens_SplitsStartupArgumentIntoAccessAndRefreshToken(string argument)
     {
         Assert.Equal(new[] { "AAA", "BBB" }, Handler.ParseTokens(argument));
+    }
+
+    [Fact]
+    public async Task StoredSession_IsRefreshedTenMinutesBeforeTheAccessTokenExpires()
+    {
+        using var services = new TestServices();
+        services.SignedInUserHandler();
+        var renewed = Jwt(DateTime.UtcNow.AddHours(1), new Claim("sub", "u1"));
+        services.Http.Respond = request => request.RequestUri!.AbsolutePath.EndsWith("/auth/refresh")
+            ? TestHttpHandler.Json($"{{\"token\":\"{renewed}\",\"refreshToken\":\"refresh-2\"}}")
+            : new HttpResponseMessage(System.Net.HttpStatusCode.NotFound);
+        var tokenHandler = services.Get<Garlelio.Shared.Handlers.Interfaces.ITokenHandler>();
+        var changed = new TaskCompletionSource<Garlelio.Shared.Model.Token.AuthToken>();
+        tokenHandler.TokenChanged += token => changed.TrySetResult(token);
+        var stored = new Garlelio.Shared.Model.Token.AuthToken { userId = "u1", token = Jwt(DateTime.UtcNow.AddMinutes(10).AddSeconds(2)), refreshToken = "refresh-1" };
+
+        tokenHandler.RestartRefreshTokenTimer(stored, new Garlelio.Shared.Model.BootData { ApiUrl = "http://127.0.0.1:5000/api" });
+
+        var token = await changed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.Equal((renewed, "refresh-2"), (token.token, token.refreshToken));
+        Assert.Contains("\"refreshToken\":\"refresh-1\"", Assert.Single(services.Http.Requests).Body);
+        // Listeners hear of the new token before it is stored.
+        for (var i = 0; i < 50 && tokenHandler.GetToken()?.refreshToken != "refresh-2"; i++)
+            await Task.Delay(100);
+        Assert.Equal("refresh-2", tokenHandler.GetToken()?.refreshToken);
+        tokenHandler.StopRefreshTokenTimer();
     }
 }
