@@ -26,6 +26,7 @@ namespace RenraNix.View
         public DetailsView(IDetailsViewModel detailsViewModel) : base(detailsViewModel)
         {
             InitializeComponent();
+            descriptionComboBox.PerformSearchMethod = SearchForTimeEntriesAsync;
             // The window that requested the details becomes the owner, which is used later to
             // position this window.
             Owner = detailsViewModel.InputData.CallerWindow;

@@ -83,6 +83,7 @@ namespace RenraNix.View
             _shortcutsHandler = shortcutsHandler;
 
             InitializeComponent();
+            descriptionComboBox.PerformSearchMethod = SearchForTimeEntriesAsync;
 
             // Must follow InitializeComponent, since TbDuration is null until the XAML has been
             // loaded.
