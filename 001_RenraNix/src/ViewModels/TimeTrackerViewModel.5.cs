@@ -119,11 +119,12 @@ namespace RenraNix.ViewModels
     /// others use the machine's local zone.
     /// </summary>
     /// <summary>
-    /// Entries changed in the local container are regrouped and shown again.
+    /// Every change the view model makes to the container is followed by its own UpdateDataManager
+    /// or RefreshTimeEntriesListAsync (and a stop during shutdown renders nothing on purpose), so
+    /// the list is not regrouped again here.
     /// </summary>
     private void EntryFromContainerModified(string[] entryIds, ResourceStatus resourceStatus)
     {
-      _dispatcherWrapper.Invoke(Application.Current, () => UpdateDataManager());
     }
 
     public void UpdateDataManager(bool renderEntries = true)
