@@ -8,6 +8,7 @@ using Garlelio.Shared.Helpers;
 using Garlelio.Shared.Model;
 using RenraNix.Handlers.Base;
 using RenraNix.Handlers.Interfaces;
+using RenraNix.ViewModels.Base;
 using RenraNix.ViewModels.Interfaces;
 using System.Threading.Tasks;
 using Garlelio.Shared.Enums;
@@ -41,11 +42,14 @@ namespace RenraNix.Handlers
         /// </summary>
         public async Task<SplitEventArgs> SplitTimeEntryAsync(TimeEntry originalEntry, DateTime splitAt)
         {
-            // The user setting chooses the path: local entries get fresh ids and are also recorded
-            // as error entries, while the offline path marks the pieces for a Put on sync.
-            var result = User.SplitLocalEntries
+            // An entry that is not synced yet (an error entry) is split locally: its pieces get
+            // fresh ids and are recorded as error entries. Otherwise the server splits it when
+            // online, and offline the pieces are marked for a Put on sync.
+            var result = originalEntry.HasMissingRequiredFields
                 ? SplitNotSyncEntry(originalEntry, splitAt)
-                : SplitEntryOffline(originalEntry, splitAt);
+                : TimeTrackerViewModel.IsOffline
+                    ? SplitEntryOffline(originalEntry, splitAt)
+                    : await SplitEntryOnlineAsync(originalEntry, splitAt);
 
             if (result == null || result.Count == 0)
             {
@@ -53,6 +57,21 @@ namespace RenraNix.Handlers
             }
 
             return new SplitEventArgs(originalEntry, result, splitAt);
+        }
+
+        private async Task<List<TimeEntry>> SplitEntryOnlineAsync(TimeEntry originalEntry, DateTime splitAt)
+        {
+            var pieces = await UserHandler.SplitTimeEntry(ViewModelBase.ActiveWorkspace?.id, originalEntry.id, splitAt,
+                ViewModelBase.CreateDefaultApiConfigData(_httpErrorHandler));
+
+            // The two pieces the server returns take the original's place in the local container.
+            if (pieces != null && pieces.Count > 0)
+            {
+                _localDataHandler.RemoveEntries([originalEntry.id]);
+                _localDataHandler.AddEntries(pieces, forceAllDataCountIncreasing: true);
+            }
+
+            return pieces;
         }
             
         private List<TimeEntry> SplitNotSyncEntry(TimeEntry originalEntry, DateTime splitAt)
@@ -96,7 +115,7 @@ namespace RenraNix.Handlers
 
         public async Task<bool> UndoSplitAsync(SplitEventArgs args)
         {
-            if (User.SplitLocalEntries)
+            if (args.OriginalEntry.HasMissingRequiredFields)
             {
                 // This mirrors SplitNotSyncEntry in reverse: the pieces come out of both stores
                 // and the original goes back into both.
@@ -106,6 +125,17 @@ namespace RenraNix.Handlers
                 _localDataHandler.AddErrorEntries([args.OriginalEntry]);
 
                 return true;
+            }
+
+            if (!TimeTrackerViewModel.IsOffline)
+            {
+                // Online the pieces are deleted on the server and the original is restored there,
+                // through the same calls as deleting entries and undoing a delete.
+                await _timeEntryHandler.DeleteTimeEntriesAsync(args.SplittedEntries.Select(x => x.id).ToArray(), new List<TimeEntry>());
+                var restoredEntries = await UserHandler.RestoreTimeEntries(new TimeEntryList([args.OriginalEntry]), ViewModelBase.ActiveWorkspace?.id,
+                    ViewModelBase.CreateDefaultApiConfigData(_httpErrorHandler));
+
+                return restoredEntries != null;
             }
 
             // Pieces that were never synced are simply dropped locally; pieces that are already on

@@ -486,16 +486,16 @@ namespace RenraNix.Handlers
                     _timeEntryControlViewModels.Clear();
                     _periodTitleControls.Clear();
 
-                    // The lists are cleared before this early return, so an empty render also
-                    // leaves no stale view models behind. Note that a null period list gets past
-                    // this check.
+                    // The lists and the host are cleared before this early return, so an empty
+                    // render also leaves no stale view models or rows behind. Note that a null
+                    // period list gets past this check.
+                    entriesHostControl?.Children.Clear();
                     if (entriesHostControl == null || TimeTrackerViewModel == null || periodEntriesToRender?.Count == 0) return;
 
                     // These references are rebuilt during the loop. The timer tick uses them to
                     // add live time to this period's total and today's total.
                     _mostRecentPeriodTitleControl = null;
                     _todayTitleControl = null;
-                    entriesHostControl.Children.Clear();
                     for (var i = 0; i < periodEntriesToRender.Count; i++)
                     {
                         var periodEntry = periodEntriesToRender[i];

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using Garlelio.Shared.Model;
@@ -10,7 +11,8 @@ namespace RenraNix.Helpers
 {
     /// <summary>
     /// A system-wide hot key for one shortcut. Windows posts WM_HOTKEY to the thread that
-    /// registered it, so it is registered from the interface thread and runs the handler there.
+    /// registered it, so it is registered on the application's dispatcher, whatever thread calls
+    /// it, and runs the handler there.
     /// </summary>
     public class HotKey : IDisposable
     {
@@ -46,7 +48,11 @@ namespace RenraNix.Helpers
         /// Registers the shortcut's current text; false when it has no key or Windows refuses it,
         /// for example because another program holds the same combination.
         /// </summary>
-        public bool Register()
+        public bool Register() => App.DispatcherWrapper.Invoke(Application.Current, RegisterOnInterfaceThread);
+
+        public void Unregister() => App.DispatcherWrapper.Invoke(Application.Current, UnregisterOnInterfaceThread);
+
+        private bool RegisterOnInterfaceThread()
         {
             if (_isRegistered)
             {
@@ -68,7 +74,7 @@ namespace RenraNix.Helpers
             return _isRegistered;
         }
 
-        public void Unregister()
+        private void UnregisterOnInterfaceThread()
         {
             if (!_isRegistered)
             {

@@ -75,10 +75,12 @@ namespace RenraNix.View
             }
 
             // The timeline and both grid handlers get the view model that was actually kept,
-            // injected or created.
+            // injected or created; each grid passes its row clicks to its handler.
             AtTimelineControl.AutoTrackerViewModel = AutoTrackerViewModel;
             _mainAtGridSelectionHandler = new AtEntriesGridHandler(AutoTrackerViewModel, AtEntriesGrid);
             _groupedGridSelectionHandler = new GroupViewGridHandler(AutoTrackerViewModel, AtGroupingGrid, settingsHandler);
+            AtEntriesGrid.GridHandler = _mainAtGridSelectionHandler;
+            AtGroupingGrid.GridHandler = _groupedGridSelectionHandler;
 
             DataContext = AutoTrackerViewModel;
             AutoTrackerViewModel.AutoTrackerView = this;

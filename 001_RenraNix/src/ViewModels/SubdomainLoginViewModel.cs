@@ -75,7 +75,7 @@ namespace RenraNix.ViewModels
 
         protected override string GetBaseUrl()
         {
-            return $"https://{SubdomainName.ToLower()}.timetracker.example";
+            return UrlUtil.GetSubdomainUrl(SubdomainName.ToLower());
         }
 
         protected override bool ValidateLogin()

@@ -6,6 +6,15 @@ namespace Garlelio.Shared.Helpers
 {
     public static class UrlUtil
     {
+        // The domain that the subdomain sign-in builds its address on and that
+        // GetFirstPartOfGarlelioUrl reads the subdomain back from.
+        private const string GARLELIO_DOMAIN = ".garlelio.example";
+
+        public static string GetSubdomainUrl(string subdomainName)
+        {
+            return $"https://{subdomainName}{GARLELIO_DOMAIN}";
+        }
+
         public static bool IsValidLink(string link)
         {
             if (string.IsNullOrWhiteSpace(link))
@@ -65,7 +74,7 @@ namespace Garlelio.Shared.Helpers
 
             // Exactly one occurrence of the domain is required; none or several give an empty
             // result.
-            var url = garlelioUrl.Split(".garlelio.example");
+            var url = garlelioUrl.Split(GARLELIO_DOMAIN);
             if (url == null || url.Length != 2)
             {
                 url = garlelioUrl.Split(".fe.garlelio-dev.example");

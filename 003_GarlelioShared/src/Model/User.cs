@@ -18,11 +18,5 @@ namespace Garlelio.Shared.Model
         public Settings settings { get; set; }
 
         public string status { get; set; }
-
-        /// <summary>
-        /// When set, a split keeps its pieces as local entries with new ids instead of marking
-        /// them for the server.
-        /// </summary>
-        public static bool SplitLocalEntries { get; set; }
     }
 }
