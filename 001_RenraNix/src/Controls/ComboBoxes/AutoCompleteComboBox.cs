@@ -132,6 +132,14 @@ public class AutoCompleteComboBox : CustomComboBoxBase
         // changes are marshalled onto the dispatcher.
         App.DispatcherWrapper.InvokeAsync(this, async () =>
         {
+            // Once the text is empty there is nothing to search for, so the drop-down is closed
+            // and its items cleared instead of searching.
+            if (string.IsNullOrEmpty(GetText()))
+            {
+                CloseDropDown();
+                return;
+            }
+
             if (!IsPerformSearchMethodNull)
             {
                 await PerformSearchMethod.Invoke(GetText());
@@ -253,16 +261,9 @@ public class AutoCompleteComboBox : CustomComboBoxBase
                     Items.Count == 0 ? 0 : Items.Count - 1);
                 break;
             default:
-                // Once the text is empty there is nothing to search for, so the drop-down is
-                // closed and its items cleared instead of starting the timer.
-                if (!string.IsNullOrEmpty(GetText()))
-                {
-                    _typingTimer.Start((double)TYPING_DELAY_MILISECONDS);
-                }
-                else
-                {
-                    CloseDropDown();
-                }
+                // The key has not reached the text box yet, so the empty-text check runs when
+                // the timer ticks rather than here.
+                _typingTimer.Start((double)TYPING_DELAY_MILISECONDS);
                 break;
         }
     }
