@@ -86,14 +86,15 @@ namespace RenraNix.Controls.ComboBoxes
             get
             {
                 // With no selection, any non-blank text counts as a search; with a selection, only
-                // text that differs from the selected item's ToString() does.
+                // text that differs from the displayed text (the custom display text when set,
+                // otherwise the selected item's ToString()) does.
                 if (IsItemNullOrEmptyElement(SelectedItemCustom))
                 {
                     return !string.IsNullOrWhiteSpace(GetText());
                 }
                 else
                 {
-                    return GetText() != SelectedItemCustom?.ToString();
+                    return GetText() != (_hasCustomDisplayText ? CustomDisplayText : SelectedItemCustom?.ToString());
                 }
             }
         }
@@ -740,6 +741,10 @@ namespace RenraNix.Controls.ComboBoxes
         private void SetFilter(IEnumerable<object> searchResults)
         {
             var view = CollectionViewSource.GetDefaultView(ItemsSource);
+            if (view == null)
+            {
+                return;
+            }
 
             try
             {
@@ -880,7 +885,7 @@ namespace RenraNix.Controls.ComboBoxes
                     _gettingSearchResultsInProgress = false;
                     // Stops the timer after each attempt, so one pause in typing gives at most one
                     // search until the next key press restarts it.
-                    _typingTimer.Stop();
+                    _typingTimer?.Stop();
                 }
             });
         }
