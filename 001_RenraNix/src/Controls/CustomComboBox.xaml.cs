@@ -376,8 +376,11 @@ namespace RenraNix.Controls
                 // Only one delayed search runs at a time; keys pressed during the delay are not
                 // searched separately. The text is read after the delay, so the search uses
                 // whatever was typed by then.
-                _searchTask = Task.Delay(TYPING_DELAY_MILISECONDS);
-                await _searchTask;
+                var delayTask = Task.Delay(TYPING_DELAY_MILISECONDS);
+                _searchTask = delayTask;
+                await delayTask;
+                if (_searchTask != delayTask)
+                    return;
                 _searchText = Text;
                 _lastCarretIndexForEditTextBox = EditableTextBox.CaretIndex;
                 var selectedItemBeforeSearch = SelectedItem;
