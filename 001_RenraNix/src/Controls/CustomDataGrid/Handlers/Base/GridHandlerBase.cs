@@ -306,11 +306,12 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
 
   public int SetCheckedStateToAllItems(bool? checkedState, bool silently = false)
   {
-    // Clears the anchor and the selection first. The loop below then rebuilds SelectedItems only
-    // from items whose new state is checked.
+    // Clears the anchor and the selection of the visible items first. The loop below then rebuilds
+    // their part of SelectedItems only from items whose new state is checked.
     _lastSelectedItem = default(TItem);
-    SelectedItems.Clear();
-    return SetCheckedStateToMultipleItems(GetAllBy(item => true), checkedState, silently);
+    List<TItem> visibleItems = GetAllBy(item => true);
+    SelectedItems.RemoveAll(selected => visibleItems.Any(item => AreItemsEqual(selected, item)));
+    return SetCheckedStateToMultipleItems(visibleItems, checkedState, silently);
   }
 
   public int SetCheckedStateToMultipleItems(Predicate<TItem> itemsPredicate, bool? checkedState, bool silently = false) => SetCheckedStateToMultipleItems(GetAllBy(itemsPredicate), checkedState, silently);
