@@ -43,8 +43,8 @@ namespace RenraNix.Controls.CustomFields
         public string Type => "NUMBER";
 
         /// <summary>
-        /// Blocks every key outside digits, number-pad digits, minus, comma and period, so editing
-        /// keys such as Backspace, arrows and Tab are blocked too while this handler is attached.
+        /// Blocks every key outside digits, number-pad digits, minus, comma, period and editing
+        /// keys such as Backspace, Delete, arrows and Tab while this handler is attached.
         /// </summary>
         private void TextBox_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
@@ -52,7 +52,12 @@ namespace RenraNix.Controls.CustomFields
                                (e.Key >= System.Windows.Input.Key.NumPad0 && e.Key <= System.Windows.Input.Key.NumPad9) ||
                                e.Key == System.Windows.Input.Key.Subtract || e.Key == System.Windows.Input.Key.Decimal ||
                                e.Key == System.Windows.Input.Key.OemComma || e.Key == System.Windows.Input.Key.OemMinus ||
-                               e.Key == System.Windows.Input.Key.OemPeriod;
+                               e.Key == System.Windows.Input.Key.OemPeriod ||
+                               e.Key == System.Windows.Input.Key.Back || e.Key == System.Windows.Input.Key.Delete ||
+                               e.Key == System.Windows.Input.Key.Left || e.Key == System.Windows.Input.Key.Right ||
+                               e.Key == System.Windows.Input.Key.Up || e.Key == System.Windows.Input.Key.Down ||
+                               e.Key == System.Windows.Input.Key.Home || e.Key == System.Windows.Input.Key.End ||
+                               e.Key == System.Windows.Input.Key.Tab;
 
             if (!isAllowedKey)
             {
