@@ -306,7 +306,10 @@ namespace RenraNix.Controls
         private void SetOriginalState()
         {
             buttonImage.Source = IsLightTheme ? ButtonImageLightSource : ButtonImageDarkSource;
-            buttonTextBlock.Foreground = _originalTextColor;
+            if (_originalTextColor == null)
+                buttonTextBlock.ClearValue(TextBlock.ForegroundProperty);
+            else
+                buttonTextBlock.Foreground = _originalTextColor;
         }
 
         /// <summary>
