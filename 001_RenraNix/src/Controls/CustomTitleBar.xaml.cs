@@ -217,11 +217,12 @@ public partial class CustomTitleBar : UserControl
 
     /// <summary>
     /// Swaps the glyph between restore and maximize resource strings and updates the automation
-    /// help text to match. It assumes Window is non-null, which holds because it is only subscribed
-    /// once Window is set.
+    /// help text to match. It does nothing once Window has been cleared, since the subscription
+    /// can outlive the window reference.
     /// </summary>
     private void WindowStateChanged(object? sender, EventArgs e)
     {
+        if (Window is null) return;
         if (Window.WindowState == WindowState.Maximized)
         {
             MaximizeButtonTextBlock.Text = ResourcesHelper.GetResource<string>("RestoreWindowGlyph", null);
