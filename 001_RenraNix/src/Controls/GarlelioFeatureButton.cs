@@ -79,8 +79,8 @@ public partial class GarlelioFeatureButton : Button, IThemeAware
     public GarlelioFeatureButton()
     {
         InitializeComponent();
-        // Runs before any bindings apply, so the image names are still null here; the
-        // ActiveCondition change refreshes it later.
+        // Runs before any bindings apply, so the image names are still null here; setting
+        // the image names or ActiveCondition refreshes it later.
         this.RefreshIcon();
         ((IThemeHandler)App.ServiceProvider.GetService(typeof(IThemeHandler))).ThemeHasChanged += this.ThemeChanged;
     }
@@ -93,12 +93,15 @@ public partial class GarlelioFeatureButton : Button, IThemeAware
     protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
     {
         base.OnPropertyChanged(e);
-        // Only an ActiveCondition change refreshes the icon; setting ActiveImageName or
-        // DefaultImageName alone does not.
+        // ActiveCondition, ActiveImageName and DefaultImageName changes refresh the icon.
         if (e.Property.Name == "ActiveCondition")
         {
             RefreshIcon();
             RefreshToolTip();
+        }
+        else if (e.Property.Name == "ActiveImageName" || e.Property.Name == "DefaultImageName")
+        {
+            RefreshIcon();
         }
         else if (e.Property.Name == "IsFeatureDisabled" || 
                  e.Property.Name == "FeatureDisabledToolTip" ||
