@@ -237,7 +237,10 @@ namespace RenraNix.Controls
 				// empty-text reset below is skipped.
 				if (SearchImmediately)
 				{
-					SearchCommand.Execute(mainTextBox.Text);
+					if (SearchCommand != null && SearchCommand.CanExecute(mainTextBox.Text))
+					{
+						SearchCommand.Execute(mainTextBox.Text);
+					}
 
 					return;
 				}
