@@ -62,7 +62,7 @@ public partial class CustomSnackbar
             typeof(CustomSnackbar));
 
     /// <summary>
-    /// Registered as Brush, but the Foreground wrapper below casts it to bool.
+    /// Registered as Brush, matching the Foreground wrapper below.
     /// </summary>
     public static readonly DependencyProperty ForegroundProperty =
         DependencyProperty.Register(nameof(Foreground), typeof(Brush), typeof(CustomSnackbar));
@@ -118,9 +118,9 @@ public partial class CustomSnackbar
         set => SetValue(CanDismissProperty, value);
     }
 
-    public bool Foreground
+    public Brush Foreground
     {
-        get => (bool)GetValue(ForegroundProperty);
+        get => (Brush)GetValue(ForegroundProperty);
         set => SetValue(ForegroundProperty, value);
     }
 
