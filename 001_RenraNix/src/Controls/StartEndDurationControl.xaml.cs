@@ -67,8 +67,9 @@ namespace RenraNix.Controls
 			// set before TimeEntry for the handler to see them.
 			if (e.Property.Name == "TimeEntry")
 			{
-				// A new handler is built on every TimeEntry change without disposing the previous
+				// A new handler is built on every TimeEntry change after disposing the previous
 				// one.
+				_handler?.Dispose();
 				_handler = new StartEndDurationHandler(TimeEntry, DateAwareObject, startTimeControl, endTimeControl, durationControl, App.DispatcherWrapper,
 					EntryDurationChangedListener);
 
