@@ -158,13 +158,19 @@ namespace RenraNix.Controls.Timeline
 
             if (e.Property.Name == nameof(AutoTrackerViewModel))
             {
+                if (e.OldValue is IAutoTrackerViewModel oldViewModel)
+                {
+                    oldViewModel.NewTrackingItemAdded -= AutoTrackerViewModel_NewTrackingItemAdded;
+                    oldViewModel.SearchDateChanged -= AutoTrackerViewModel_SearchDateChanged;
+                }
+
                 if (AutoTrackerViewModel == null)
                 {
                     return;
                 }
 
-                // Handlers are added on every assignment but only removed in Dispose, so each view
-                // model set here stays subscribed until then.
+                // Handlers are added on every assignment and removed from the previous view
+                // model above, so only the current view model stays subscribed.
                 AutoTrackerViewModel.NewTrackingItemAdded += AutoTrackerViewModel_NewTrackingItemAdded;
                 AutoTrackerViewModel.SearchDateChanged += AutoTrackerViewModel_SearchDateChanged;
                 _allItems = AutoTrackerViewModel.TrackingItems.ToList();
