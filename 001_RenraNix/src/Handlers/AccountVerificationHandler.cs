@@ -53,6 +53,7 @@ namespace RenraNix.Handlers {
                 TimeTrackerViewModel.VerifyEmailBannerIsVisible = false;
                 TimeTrackerViewModel.VerificationEmailIsSent = false;
                 _appBlockingAccountTimer?.Stop();
+                _sendVerificationEmailTimer?.Stop();
                 TimeTrackerViewModel.IsApplicationEnabled = true;
                 await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.ACCOUNT_VERIFICATION_MODAL);
 
