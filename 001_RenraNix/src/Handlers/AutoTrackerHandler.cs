@@ -311,9 +311,8 @@ namespace RenraNix.Handlers
             var mergedDescriptionSet = new HashSet<string>();
             foreach (var item in selectedItems)
             {
-                // Unlike CreateAddEntry there is no null check here, so an item with a null
-                // Description throws.
-                var mergedDescription = !item.Description.Equals("-")
+                // As in CreateAddEntry, an empty or placeholder Description uses only the app name.
+                var mergedDescription = !string.IsNullOrEmpty(item.Description) && !item.Description.Equals("-")
                     ? item.Name + " - " + item.Description
                     : item.Name ?? "";
 
@@ -491,7 +490,7 @@ namespace RenraNix.Handlers
                 // description.
                 if (arr.Length == 0) return  trackingItem;
                 trackingItem.Name = arr[0].Trim();
-                trackingItem.Description = trackingItem.AppTitle.Replace(arr[0] + " - ", string.Empty);
+                trackingItem.Description = trackingItem.AppTitle.Replace(arr[0].TrimEnd() + " - ", string.Empty);
 
                 return trackingItem;
             }
@@ -540,9 +539,9 @@ namespace RenraNix.Handlers
         public bool HasSameNameAndDescriptionAsLastTrackedItem(TrackingItem currentTrackingItem, TrackingItem lastTrackingItem)
         {
             if (lastTrackingItem is null || currentTrackingItem is null) return false;
-            // Description and Name are compared with Equals, which throws if the current item's
-            // value is null.
-            return currentTrackingItem.Description.Equals(lastTrackingItem.Description) && currentTrackingItem.Name.Equals(lastTrackingItem.Name);
+            // Description and Name are compared with Equals; a null value on the current item
+            // gives false.
+            return currentTrackingItem.Description?.Equals(lastTrackingItem.Description) == true && currentTrackingItem.Name?.Equals(lastTrackingItem.Name) == true;
         }
 
         public static string RemoveStopwatchFromGarlelioTitle(string windowTitle)
