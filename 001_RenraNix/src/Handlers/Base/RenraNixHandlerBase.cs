@@ -16,16 +16,15 @@ public abstract class RenraNixHandlerBase
     protected IUserHandler UserHandler { get; }
         
     /// <summary>
-    /// Exceptions thrown synchronously by the action are caught; a fault inside the returned task
-    /// is not.
+    /// Exceptions thrown by the action, synchronously or inside the returned task, are caught.
     /// </summary>
-    protected static Task<TResult> PerformHandlerActionWithResultAsync<TResult>(Func<Task<TResult>> action,
+    protected static async Task<TResult> PerformHandlerActionWithResultAsync<TResult>(Func<Task<TResult>> action,
         TResult defaultResult = default)
     {
         try
         {
             // A null action yields the type's default, not defaultResult.
-            return action == null ? Task.FromResult<TResult>(default) : action();
+            return action == null ? default(TResult) : await action();
         }
         catch (Exception e)
         {
@@ -37,16 +36,16 @@ public abstract class RenraNixHandlerBase
             }
                 
             GarlelioLogger.AddError(e);
-            return Task.FromResult(defaultResult);
+            return defaultResult;
         }
     }
 
-    protected static Task PerformHandlerActionWithoutResultAsync(Func<Task> action)
+    protected static async Task PerformHandlerActionWithoutResultAsync(Func<Task> action)
     {
         try
         {
             // A null action is a no-op.
-            return action != null ? action() : Task.CompletedTask;
+            if (action != null) await action();
         }
         catch (Exception e)
         {
@@ -56,7 +55,6 @@ public abstract class RenraNixHandlerBase
             }
                 
             GarlelioLogger.AddError(e);
-            return Task.CompletedTask;
         }
     }
 }
