@@ -246,7 +246,7 @@ public class CustomFieldsHandler : RenraNixHandlerBase, ICustomFieldsHandler
 	public void ResetCustomFieldValuesForNonAdminUser(IDetailsViewModel detailsViewModel)
 	{
 		// Admins keep their edits. For other users, admin-only fields get their values restored.
-		if (ViewModelBase.CurrentUser?.isAdmin == true || detailsViewModel == null || detailsViewModel.InputData == null)
+		if (ViewModelBase.CurrentUser?.isAdmin == true || detailsViewModel == null || detailsViewModel.InputData == null || detailsViewModel.Entry?.customFieldValues == null)
 		{
 			return;
 		}
