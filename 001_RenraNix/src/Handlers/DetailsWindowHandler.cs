@@ -176,11 +176,12 @@ namespace RenraNix.Handlers
                 return;
             }
 
+            bool releasedByDispatchedWork = false;
             try
             {
                 // The semaphore is static, so only one open sequence runs at a time across every
-                // handler instance. Both the dispatched callback's finally block and the outer
-                // finally block call ReleaseSafe.
+                // handler instance. Once work is dispatched, its finally block calls ReleaseSafe;
+                // otherwise the outer finally block does.
                 await _openDetailsWindowSemaphore.WaitAsync();
                 // This keeps the caller's own list before the deep copy replaces
                 // data.InputEntries. The untouched first entry is later passed to
@@ -409,6 +410,7 @@ namespace RenraNix.Handlers
                     }
 
                 }, DispatcherCallData.ApplicationIdleForceInvokeDispatcherData);
+                releasedByDispatchedWork = true;
             }
             catch (Exception ex)
             {
@@ -419,7 +421,8 @@ namespace RenraNix.Handlers
             }
             finally
             {
-                _openDetailsWindowSemaphore.ReleaseSafe();
+                if (!releasedByDispatchedWork)
+                    _openDetailsWindowSemaphore.ReleaseSafe();
             }
         }
 
