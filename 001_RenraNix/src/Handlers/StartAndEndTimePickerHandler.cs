@@ -406,7 +406,7 @@ namespace RenraNix.Handlers
                 // moved to yesterday and the selected date follows it.
                 if (startTimeLocal.TimeOfDay > currentUtcTimeLocal.TimeOfDay)
                 {
-                    _timeEntry.timeInterval.start = DateTimeUtil.CombineDateAndTimeSpan(DateTime.UtcNow.Date.AddDays(-1), newStartTimeUtc.TimeOfDay);
+                    _timeEntry.timeInterval.start = newStartTimeUtc.AddDays(-1);
                     _startEndDateAware.SelectedDate = TimeZoneInfo.ConvertTimeFromUtc(_timeEntry.timeInterval.start, TimeZoneFormatInfo.TimeZone);
                 }
                 else
@@ -420,7 +420,7 @@ namespace RenraNix.Handlers
                 // brought forward to today. This keeps the start within the last 24 hours.
                 if (startTimeLocal.TimeOfDay <= currentUtcTimeLocal.TimeOfDay)
                 {
-                    _timeEntry.timeInterval.start = DateTimeUtil.CombineDateAndTimeSpan(DateTime.UtcNow.Date, newStartTimeUtc.TimeOfDay);
+                    _timeEntry.timeInterval.start = newStartTimeUtc.AddDays(1);
                     _startEndDateAware.SelectedDate = TimeZoneInfo.ConvertTimeFromUtc(_timeEntry.timeInterval.start, TimeZoneFormatInfo.TimeZone);
                 }
                 else
