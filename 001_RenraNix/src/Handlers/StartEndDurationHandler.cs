@@ -325,9 +325,9 @@ namespace RenraNix.Handlers
                 // today's date is moved to yesterday, and the date picker follows it.
                 if (entryStartTimeConverted.TimeOfDay > nowConverted.TimeOfDay)
                 {
-                    // This uses the UTC date, not the entry zone's date, and keeps the UTC time of
-                    // day of the new start.
-                    _timeEntry.timeInterval.start = DateTimeUtil.CombineDateAndTimeSpan(DateTime.UtcNow.Date.AddDays(-1), newStartTimeUtc.TimeOfDay, false);
+                    // This uses the entry zone's date and keeps the local time of day of the new
+                    // start.
+                    _timeEntry.timeInterval.start = TimeZoneUtil.ConvertToUtc(entryStartTimeConverted.AddDays(-1), _entryTimeZone);
                     _dateAware.SelectedDate = TimeZoneUtil.ConvertFromUtc(_timeEntry.timeInterval.start, _entryTimeZone);
                 }
                 else
@@ -341,7 +341,7 @@ namespace RenraNix.Handlers
                 // it is moved to today. This gives the most recent past occurrence of that time.
                 if (entryStartTimeConverted.TimeOfDay <= nowConverted.TimeOfDay)
                 {
-                    _timeEntry.timeInterval.start = DateTimeUtil.CombineDateAndTimeSpan(DateTime.UtcNow.Date, newStartTimeUtc.TimeOfDay, false);
+                    _timeEntry.timeInterval.start = TimeZoneUtil.ConvertToUtc(entryStartTimeConverted.AddDays(1), _entryTimeZone);
                     _dateAware.SelectedDate = TimeZoneUtil.ConvertFromUtc(_timeEntry.timeInterval.start, _entryTimeZone);
                 }
                 else
