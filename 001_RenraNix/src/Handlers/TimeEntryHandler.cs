@@ -1228,9 +1228,8 @@ namespace RenraNix.Handlers
         {
             dispatcherWrapper.InvokeAsync(Application.Current, () =>
             {
-                // Renames the task of every entry in that project, not only entries holding this
-                // task id.
-                var tasksForMatchingEntries = localDataHandler?.DataContainer?.Data?.timeEntriesList?.Where(x => x.HasTask() && x.projectId == updatedTask.projectId);
+                // Renames the task of every entry in that project that holds this task id.
+                var tasksForMatchingEntries = localDataHandler?.DataContainer?.Data?.timeEntriesList?.Where(x => x.HasTask() && x.projectId == updatedTask.projectId && x.task?.id == updatedTask.id);
                 if (tasksForMatchingEntries != null && tasksForMatchingEntries.Any())
                 {
                     foreach (var task in tasksForMatchingEntries)
