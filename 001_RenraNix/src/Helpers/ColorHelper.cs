@@ -66,8 +66,8 @@ namespace RenraNix.Helpers
             }
 
             // The value was already checked to be 0–255, so this only trims zeros. An all-zero
-            // string such as "000" becomes empty.
-            return Regex.Replace(rgb, "^0+", string.Empty);
+            // string such as "000" becomes "0".
+            return Regex.Replace(rgb, "^0+(?=\\d)", string.Empty);
         }
 
         /// <summary>
