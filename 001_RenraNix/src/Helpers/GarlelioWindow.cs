@@ -438,10 +438,11 @@ namespace RenraNix.Helpers
                 return;
             }
 
-            if (window.OwnedWindows != null)
+            var ownedWindows = App.DispatcherWrapper.Invoke(window, () => window.OwnedWindows?.Cast<object>().ToList());
+            if (ownedWindows != null)
             {
                 //hide/show every owned window
-                foreach (var ownedWindow in window.OwnedWindows)
+                foreach (var ownedWindow in ownedWindows)
                 {
                     if (ownedWindow is not Window owendWindow)
                     {
@@ -475,7 +476,7 @@ namespace RenraNix.Helpers
         /// </summary>
         public static System.Threading.Tasks.Task CenterOwnerAsync(Window window, DispatcherCallData dispatcherData = null)
         {
-            if (window == null || window.Owner == null)
+            if (window == null)
             {
                 return Task.CompletedTask;
             }
@@ -484,6 +485,11 @@ namespace RenraNix.Helpers
                 window,
                    () =>
                    {
+                       if (window.Owner == null)
+                       {
+                           return;
+                       }
+
                        var centerTop = window.Owner.Top + ((window.Owner.GetValidHeight() - window.GetValidHeight()) / 2);
                        var centerLeft = window.Owner.Left + ((window.Owner.GetValidWidth() - window.GetValidWidth()) / 2);
                        window.Top = centerTop < 0 ? 0 : centerTop;
