@@ -125,10 +125,10 @@ namespace RenraNix.View
                 // Owner edges are in device-independent units and the screen bounds are in pixels,
                 // so the right edge is scaled by DPI before the two are compared.
                 double overFlowWidth = (timeTrackerWindow.Left + timeTrackerWindowWidth + this.Width) * dpiScale.DpiScaleX;
-                double screenWidth = screen.Bounds.Width;
+                double screenRight = screen.Bounds.Right;
                 // Placed to the right of the owner, overlapping it by 2, if it fits on the screen;
                 // otherwise moved 358 left of the owner's left edge.
-                this.Left = overFlowWidth < screenWidth
+                this.Left = overFlowWidth < screenRight
                     ? timeTrackerWindow.Left + timeTrackerWindowWidth - 2
                     : timeTrackerWindow.Left - 358;
 
