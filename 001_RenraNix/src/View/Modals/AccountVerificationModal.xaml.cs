@@ -16,10 +16,9 @@ public partial class AccountVerificationModal : ModalViewBase<bool>
     protected override GarlelioWindowEnum RenraNixEnum => GarlelioWindowEnum.ACCOUNT_VERIFICATION_MODAL;
 
     /// <summary>
-    /// Uses the parameterless base constructor, so the view model is attached only by setting
-    /// DataContext after the XAML loads.
+    /// Passes the view model to the base constructor, so it is attached before the XAML loads.
     /// </summary>
-    public AccountVerificationModal(AccountVerificationViewModel vm)
+    public AccountVerificationModal(AccountVerificationViewModel vm) : base(vm)
     {
         InitializeComponent();
         DataContext = vm;
