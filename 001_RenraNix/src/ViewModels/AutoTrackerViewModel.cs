@@ -1139,10 +1139,9 @@ public partial class AutoTrackerViewModel : ViewModelBase, IAutoTrackerViewModel
                 splitItemId = newItem.id;
             }
 
-            // This is posted to the UI thread and not awaited. Because SetTodayDate reloads
-            // TrackingItems, the lookup of the split item further down can run before the reload
-            // and miss it, which ends in the warning path.
-            _dispatcherWrapper.InvokeAsync(Application.Current, SetTodayDate);
+            // This runs on the UI thread and is waited for. Because SetTodayDate reloads
+            // TrackingItems, the lookup of the split item further down then sees the reloaded list.
+            _dispatcherWrapper.Invoke(Application.Current, SetTodayDate);
 
             GarlelioLogger.AddInfo($"AT Midnight elapsed. Timer started:{IsStarted}; TrackingItem was active:{isTrackingItemActive}; " +
                                    $"split performed:{splitExecuted}. Split item id: {splitItemId}");
