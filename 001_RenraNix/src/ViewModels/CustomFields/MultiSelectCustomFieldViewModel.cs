@@ -120,7 +120,7 @@ public partial class MultiSelectCustomFieldViewModel : CustomFieldViewModelBase
         {
             // Stored values are '|' separated, so "A|C" checks A and C. Matching is exact and
             // case-sensitive.
-            var selectedValues = timeEntryValue.value.value.Split('|');
+            var selectedValues = timeEntryValue.value.value?.Split('|') ?? Array.Empty<string>();
             foreach (var selectedValue in selectedValues)
             {
                 var item = _comboItems?.FirstOrDefault(i => i.Name == selectedValue);
@@ -137,7 +137,7 @@ public partial class MultiSelectCustomFieldViewModel : CustomFieldViewModelBase
             var currentProject = MultiSelectCustomField.projectDefaultValues?.FirstOrDefault(p => p.projectId == searchProj);
             // An empty project default string does not count as a value, so the workspace default
             // can still apply.
-            if (currentProject is not null && currentProject.value is not null && !_hasValue && currentProject.value.value.Length > 0)
+            if (currentProject is not null && currentProject.value is not null && !_hasValue && !string.IsNullOrEmpty(currentProject.value.value))
             {
                 var selectedValues = currentProject.value.value.Split('|');
                 foreach (var selectedValue in selectedValues)
