@@ -1285,7 +1285,7 @@ namespace RenraNix.ViewModels
                     foreach (TimeEntry timeEntry in InputData.InputEntries)
                     {
                         DateTime entryStartLocalTime = TimeZoneUtil.ConvertFromUtc(timeEntry.timeInterval.start, EntryTimeZone);
-                        DateTime entryEndLocalTime = TimeZoneUtil.ConvertFromUtc(timeEntry.timeInterval.end.GetValueOrDefault(), EntryTimeZone);
+                        DateTime entryEndLocalTime = TimeZoneUtil.ConvertFromUtc(timeEntry.timeInterval.end ?? timeEntry.timeInterval.start, EntryTimeZone);
 
                         // The span in calendar days between start and end is kept. For example,
                         // 23:00 to 01:00 moved to the 5th becomes the 5th at 23:00 to the 6th at
