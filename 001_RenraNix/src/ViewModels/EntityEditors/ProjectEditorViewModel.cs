@@ -380,6 +380,7 @@ namespace RenraNix.ViewModels.EntityEditors
                 EditEntity.name = TrimmedName;
                 EditEntity.color = ProjectColor;
                 EditEntity.billable = IsBillableByDefault;
+                EditEntity.isPublic = IsPublicProject;
                 // Client fields are touched only when the client id actually changed. Otherwise
                 // the existing client object is kept.
                 if (!StringUtil.AreEqual(EditEntity?.clientId, SelectedClient?.id))
