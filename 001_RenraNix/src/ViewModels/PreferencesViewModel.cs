@@ -416,7 +416,10 @@ public partial class PreferencesViewModel : ViewModelBase, IThemeAware, ILanguag
         OnSomePropertyChanged(() =>
         {
             _settingsHandler.TimeTrackingSettings.RemindMeEveryXMinutes = value;
-            StartOrRestartReminders();
+            if (_settingsHandler.TimeTrackingSettings.IsReminderOn)
+            {
+                StartOrRestartReminders();
+            }
         });
     }
 
