@@ -80,9 +80,9 @@ namespace RenraNix.ViewModels
 
         protected override bool ValidateLogin()
         {
-            // An empty name is not rejected here; it passes validation.
+            // An empty name is rejected here; it fails validation.
             if (string.IsNullOrEmpty(SubdomainName))
-                return true;
+                return false;
 
             // The special-characters check runs first, so a name that is long and has symbols
             // shows only the special-characters error.
