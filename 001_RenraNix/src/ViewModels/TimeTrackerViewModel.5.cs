@@ -162,7 +162,7 @@ namespace RenraNix.ViewModels
       }
       else
       {
-        string[] tokens = _tokenHandler.ParseTokens(Args?[0]);
+        string[] tokens = _tokenHandler.ParseTokens(Args?.FirstOrDefault());
         ViewModelBase.Jwt = new AuthToken { userId = _tokenHandler.ReadUserId(tokens[0]), token = tokens[0], refreshToken = tokens[1] };
         if (Args?.Length > 0)
         {
