@@ -253,6 +253,8 @@ namespace Garlelio.Shared.DateTimeParser
         /// </summary>
         protected override bool Validate(DateTimeParserData data)
         {
+            _totalTimeUnit = null;
+
             if (data.ContainsAmPm || data.OriginalDateTime is null)
             {
                 return false;
