@@ -465,7 +465,7 @@ public static class ModelsExtensions
                         case "DROPDOWN_MULTIPLE":
                             requestCustomfield.value = new List<string>();
                             // A multi-select value is stored as a single string joined with '|'.
-                            foreach (var item in cf.value.value.Split('|'))
+                            foreach (var item in cf.value.value?.Split('|') ?? Array.Empty<string>())
                             {
                                 ((List<string>)requestCustomfield.value).Add(item);
                             }
@@ -1072,17 +1072,18 @@ public static class ModelsExtensions
                 if (bulk.timeEntriesList[indexOfEntry].SaveOperation != SaveOperation.DELETE &&
                     !bulk.timeEntriesList[indexOfEntry].IsRunning() && !bulk.timeEntriesList[indexOfEntry].HasMissingRequiredFields)
                 {
-                    bulk.InternalUpdateEntryPeriodTotal(bulk.timeEntriesList[indexOfEntry], true, usedPeriod, usedDayDuration);
+                    bulk.GetEntryDayDurationAndPeriod(bulk.timeEntriesList[indexOfEntry], approvalPeriod, user, timeZone, out var oldPeriod, out var oldDayDuration);
+                    bulk.InternalUpdateEntryPeriodTotal(bulk.timeEntriesList[indexOfEntry], true, oldPeriod, oldDayDuration);
                 }
 
                 bulk.timeEntriesList[indexOfEntry] = entryToUpsert;
             }
 
-            // Running entries and entries with missing required fields are never added to totals,
-            // which matches the subtract condition above. The old entry's totals are subtracted
-            // from the day and period of the new entry's start, so moving an entry to another day
-            // leaves the old day's total unchanged.
-            if (!entryToUpsert.IsRunning() && !entryToUpsert.HasMissingRequiredFields)
+            // Deleted and running entries and entries with missing required fields are never added
+            // to totals, which matches the subtract condition above. The old entry's totals are
+            // subtracted from the day and period of the old entry's own start.
+            if (entryToUpsert.SaveOperation != SaveOperation.DELETE &&
+                !entryToUpsert.IsRunning() && !entryToUpsert.HasMissingRequiredFields)
             {
                 bulk.InternalUpdateEntryPeriodTotal(entryToUpsert, false, usedPeriod, usedDayDuration);
             }
