@@ -15,7 +15,7 @@ namespace Garlelio.Shared.Helpers;
 
 public static class InternetUtil
 {
-    public static async Task<bool> CheckIfInternetConnectionExistsAsync()
+    public static async Task<bool> CheckIfInternetConnectionExistsAsync(bool retryIfHostNotFound = true)
     {
         try
         {
@@ -37,14 +37,13 @@ public static class InternetUtil
                     $"Check internet connection failure (error code: {socketException.ErrorCode}). Is VPN issue: {isVpnHostNotFound}",
                     LogLevel.Information);
 
-                if (isVpnHostNotFound)
+                if (isVpnHostNotFound && retryIfHostNotFound)
                 {
                     // The DNS resolution may be not completed yet as VPN may still not be connected.
                     // Retry after 1 second
                     await Task.Delay(1000);
-                    // This recursion has no retry limit: it keeps retrying every second for as
-                    // long as the lookup fails with 11004.
-                    return await CheckIfInternetConnectionExistsAsync();
+                    // This retries once; any further retries are left to the caller.
+                    return await CheckIfInternetConnectionExistsAsync(false);
                 }
                 
                 return false;
