@@ -80,6 +80,10 @@ public static class NumberFormatUtil
 
         //Methods returns fixed part with numbers and a decimal part as separate strings. Note that the fraction part CAN contain grouping separators
         ExtractFractionAndFixedParts(numberAsString, decimalSeparator, out string fixedPart, out string? fractionPart);
+        if (RoundingCarries(fractionPart, numberOfDecimalPlaces))
+        {
+            fixedPart = IncrementDigits(fixedPart);
+        }
 
         // A separator follows a digit whenever the digits left after it are a positive multiple of
         // 3: "1234567" becomes "1,234,567", "-123456" becomes "-123,456".
@@ -156,7 +160,7 @@ public static class NumberFormatUtil
 
                 //if separator was a comma (or a period), and it is followed by three numbers, then if the index of decimal separator IS at least 4, then this is a decimal separator also (thousands are being separated)
                 //for value 1,000 we assume that this is a decimal separator (e.g. one and zero thousandths).
-                if (numberAsString.Length - i - 1 == 3 && i > NUMBERS_IN_GROUP)
+                if (numberAsString.Length - i - 1 == 3 && i - (numberAsString[0] == '-' ? 1 : 0) > NUMBERS_IN_GROUP)
                 {
                     return i;
                 }
@@ -245,7 +249,7 @@ public static class NumberFormatUtil
         }
 
         //we try to proceed with parsing it to an integer
-        if (!int.TryParse(fractionPart, out int parsedFractionPart))
+        if (string.IsNullOrEmpty(fractionPart) || !fractionPart.All(c => c >= '0' && c <= '9'))
         {
             return null;
         }
@@ -399,6 +403,35 @@ public static class NumberFormatUtil
         // Every '.' and ',' is replaced, grouping ones too: "1,234.5" with COMMA_PERIOD becomes
         // "1.234.5".
         return numberAsString.Replace(COMMA_SEPARATOR, GetDecimalSeparator(numberFormat)).Replace(PERIOD_SEPARATOR, GetDecimalSeparator(numberFormat));
+    }
+
+    private static bool RoundingCarries(string? fractionPart, int? numberOfDecimalPlaces)
+    {
+        if (string.IsNullOrEmpty(fractionPart) || numberOfDecimalPlaces is null || numberOfDecimalPlaces <= 0 || fractionPart.Length <= numberOfDecimalPlaces || !fractionPart.All(c => c >= '0' && c <= '9'))
+        {
+            return false;
+        }
+
+        var rounded = decimal.Parse(1 + CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator + fractionPart, CultureInfo.InvariantCulture);
+        return rounded.ToString($"f{numberOfDecimalPlaces}", CultureInfo.InvariantCulture)[0] == '2';
+    }
+
+    private static string IncrementDigits(string digits)
+    {
+        var chars = digits.ToCharArray();
+        for (int i = chars.Length - 1; i >= 0 && chars[i] != '-'; i--)
+        {
+            if (chars[i] != '9')
+            {
+                chars[i]++;
+                return new string(chars);
+            }
+
+            chars[i] = '0';
+        }
+
+        var start = digits.StartsWith('-') ? 1 : 0;
+        return digits.Substring(0, start) + "1" + new string(chars, start, chars.Length - start);
     }
 
     private static bool IsSeparator(char separator) //either a grouping separator or decimal separator
