@@ -151,6 +151,8 @@ namespace Garlelio.Shared.JsonConverters
                 writer.WriteEndArray();
                 return;
             }
+
+            writer.WriteNullValue();
         }
     }
 }
