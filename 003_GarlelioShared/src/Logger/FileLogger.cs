@@ -113,7 +113,14 @@ public class FileLogger : ICustomLogger, IDisposable
         }
         else
         {
-            _logQueue.Add(logEntry);
+            try
+            {
+                _logQueue.Add(logEntry);
+            }
+            catch (InvalidOperationException)
+            {
+                // The logger was disposed concurrently; the entry is dropped.
+            }
         }
     }
 
