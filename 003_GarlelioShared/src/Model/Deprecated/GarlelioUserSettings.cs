@@ -224,9 +224,9 @@ namespace Garlelio.Shared.Model.Deprecated
             })).Map<GarlelioWorkspaceSettings>(input);
 
             wsSettingsForGivenWorkspace.WorkspaceId = workspaceId;
-            // LastUsedProject comes from this user object and not from input, so the value taken
-            // from input is overwritten.
-            wsSettingsForGivenWorkspace.LastUsedProject = LastUsedProject;
+            // LastUsedProject is taken from input, so the workspace record keeps the value passed
+            // in.
+            wsSettingsForGivenWorkspace.LastUsedProject = input.LastUsedProject;
 
             if (!isInWorkspaceSettings)
             {
