@@ -345,6 +345,7 @@ namespace Garlelio.Shared.Model
                 _pomodoroBreakRunningEntry = _pomodoroBreakRunningEntry,
                 _autoStopTimerSleep = _autoStopTimerSleep,
                 _autoStopTimerShutdown = _autoStopTimerShutdown,
+                _appBlockingDueTime = _appBlockingDueTime,
                 _pomodoroTimerEnabled = _pomodoroTimerEnabled,
                 _pomodoroBreakTime = _pomodoroBreakTime,
                 _pomodoroTimerTime = _pomodoroTimerTime,

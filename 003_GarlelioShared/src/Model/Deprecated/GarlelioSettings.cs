@@ -356,6 +356,7 @@ public class GarlelioSettings : ICloneable
             _autoStopTimerLock = _autoStopTimerLock,
             _autoStopTimerSleep = _autoStopTimerSleep,
             _autoStopTimerShutdown = _autoStopTimerShutdown,
+            _appBlockingDueTime = _appBlockingDueTime,
             _pomodoroTimerEnabled = _pomodoroTimerEnabled,
             _pomodoroBreakTime = _pomodoroBreakTime,
             _pomodoroTimerTime = _pomodoroTimerTime,
