@@ -125,8 +125,13 @@ public class AppUpdateRepository : RepositoryBase<AppUpdateInfo>, IAppUpdateRepo
         if (IsTableEmpty())
             return new List<AppUpdateInfo>();
 
-        // Version is compared as a string, ordinally by character, so "9.0" sorts above "10.0".
-        return GetAll().OrderByDescending(x => x.Version).ToList();
+        // Version is compared by its numeric parts, so "10.0" sorts above "9.0"; unparsable versions sort last.
+        return GetAll().OrderByDescending(x => ParseVersion(x.Version)).ThenByDescending(x => x.Version).ToList();
+    }
+
+    private static Version ParseVersion(string? version)
+    {
+        return Version.TryParse(version, out var parsed) ? parsed : new Version(0, 0);
     }
 
     public AppUpdateInfo? GetLatestVersion()
@@ -135,7 +140,7 @@ public class AppUpdateRepository : RepositoryBase<AppUpdateInfo>, IAppUpdateRepo
         if (versions == null || versions.Count == 0)
             return null;
 
-        // First is the highest by that string order and Last the lowest.
+        // First is the highest by that order and Last the lowest.
         return versions.First();
     }
 
