@@ -67,8 +67,7 @@ namespace Garlelio.Shared.Repositories.Base
                     throw new InvalidOperationException("Passed query type must be either DeleteQuery or CustomQuery");
                 }
 
-                ExecuteQuery(query);
-                return true;
+                return ExecuteQuery(query) > 0;
             }
             catch (Exception e)
             {
