@@ -41,13 +41,17 @@ public class TokenRepository : RepositoryBase<AuthToken>, ITokenRepository
 
     /// <summary>
     /// The row is matched on all three columns, so a token stored with a different user id is left
-    /// in place.
+    /// in place. An empty user id (read from a NULL column) is matched on the two token columns only.
     /// </summary>
-    protected override DeleteQuery CreateDeleteQuery(AuthToken data) => new DeleteQuery("*",
-        new QueryData(ACCESS_TOKEN_COLUMN, data.token),
-        new QueryData(REFRESH_TOKEN_COLUMN, data.refreshToken),
-        new QueryData(USER_ID, data.userId)
-    );
+    protected override DeleteQuery CreateDeleteQuery(AuthToken data) => string.IsNullOrEmpty(data.userId)
+        ? new DeleteQuery("*",
+            new QueryData(ACCESS_TOKEN_COLUMN, data.token),
+            new QueryData(REFRESH_TOKEN_COLUMN, data.refreshToken))
+        : new DeleteQuery("*",
+            new QueryData(ACCESS_TOKEN_COLUMN, data.token),
+            new QueryData(REFRESH_TOKEN_COLUMN, data.refreshToken),
+            new QueryData(USER_ID, data.userId)
+        );
 
     /// <summary>
     /// Adds UserId to tables created before that column existed; does nothing when it is already
