@@ -153,15 +153,17 @@ public abstract class ReminderServiceBase : IReminderService
     private bool CalculateTimeFromLastTrackedEntry(TimeEntriesBulk timeEntriesBulk,
         TimeTrackingSettings settings)
     {
-        // A null list does not match Count == 0 and goes on to the entry checks below.
-        if (timeEntriesBulk.timeEntriesList?.Count == 0)
+        // A null or empty list leaves the decision to the day-start rule.
+        if (timeEntriesBulk.timeEntriesList == null || timeEntriesBulk.timeEntriesList.Count == 0)
             return false;
         var entry = timeEntriesBulk.timeEntriesList?[0];
         // The first entry is treated as the latest; an open interval means time is being tracked,
         // so no reminder is shown.
         if (entry?.timeInterval != null && !entry.timeInterval.end.HasValue)
             return true;
-        var endTime = entry!.timeInterval!.end!.Value.ToLocalTime();
+        if (entry?.timeInterval?.end == null)
+            return false;
+        var endTime = entry.timeInterval.end.Value.ToLocalTime();
         // An entry that ended on an earlier day returns false, so the day-start rule decides
         // instead.
         if (endTime.Date != DateTime.Now.Date)
