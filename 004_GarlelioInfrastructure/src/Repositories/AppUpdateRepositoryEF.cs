@@ -23,10 +23,12 @@ public class AppUpdateRepositoryEF : EFRepositoryBase<AppUpdateInfo>, IAppUpdate
         using (var dbContext = _dbContextFactory.CreateDbContext())
         {
             List<AppUpdateInfo> items = new List<AppUpdateInfo>();
-            // Ordering happens in the database, descending by Version, so the first item is the
-            // newest and the last is the oldest; the list is filled before the context is
-            // disposed.
-            items.AddRange(dbContext.Set<AppUpdateInfo>().OrderByDescending(x => x.Version));
+            // Ordering is descending by the numeric parts of Version, so the first item is the
+            // newest ("10.0" above "9.0") and the last is the oldest; unparsable versions sort
+            // last. The list is filled before the context is disposed.
+            items.AddRange(dbContext.Set<AppUpdateInfo>().AsEnumerable()
+                .OrderByDescending(x => Version.TryParse(x.Version, out var version) ? version : new Version(0, 0))
+                .ThenByDescending(x => x.Version));
             return items.AsReadOnly();
         }
     }
