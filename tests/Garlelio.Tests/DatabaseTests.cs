@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using Garlelio.Infrastructure.Extensions;
 using Garlelio.Infrastructure.Repositories.Base;
+using Garlelio.Shared.Enums;
 using Garlelio.Shared.Handlers.Interfaces;
 using Garlelio.Shared.Model;
 using Garlelio.Shared.Model.Config;
@@ -42,7 +43,7 @@ public class DatabaseTests
         Assert.False(tokenHandler.TokenExists());
         tokenHandler.SaveToken(new AuthToken { userId = "u1", token = "old", refreshToken = "r0" });
         tokenHandler.SaveToken(new AuthToken { userId = "u1", token = "access", refreshToken = "refresh" });
-        bootHandler.SaveBoot(new BootData { endpoint = "http://127.0.0.1:5000/api", SocketUrl = "ws://127.0.0.1:5000/ws" });
+        bootHandler.SaveBoot(new BootData { endpoint = "http://127.0.0.1:5000/api", SocketUrl = "ws://127.0.0.1:5000/ws", selfHosted = true });
         domainInfoHandler.ReplaceDomainInfo(new DomainInfo { BaseUrl = "http://127.0.0.1:5000", SubdomainName = "team", ActiveWorkspaceId = "ws1" });
 
         Assert.True(tokenHandler.TokenExists());
@@ -165,6 +166,46 @@ public class DatabaseTests
         Assert.Equal(entriesAfterReload, localDataHandler.DataContainer.Data.allEntriesCount);
     }
 
+    [Theory]
+    [InlineData(2, SaveOperation.UPDATE, "PT0S", "PT1H")] // moved to the next day
+    [InlineData(1, SaveOperation.DELETE, "PT0S", null)]   // deleted offline
+    public void EditedEntry_TakesItsTimeOffTheDayItLeaves(int newDay, SaveOperation operation, string firstDayTotal, string newDayTotal)
+    {
+        using var services = new TestServices();
+        var localDataHandler = services.Get<ILocalDataHandler>();
+        TimeEntry Entry(int day) => new() { id = "e1", workspaceId = "ws1", userId = "u1", timeInterval = new TimeInterval { start = new DateTime(2026, 12, day, 9, 0, 0, DateTimeKind.Utc), end = new DateTime(2026, 12, day, 10, 0, 0, DateTimeKind.Utc) } };
+        localDataHandler.AddDataContainer(new GarlelioContainer
+        {
+            User = new User { id = "u1", settings = new Settings { timeZone = "UTC", summaryReportSettings = new SummaryReportSettings() } },
+            Workspaces = [], Projects = [], Tags = [], Clients = [], CustomFields = [], Permissions = [], Currencies = [], Roles = new RolesResult(), UserWorkCapacity = new UserWorkCapacity(),
+            Data = new TimeEntriesBulk { allEntriesCount = 1, timeEntriesList = [Entry(1)], durationMap = new() { { "2026-12-01", "PT1H" } }, weekStatusMap = new(), periodStatusMap = new() },
+        });
+        localDataHandler.LoadDataContainer();
+        var edited = Entry(newDay);
+        edited.SaveOperation = operation;
+
+        localDataHandler.UpsertTimeEntry(new UpsertEntryConfig(edited, ApprovalPeriod.WEEKLY, null, TimeZoneInfo.Utc));
+
+        var durationMap = localDataHandler.DataContainer.Data.durationMap;
+        Assert.Equal(firstDayTotal, durationMap["2026-12-01"]);
+        Assert.Equal(newDayTotal, durationMap.GetValueOrDefault("2026-12-02"));
+    }
+
+    [Fact]
+    public void AutoTrackerItemRunningAtMidnight_ContinuesOnTheNextDay()
+    {
+        using var services = new TestServices();
+        var autoTracker = services.Get<IAutoTrackerDataBaseHandler>();
+        var item = new TrackingItem { id = "t1", Name = "editor", Start = new DateTime(2026, 12, 1, 10, 0, 0), IsActive = true };
+        autoTracker.SaveTrackingItem(item);
+
+        var next = autoTracker.SplitMultiDayItem(item, TimeZoneInfo.Utc);
+
+        Assert.Equal((new DateTime(2026, 12, 1, 23, 59, 59), false), (item.End, item.IsActive));
+        Assert.Equal("t1", Assert.Single(autoTracker.GetTrackingItemsForSelectedDate(new DateTime(2026, 12, 1), TimeZoneInfo.Utc)).id);
+        Assert.Equal(next.id, Assert.Single(autoTracker.GetTrackingItemsForSelectedDate(new DateTime(2026, 12, 2), TimeZoneInfo.Utc)).id);
+    }
+
     [Fact]
     public async Task AutoTrackerPomodoroAnalyticsScreenshotsAndUpdates_AreStored()
     {
@@ -179,6 +220,8 @@ public class DatabaseTests
         services.Get<IScreenshotsRepositoryEF>().Add(new ScreenshotModel { id = "s1", entryId = "e1", content = [1, 2, 3] });
         await services.Get<IScreenshotsRepositoryEF>().ReplaceTimeEntryIdAsync("e1", "e2");
         services.Get<IAppUpdateRepositoryEF>().Add(new AppUpdateInfo { id = "v1", Version = "1.2.0" });
+        services.Get<IAppUpdateRepositoryEF>().Add(new AppUpdateInfo { id = "v2", Version = "10.0.0" });
+        services.Get<IAppUpdateRepositoryEF>().Add(new AppUpdateInfo { id = "v3", Version = "9.0.0" });
 
         Assert.Equal("notes.txt", Assert.Single(await autoTracker.GetAllTrackingItemsAsync()).AppTitle);
         Assert.True(pomodoro.IsPomodoroBreakEntry("b1"));
@@ -186,7 +229,7 @@ public class DatabaseTests
         Assert.Equal("START_TIMER", Assert.Single(await services.Get<IDataAnalyticsRepositoryEF>().GetAllAsync()).@event);
         Assert.Equal(new byte[] { 1, 2, 3 }, Assert.Single(services.Get<IScreenshotsRepositoryEF>().GetAll()).content);
         Assert.Equal("e2", services.Get<IScreenshotsRepositoryEF>().GetAll().Single().entryId);
-        Assert.Equal("1.2.0", services.Get<IAppUpdateRepositoryEF>().GetLatestVersion().Version);
+        Assert.Equal(("10.0.0", "1.2.0"), (services.Get<IAppUpdateRepositoryEF>().GetLatestVersion().Version, services.Get<IAppUpdateRepositoryEF>().GetOldestVersion().Version));
     }
 
     [Fact]
@@ -195,7 +238,7 @@ public class DatabaseTests
         using var services = new TestServices();
         var oldDatabasePath = Path.Combine(services.Folder, "GarlelioDB.db");
         new TokenRepository(oldDatabasePath).Insert(new AuthToken { token = "access", refreshToken = "refresh", userId = "u1" });
-        new BootRepository(oldDatabasePath).Insert(new BootData { endpoint = "http://127.0.0.1:5000/api", SocketUrl = "ws://127.0.0.1:5000/ws" });
+        new BootRepository(oldDatabasePath).Insert(new BootData { endpoint = "http://127.0.0.1:5000/api", SocketUrl = "ws://127.0.0.1:5000/ws", selfHosted = true });
         new AutoTrackerRepository(oldDatabasePath).Insert(new TrackingItem { id = "t1", Name = "editor", Start = DateTime.UtcNow, End = DateTime.UtcNow });
         new ScreenshotsRepository(oldDatabasePath).Insert(new ScreenshotModel { name = "shot.png", workspaceId = "ws1", entryId = "e1" });
         SqliteConnection.ClearAllPools();
@@ -203,7 +246,7 @@ public class DatabaseTests
         services.Get<IDbMigratorService>().MigrateGlobalRepositoriesToEF(oldDatabasePath);
 
         Assert.Equal("refresh", services.Get<ITokenHandler>().GetToken().refreshToken);
-        Assert.Equal("http://127.0.0.1:5000/api", services.Get<IBootHandler>().GetBoot().endpoint);
+        Assert.Equal(("http://127.0.0.1:5000/api", true), (services.Get<IBootHandler>().GetBoot().endpoint, services.Get<IBootHandler>().GetBoot().selfHosted));
         Assert.Equal("editor", Assert.Single(services.Get<IAutoTrackerRepositoryEF>().GetAll()).Name);
         Assert.Equal("shot.png", Assert.Single(services.Get<IScreenshotsRepositoryEF>().GetAll()).name);
     }

@@ -84,6 +84,16 @@ public class RenleRaTests
         Assert.Equal(new[] { 15 }, service.Toasts);
     }
 
+    [Fact]
+    public async Task Reminder_WithNoEntriesLoaded_FollowsTheStartOfDay()
+    {
+        var service = Service(ReminderSettings(), endedMinutesAgo: 30, myStartOfDay: DateTime.Now.AddHours(-1).ToString("HH:mm"), withoutEntries: true);
+
+        await service.Check();
+
+        Assert.Equal(new[] { 15 }, service.Toasts);
+    }
+
     [Theory]
     [InlineData(false, -1, 1, true, false, 30)] // reminders off
     [InlineData(true, 1, 2, true, false, 30)]   // outside the start/stop hours
@@ -126,13 +136,13 @@ public class RenleRaTests
     };
 
     private static RecordingReminderService Service(TimeTrackingSettings settings, int endedMinutesAgo, string myStartOfDay = null,
-        bool running = false, IReminderServiceHandler handler = null)
+        bool running = false, IReminderServiceHandler handler = null, bool withoutEntries = false)
     {
         var entry = new TimeEntry { timeInterval = new TimeInterval { start = DateTime.Now.AddHours(-2), end = running ? null : DateTime.Now.AddMinutes(-endedMinutesAgo) } };
         var container = new GarlelioContainer
         {
             User = new User { settings = new Settings { myStartOfDay = myStartOfDay } },
-            Data = new TimeEntriesBulk { timeEntriesList = [entry] }
+            Data = new TimeEntriesBulk { timeEntriesList = withoutEntries ? null : [entry] }
         };
         var localData = new LocalDataHandler(Fake<IGarlelioContainerRepositoryEF>.With(new() { ["GetCurrentContainer"] = container }), null);
         localData.LoadDataContainer();

@@ -100,6 +100,35 @@ public class UserHandlerRequestTests
     }
 
     [Fact]
+    public async Task Discard_IsSentAgainAfterATransportFailure()
+    {
+        using var services = new TestServices();
+        var userHandler = services.SignedInUserHandler();
+        services.Http.Respond = _ => services.Http.Requests.Count == 1 ? throw new HttpRequestException("connection reset") : new HttpResponseMessage(HttpStatusCode.OK);
+
+        await userHandler.EntryActionAsync(new TimeEntryRequest { id = "e1", userId = "u1", EntryAction = EntryAction.DISCARD }, "ws1", null, Config);
+
+        Assert.Equal(2, services.Http.Requests.Count);
+        Assert.All(services.Http.Requests, sent => Assert.Equal("{\"userId\":\"u1\"}", sent.Body));
+    }
+
+    [Fact]
+    public async Task Discard_RefusedForAnOutdatedToken_IsSentAgainWithTheStoredToken()
+    {
+        using var services = new TestServices();
+        var userHandler = services.SignedInUserHandler();
+        var tokenHandler = services.Get<Garlelio.Shared.Handlers.Interfaces.ITokenHandler>();
+        tokenHandler.SaveToken(new Garlelio.Shared.Model.Token.AuthToken { userId = "u1", token = "access-2", refreshToken = "refresh" });
+        services.Get<Garlelio.Shared.Http.Base.IGarlelioHttpWrapper>().TokenHandler = tokenHandler;
+        services.Http.Respond = request => new HttpResponseMessage(request.Headers.GetValues("X-Auth-Token").Single() == "access-2" ? HttpStatusCode.OK : HttpStatusCode.Unauthorized);
+
+        await userHandler.EntryActionAsync(new TimeEntryRequest { id = "e1", userId = "u1", EntryAction = EntryAction.DISCARD }, "ws1", null, new ApiCallConfig("access", null));
+
+        Assert.Equal(2, services.Http.Requests.Count);
+        Assert.Contains("X-Auth-Token: access-2", services.Http.Requests[1].Headers);
+    }
+
+    [Fact]
     public async Task FailedRequest_GivesNoResult()
     {
         using var services = new TestServices();
