@@ -29,14 +29,11 @@ public abstract class CustomDataGridBase<TItem> : DataGrid where TItem : Garleli
 
     if (_sortColumn != null)
     {
-      ListSortDirection? sortDirection1 = _sortColumn.SortDirection;
-      ListSortDirection? sortDirection2 = _sortDirection;
-      
-      if (!(sortDirection1.GetValueOrDefault() == sortDirection2.GetValueOrDefault() & sortDirection1.HasValue == sortDirection2.HasValue))
+      if (_sortColumn.SortDirection != _sortDirection)
       {
         // This sets the opposite of the cached direction. The re-raised sort then toggles it back
         // to the direction that was cached.
-        _sortColumn.SortDirection = new ListSortDirection?(_sortDirection != ListSortDirection.Ascending ? ListSortDirection.Ascending : ListSortDirection.Descending);
+        _sortColumn.SortDirection = _sortDirection != ListSortDirection.Ascending ? ListSortDirection.Ascending : ListSortDirection.Descending;
         
         OnSorting(new DataGridSortingEventArgs(_sortColumn));
       }

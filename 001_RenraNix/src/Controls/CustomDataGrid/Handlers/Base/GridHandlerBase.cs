@@ -2,7 +2,6 @@ using Garlelio.Shared.Extensions;
 using RenraNix.Extensions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -117,7 +116,7 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
     {
       if (defaultView == null)
         return;
-      defaultView.Filter = (Predicate<object>) null;
+      defaultView.Filter = null;
     }
     finally
     {
@@ -139,7 +138,7 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
 
     if (CtrlKeyDown || IsMouseOverCheckBox())
     {
-      SetCheckedStateToSingleItem(item, new bool?(!item.CheckedState.GetValueOrDefault()));
+      SetCheckedStateToSingleItem(item, !item.CheckedState.GetValueOrDefault());
     }
     else if (ShiftKeyDown)
     {
@@ -154,13 +153,13 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
         out int startIndex,
         out int endIndex);
 
-      SetCheckedStateToMultipleItems(items.Where((x, index) => index < startIndex || index > endIndex).ToList(), new bool?(false));
-      SetCheckedStateToMultipleItems(items.GetRange(startIndex, endIndex - startIndex + 1), new bool?(true));
+      SetCheckedStateToMultipleItems(items.Where((x, index) => index < startIndex || index > endIndex).ToList(), false);
+      SetCheckedStateToMultipleItems(items.GetRange(startIndex, endIndex - startIndex + 1), true);
     }
     else
     {
-      SetCheckedStateToAllItems(new bool?(false));
-      SetCheckedStateToSingleItem(item, new bool?(true));
+      SetCheckedStateToAllItems(false);
+      SetCheckedStateToSingleItem(item, true);
     }
 
     // Set last, because checking all or none through the header clears it.
@@ -175,7 +174,7 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
   protected virtual bool? GetValidHeaderCheckBoxState()
   {
     if (_dataGrid.ItemsSource == null)
-      return new bool?(false);
+      return false;
     
     int totalCheckedItemsCount = 0;
     int totalUncheckedItemsCount = 0;
@@ -186,12 +185,10 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
     {
       if (obj is Garlelio.Shared.Model.Base.ISelectable selectable)
       {
-        bool? checkedState = selectable.CheckedState;
-        if (!checkedState.HasValue)
-          return new bool?();
+        if (!selectable.CheckedState.HasValue)
+          return null;
         
-        bool? nullable = selectable.CheckedState;
-        if (nullable.GetValueOrDefault())
+        if (selectable.CheckedState.GetValueOrDefault())
           ++totalCheckedItemsCount;
         else
           ++totalUncheckedItemsCount;
@@ -201,12 +198,12 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
     // Non-ISelectable entries count toward the total but neither tally, so a mix of them leaves
     // the header indeterminate.
     if (totalCheckedItemsCount == totalItemsCount)
-      return new bool?(true);
+      return true;
     
     if (totalUncheckedItemsCount == totalItemsCount)
-      return new bool?(false);
+      return false;
     
-    return new bool?();
+    return null;
   }
 
   protected virtual bool IsMouseOverCheckBox()
@@ -236,12 +233,11 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
       _updatingSelectedItemsInProgress = true;
       _dataGrid.SelectedItems?.Clear();
       
-      foreach (object obj in (IEnumerable) _dataGrid.Items)
+      foreach (object obj in _dataGrid.Items)
       {
-        if (obj is TItem)
+        if (obj is TItem item)
         {
-          TItem item = (TItem) obj;
-          bool flag = false;
+          bool isSelected = false;
           int index = 0;
           while (index < SelectedItems.Count)
           {
@@ -253,16 +249,14 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
               // same id. Later edits then reach the live object.
               if (!SelectedItems[index].Equals((object) item))
                 SelectedItems[index] = item;
-              flag = true;
+              isSelected = true;
               break;
             }
           }
           
-          if (flag)
+          if (isSelected)
           {
-            bool? checkedState = item.CheckedState;
-            
-            if (checkedState.GetValueOrDefault())
+            if (item.CheckedState.GetValueOrDefault())
             {
               _dataGrid.SelectedItems.Add(obj);
             }
@@ -284,11 +278,10 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
   {
     _dataGrid.ScrollIntoView(_dataGrid.Items.GetFirstItemOrNull((x =>
     {
-      if (!(x is TItem))
+      if (x is not TItem other)
         return false;
       
-      TItem a = (TItem) x;
-      return this.AreItemsEqual(a, item);
+      return this.AreItemsEqual(other, item);
     })));
   }
 
@@ -301,7 +294,7 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
     
     // The inner lambda reads the SelectedItems property, not the local copy. Matching is by raw id
     // and does not go through AreItemsEqual.
-    return SetCheckedStateToMultipleItems(item => SelectedItems.Any(selectedItem => selectedItem.id == item.id), new bool?(true), silently);
+    return SetCheckedStateToMultipleItems(item => SelectedItems.Any(selectedItem => selectedItem.id == item.id), true, silently);
   }
 
   public int SetCheckedStateToAllItems(bool? checkedState, bool silently = false)
@@ -318,16 +311,13 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
 
   public int SetCheckedStateToMultipleItems(List<TItem> itemsList, bool? checkedState, bool silently = false)
   {
-    List<TItem> selectionChangedItems = (List<TItem>) null;
+    List<TItem> selectionChangedItems = null;
 
     for (int index = 0; index < itemsList.Count; ++index)
     {
-      bool? checkedState1 = itemsList[index].CheckedState;
-      bool? nullable = checkedState;
-
       // Compares the nullable states exactly, so null to false counts as a change. The state is
       // still written and the list updated even when nothing changed.
-      if (!(checkedState1.GetValueOrDefault() == nullable.GetValueOrDefault() & checkedState1.HasValue == nullable.HasValue))
+      if (itemsList[index].CheckedState != checkedState)
       {
         if (selectionChangedItems == null)
           selectionChangedItems = new List<TItem>();
@@ -364,12 +354,9 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
     if (scrollToItem)
       ScrollToItem(item);
     
-    bool? nullable = currentCheckedState;
-    bool? newCheckedState = checkedState;
-    
     // Counts as a change only when the tri-state value really differs. Setting the same state
     // again returns 0 and raises nothing.
-    if (!(nullable.GetValueOrDefault() == newCheckedState.GetValueOrDefault() & nullable.HasValue == newCheckedState.HasValue))
+    if (currentCheckedState != checkedState)
     {
       RefreshSelectedItems();
       
@@ -468,13 +455,11 @@ public abstract class GridHandlerBase<TItem> : ObservableObject, IDisposable, IG
   /// </summary>
   private void SetHeaderCheckBoxState(bool? state, bool silently = false)
   {
-    bool? headerCheckBoxState = _headerCheckBoxState;
+    bool? previousState = _headerCheckBoxState;
     _headerCheckBoxState = state;
     OnPropertyChanged("HeaderCheckBoxState");
-    bool? a = headerCheckBoxState;
-    bool? headerCheckBoxState1 = _headerCheckBoxState;
     
-    if (!(a.GetValueOrDefault() == headerCheckBoxState1.GetValueOrDefault() & a.HasValue == headerCheckBoxState1.HasValue))
+    if (previousState != _headerCheckBoxState)
     {
       if (state.HasValue)
         SetCheckedStateToAllItems(state, silently);
