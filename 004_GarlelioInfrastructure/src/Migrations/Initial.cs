@@ -1,1500 +1,897 @@
-using Garlelio.Infrastructure.Repositories.Base;
-using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Infrastructure;
+using System;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 #nullable disable
 
-namespace Garlelio.Infrastructure.Migrations;
-
-[DbContext(typeof(AppDbContext))]
-[Migration("20251223131611_Initial")]
-public partial class Initial : Migration
+namespace Garlelio.Infrastructure.Migrations
 {
-    /// <inheritdoc />
-    protected override void BuildTargetModel(ModelBuilder modelBuilder)
+    public partial class Initial : Migration
     {
-#pragma warning disable 612, 618
-        modelBuilder.HasAnnotation("ProductVersion", "10.0.15");
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.BootDataDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ApiUrl")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("CakeAccountApiEndpoint")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("CakeAccountWebUrl")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("DataCenters")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Endpoint")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("FrontendBaseUrl")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("FrontendUrl")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ScreenShotsEndpoint")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("SelfHosted")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("SocketUrl")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TargetDatacenter")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Version")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WebsocketEndpoint")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WindowsEndpoint")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WriteEndpoint")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Boots");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.CurrencyDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Code")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ContainerId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Currencies");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.CustomFieldDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.PrimitiveCollection<string>("AllowedValues")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ContainerId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Description")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Name")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("OnlyAdminCanEdit")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Placeholder")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("Required")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Status")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Type")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("WorkspaceDefaultValueIsRequired")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("WorkspaceDefaultValueType")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkspaceDefaultValueValue")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("CustomFields");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.CustomFieldProjectDefaultValueDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("CustomFieldId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ProjectId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Status")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("ValueIsRequired")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("ValueType")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ValueValue")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("CustomFieldProjectDefaultValues");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.CustomFieldRequestDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("CustomFieldId")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("IsValueRequired")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Name")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("SourceType")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TimeEntryId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Type")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ValueType")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ValueValue")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("CustomFieldRequests");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.GarlelioContainerDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<int>("AllEntriesCount")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("DurationMap")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("PeriodStatusMap")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WeekStatusMap")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkCapacity")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Containers");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.GarlelioProjectDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("Archived")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("Billable")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("ClientId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ClientName")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Color")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ContainerId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Duration")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("Favorite")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("GroupName")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("IsInFavoritesSection")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsPublic")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Name")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("NeedsFavoriteUpdate")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Note")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("PermissionDenied")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("SaveOperation")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("TasksCount")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("Template")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("WorkspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Projects");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.NotSyncTimeEntryDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ApprovalRequestId")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("Billable")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("CustomFieldRequests")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Description")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Duration")
-                    .HasColumnType("TEXT");
-
-                b.Property<DateTime?>("End")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("HasMissingRequiredFields")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsEntityArchived")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsLocked")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Project")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ProjectId")
-                    .HasColumnType("TEXT");
-
-                b.Property<int>("SaveOperation")
-                    .HasColumnType("INTEGER");
-
-                b.Property<DateTime>("Start")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Tags")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TaskId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TimeZone")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TrackingItemId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Type")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("NotSyncTimeEntries");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.RoleDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ContainerId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Role")
-                    .HasColumnType("TEXT");
-
-                b.PrimitiveCollection<string>("RoleEntitieIds")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Roles");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.TimeEntryDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ApprovalRequestId")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("Billable")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("ContainerId")
-                    .HasColumnType("TEXT");
-
-                b.Property<int>("CustomFieldRequestsCount")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Description")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Duration")
-                    .HasColumnType("TEXT");
-
-                b.Property<DateTime?>("End")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("HasMissingRequiredFields")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsEntityArchived")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsLocked")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("ProjectId")
-                    .HasColumnType("TEXT");
-
-                b.Property<int>("SaveOperation")
-                    .HasColumnType("INTEGER");
-
-                b.Property<DateTime>("Start")
-                    .HasColumnType("TEXT");
-
-                b.Property<int>("TagsCount")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("TaskId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TimeZone")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TrackingItemId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Type")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("TimeEntries");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.TimeEntryTagDb", b =>
-            {
-                b.Property<string>("TimeEntryId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TagId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("TimeEntryId", "TagId");
-
-                b.ToTable("TimeEntryTags");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.WorkspaceDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("AccessEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("CakeOrganizationId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ContainerId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("FeatureSubscriptionType")
-                    .HasColumnType("TEXT");
-
-                b.PrimitiveCollection<string>("Memberships")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Name")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("OnSubdomain")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Reason")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("SubdomainEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("SubdomainName")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkspaceSettingsId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Workspaces");
-            });
-
-        modelBuilder.Entity("Garlelio.Infrastructure.Models.WorkspaceSettingsDb", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("ActiveBillableHours")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("ApprovalEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("ApprovalPeriod")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("BreaksEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("DecimalFormat")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("DefaultBillableProjects")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("DefaultBreakProjectId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("DefaultBreakTaskId")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("ForceDescription")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("ForceProjects")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("ForceTags")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("ForceTasks")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("HighResolutionScreenshots")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsProjectPublicByDefault")
-                    .HasColumnType("INTEGER");
-
-                b.Property<DateTime?>("LockTimeEntries")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("MultiFactorEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("NumberFormat")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("OnlyAdminsCanChangeBillableStatus")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("OnlyAdminsCreateProject")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("OnlyAdminsCreateTag")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("OnlyAdminsCreateTask")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("ProjectFavorites")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("ProjectGroupingLabel")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ProjectLabel")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("RegularUserCanSeeOtherUsersTimeOff")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("ScreenshotsEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("TaskBillableEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("TaskLabel")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("TimeOffActive")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("TimeTrackingMode")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("TimeViewMode")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("TrackTimeDownToSecond")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("WhoCanCreateProjectsAndClients")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WhoCanCreateTags")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WhoCanCreateTasks")
-                    .HasColumnType("TEXT");
-
-                b.PrimitiveCollection<string>("WorkingDays")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("WorkspaceSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.AppConfigKeyValue", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Key")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Value")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("AppConfigs");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.AppUpdateInfo", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("AppName")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("AppVersionInstalled")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Description")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("DownloadLink")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("DownloadLocalPath")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("DownloadSignature")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("IsCriticalUpdate")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("MIMEType")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("OperatingSystemString")
-                    .HasColumnType("TEXT");
-
-                b.Property<DateTime>("PublicationDate")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ReleaseNotesHtml")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ReleaseNotesLink")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ReleaseNotesSignature")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ShortVersion")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Title")
-                    .HasColumnType("TEXT");
-
-                b.Property<long>("UpdateSize")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Version")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("AppUpdateInfos");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Client", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<int>("SaveOperation")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("address")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("archived")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("currencyId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("email")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("name")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("note")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("workspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Clients");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.DataAnalytics", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("appVersion")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("event")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("eventTimeStamp")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("featureName")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("location")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("moduleName")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("networkType")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("osType")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("osVersion")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("platform")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("screenResolution")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("sessionId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("userId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("workspaceId")
-                    .HasColumnType("TEXT");
-
-                b.Property<int?>("wsUsers")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int?>("wsUsersActivated")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int?>("wsUsersDeactivated")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int?>("wsUsersInvited")
-                    .HasColumnType("INTEGER");
-
-                b.HasKey("id");
-
-                b.ToTable("DataAnalytics");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.DomainInfo", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("ActiveWorkspaceId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("BaseUrl")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("SubdomainName")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("DomainInfos");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.GarlelioTag", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("IsChecked")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("SaveOperation")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("archived")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("name")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("workspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Tags");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.GarlelioTask", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("NeedsFavoriteUpdate")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("SaveOperation")
-                    .HasColumnType("INTEGER");
-
-                b.PrimitiveCollection<string>("assigneeIds")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("billable")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("estimate")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("favorite")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("name")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("projectId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("status")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Tasks");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.OfflineSurveyData", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Models")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("PrimaryGoals")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Sizes")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("OfflineSurveyData");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Permission", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("name")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("userId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Permissions");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.PomodoroBreakEntry", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("PomodoroBreakEntries");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.ScreenshotModel", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("absoluteUrl")
-                    .HasColumnType("TEXT");
-
-                b.Property<byte[]>("content")
-                    .HasColumnType("BLOB");
-
-                b.Property<string>("dateCreated")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("entryId")
-                    .HasColumnType("TEXT");
-
-                b.Property<double>("groupingByDate")
-                    .HasColumnType("REAL");
-
-                b.Property<string>("name")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("randomString")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("resolution")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("signature")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("workspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Screenshots");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Setting.AutoTrackerSettings", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<double>("AutoTrackerHeight")
-                    .HasColumnType("REAL");
-
-                b.Property<double>("AutoTrackerWidth")
-                    .HasColumnType("REAL");
-
-                b.Property<bool>("GroupByAppAndDescription")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("HideAddedItems")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsAutoStartOn")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsGroupViewVisible")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsStarted")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("MinSeconds")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("SpecificLoggingHoursAreSet")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("StartAndStopWithGarlelio")
-                    .HasColumnType("INTEGER");
-
-                b.Property<DateTime>("StartAutotrackerAt")
-                    .HasColumnType("TEXT");
-
-                b.Property<DateTime>("StopAutotrackerAt")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("TrackOnFriday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("TrackOnMonday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("TrackOnSaturday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("TrackOnSunday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("TrackOnThursday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("TrackOnTuesday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("TrackOnWednesday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("TrackUrLs")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("LocalAutoTrackerSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Setting.GeneralSettings", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("AlwaysOnTop")
-                    .HasColumnType("INTEGER");
-
-                b.Property<DateTime>("AppBlockingDueTime")
-                    .HasColumnType("TEXT");
-
-                b.Property<double>("AppHeight")
-                    .HasColumnType("REAL");
-
-                b.Property<int?>("AppLocationX")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int?>("AppLocationY")
-                    .HasColumnType("INTEGER");
-
-                b.Property<double>("AppWidth")
-                    .HasColumnType("REAL");
-
-                b.Property<string>("ChosenTheme")
-                    .HasColumnType("TEXT");
-
-                b.PrimitiveCollection<string>("DiscardedScreenshotBanner")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("ForceOffline")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsHideShowShortcutChecked")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsStartStopGarlelioShortcutChecked")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int?>("Language")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("ShowHideAppShortcut")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("StartGarlelioWhenPCStarts")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("StartStopTimerShortcut")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("GeneralSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Setting.LocalAccountSettings", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("AutoTimeZone")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("LocalAccountSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Setting.LocalWorkspaceSettings", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("DefaultProject")
-                    .HasColumnType("TEXT");
-
-                b.Property<int?>("DefaultProjectOption")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("DefaultTask")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("IsDefaultProjectEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("LastUsedEntry")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("LastUsedProject")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("LocalUserWorkspaceSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Setting.TimeTrackingSettings", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("AutoStopTimerLock")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("AutoStopTimerShutDown")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("AutoStopTimerSleep")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IdleDetectionEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("IdleDetectionMinimum")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsReminderOn")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("PomodoroBreakTime")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("PomodoroTimerEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("PomodoroTimerTime")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int>("RemindMeEveryXMinutes")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("RemindMeOnFriday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("RemindMeOnMonday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("RemindMeOnSaturday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("RemindMeOnSunday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("RemindMeOnThursday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("RemindMeOnTuesday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("RemindMeOnWednesday")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("ShutDownReminderServiceForUpdate")
-                    .HasColumnType("INTEGER");
-
-                b.Property<DateTime>("StartRemindingMeAt")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("StartTimerWhenAppStarts")
-                    .HasColumnType("INTEGER");
-
-                b.Property<DateTime>("StopRemindingMeAt")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("TimeTrackingSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Settings", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("alerts")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("approval")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("collapseAllProjectLists")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("darkTheme")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("dashboardPinToTop")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("dashboardSelection")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("dashboardViewType")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("dateFormat")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("groupSimilarEntriesDisabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("invoiceReminders")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("isCompactViewOn")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("lang")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("longRunning")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("multiFactorEnabled")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("myStartOfDay")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("onboarding")
-                    .HasColumnType("INTEGER");
-
-                b.Property<int?>("projectListCollapse")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("projectPickerSpecialFilter")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("pto")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("reminders")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("scheduledReports")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("scheduling")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("sendNewsletter")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("showOnlyWorkingDays")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("summaryReportSettingsid")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("theme")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("timeFormat")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("timeTrackingManual")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("timeZone")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("weekStart")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("weeklyUpdates")
-                    .HasColumnType("INTEGER");
-
-                b.HasKey("id");
-
-                b.HasIndex("summaryReportSettingsid");
-
-                b.ToTable("UserSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.StopEntryData", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<DateTime>("EndTime")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("EntryId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("UserId")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("WorkspaceId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("StopEntryDatas");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.SummaryReportSettings", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("group")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("subgroup")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("SummaryReportSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Token.AuthToken", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("refreshToken")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("token")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("userId")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.ToTable("Tokens");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.TrackingItem", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("AppTitle")
-                    .HasColumnType("TEXT");
-
-                b.Property<int>("Browser")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool?>("CheckedState")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Description")
-                    .HasColumnType("TEXT");
-
-                b.Property<DateTime?>("End")
-                    .HasColumnType("TEXT");
-
-                b.Property<byte[]>("Icon")
-                    .HasColumnType("BLOB");
-
-                b.Property<int>("IdleSeconds")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsActive")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("IsEntryCreated")
-                    .HasColumnType("INTEGER");
-
-                b.Property<long>("LastInput")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("Name")
-                    .HasColumnType("TEXT");
-
-                b.Property<DateTime?>("Start")
-                    .HasColumnType("TEXT");
-
-                b.Property<TimeSpan>("TotalTime")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("Url")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("UrlAccessDenied")
-                    .HasColumnType("INTEGER");
-
-                b.HasKey("id");
-
-                b.ToTable("AutoTrackerItems");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.User", b =>
-            {
-                b.Property<string>("id")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("email")
-                    .HasColumnType("TEXT");
-
-                b.Property<bool>("isAdmin")
-                    .HasColumnType("INTEGER");
-
-                b.Property<bool>("isProjectManager")
-                    .HasColumnType("INTEGER");
-
-                b.Property<string>("name")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("profilePicture")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("settingsid")
-                    .HasColumnType("TEXT");
-
-                b.Property<string>("status")
-                    .HasColumnType("TEXT");
-
-                b.HasKey("id");
-
-                b.HasIndex("settingsid");
-
-                b.ToTable("Users");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.Settings", b =>
-            {
-                b.HasOne("Garlelio.Shared.Model.SummaryReportSettings", "summaryReportSettings")
-                    .WithMany()
-                    .HasForeignKey("summaryReportSettingsid");
-
-                b.Navigation("summaryReportSettings");
-            });
-
-        modelBuilder.Entity("Garlelio.Shared.Model.User", b =>
-            {
-                b.HasOne("Garlelio.Shared.Model.Settings", "settings")
-                    .WithMany()
-                    .HasForeignKey("settingsid");
-
-                b.Navigation("settings");
-            });
-#pragma warning restore 612, 618
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.CreateTable(
+                name: "AppConfigs",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    Key = table.Column<string>(type: "TEXT", nullable: true),
+                    Value = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_AppConfigs", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "AppUpdateInfos",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    AppName = table.Column<string>(type: "TEXT", nullable: true),
+                    AppVersionInstalled = table.Column<string>(type: "TEXT", nullable: true),
+                    Title = table.Column<string>(type: "TEXT", nullable: true),
+                    Version = table.Column<string>(type: "TEXT", nullable: true),
+                    ShortVersion = table.Column<string>(type: "TEXT", nullable: true),
+                    ReleaseNotesLink = table.Column<string>(type: "TEXT", nullable: true),
+                    ReleaseNotesSignature = table.Column<string>(type: "TEXT", nullable: true),
+                    Description = table.Column<string>(type: "TEXT", nullable: true),
+                    DownloadLink = table.Column<string>(type: "TEXT", nullable: true),
+                    DownloadLocalPath = table.Column<string>(type: "TEXT", nullable: true),
+                    DownloadSignature = table.Column<string>(type: "TEXT", nullable: true),
+                    PublicationDate = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    IsCriticalUpdate = table.Column<bool>(type: "INTEGER", nullable: false),
+                    UpdateSize = table.Column<long>(type: "INTEGER", nullable: false),
+                    OperatingSystemString = table.Column<string>(type: "TEXT", nullable: true),
+                    MIMEType = table.Column<string>(type: "TEXT", nullable: true),
+                    ReleaseNotesHtml = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_AppUpdateInfos", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "AutoTrackerItems",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    Browser = table.Column<int>(type: "INTEGER", nullable: false),
+                    CheckedState = table.Column<bool>(type: "INTEGER", nullable: true),
+                    AppTitle = table.Column<string>(type: "TEXT", nullable: true),
+                    Description = table.Column<string>(type: "TEXT", nullable: true),
+                    End = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    Icon = table.Column<byte[]>(type: "BLOB", nullable: true),
+                    IdleSeconds = table.Column<int>(type: "INTEGER", nullable: false),
+                    IsActive = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsEntryCreated = table.Column<bool>(type: "INTEGER", nullable: false),
+                    LastInput = table.Column<long>(type: "INTEGER", nullable: false),
+                    Name = table.Column<string>(type: "TEXT", nullable: true),
+                    UrlAccessDenied = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Start = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    TotalTime = table.Column<TimeSpan>(type: "TEXT", nullable: false),
+                    Url = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_AutoTrackerItems", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Boots",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    ApiUrl = table.Column<string>(type: "TEXT", nullable: true),
+                    CakeAccountApiEndpoint = table.Column<string>(type: "TEXT", nullable: true),
+                    CakeAccountWebUrl = table.Column<string>(type: "TEXT", nullable: true),
+                    Endpoint = table.Column<string>(type: "TEXT", nullable: true),
+                    FrontendBaseUrl = table.Column<string>(type: "TEXT", nullable: true),
+                    FrontendUrl = table.Column<string>(type: "TEXT", nullable: true),
+                    ScreenShotsEndpoint = table.Column<string>(type: "TEXT", nullable: true),
+                    SelfHosted = table.Column<bool>(type: "INTEGER", nullable: false),
+                    SocketUrl = table.Column<string>(type: "TEXT", nullable: true),
+                    WebsocketEndpoint = table.Column<string>(type: "TEXT", nullable: true),
+                    WindowsEndpoint = table.Column<string>(type: "TEXT", nullable: true),
+                    TargetDatacenter = table.Column<string>(type: "TEXT", nullable: true),
+                    Version = table.Column<string>(type: "TEXT", nullable: true),
+                    WriteEndpoint = table.Column<string>(type: "TEXT", nullable: true),
+                    DataCenters = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Boots", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Clients",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    archived = table.Column<bool>(type: "INTEGER", nullable: false),
+                    name = table.Column<string>(type: "TEXT", nullable: true),
+                    email = table.Column<string>(type: "TEXT", nullable: true),
+                    address = table.Column<string>(type: "TEXT", nullable: true),
+                    currencyId = table.Column<string>(type: "TEXT", nullable: true),
+                    note = table.Column<string>(type: "TEXT", nullable: true),
+                    SaveOperation = table.Column<int>(type: "INTEGER", nullable: false),
+                    workspaceId = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Clients", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Containers",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkCapacity = table.Column<string>(type: "TEXT", nullable: true),
+                    AllEntriesCount = table.Column<int>(type: "INTEGER", nullable: false),
+                    DurationMap = table.Column<string>(type: "TEXT", nullable: true),
+                    WeekStatusMap = table.Column<string>(type: "TEXT", nullable: true),
+                    PeriodStatusMap = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Containers", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Currencies",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    ContainerId = table.Column<string>(type: "TEXT", nullable: true),
+                    Code = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Currencies", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "CustomFieldProjectDefaultValues",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    ProjectId = table.Column<string>(type: "TEXT", nullable: true),
+                    Status = table.Column<string>(type: "TEXT", nullable: true),
+                    CustomFieldId = table.Column<string>(type: "TEXT", nullable: true),
+                    ValueIsRequired = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ValueType = table.Column<string>(type: "TEXT", nullable: true),
+                    ValueValue = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_CustomFieldProjectDefaultValues", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "CustomFieldRequests",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    CustomFieldId = table.Column<string>(type: "TEXT", nullable: true),
+                    Name = table.Column<string>(type: "TEXT", nullable: true),
+                    SourceType = table.Column<string>(type: "TEXT", nullable: true),
+                    TimeEntryId = table.Column<string>(type: "TEXT", nullable: true),
+                    Type = table.Column<string>(type: "TEXT", nullable: true),
+                    IsValueRequired = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ValueType = table.Column<string>(type: "TEXT", nullable: true),
+                    ValueValue = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_CustomFieldRequests", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "CustomFields",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    AllowedValues = table.Column<string>(type: "TEXT", nullable: true),
+                    ContainerId = table.Column<string>(type: "TEXT", nullable: true),
+                    Description = table.Column<string>(type: "TEXT", nullable: true),
+                    Name = table.Column<string>(type: "TEXT", nullable: true),
+                    OnlyAdminCanEdit = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Placeholder = table.Column<string>(type: "TEXT", nullable: true),
+                    Required = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Status = table.Column<string>(type: "TEXT", nullable: true),
+                    Type = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceDefaultValueIsRequired = table.Column<bool>(type: "INTEGER", nullable: false),
+                    WorkspaceDefaultValueType = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceDefaultValueValue = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_CustomFields", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DataAnalytics",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    @event = table.Column<string>(name: "event", type: "TEXT", nullable: true),
+                    appVersion = table.Column<string>(type: "TEXT", nullable: true),
+                    eventTimeStamp = table.Column<string>(type: "TEXT", nullable: true),
+                    featureName = table.Column<string>(type: "TEXT", nullable: true),
+                    location = table.Column<string>(type: "TEXT", nullable: true),
+                    moduleName = table.Column<string>(type: "TEXT", nullable: true),
+                    networkType = table.Column<string>(type: "TEXT", nullable: true),
+                    osType = table.Column<string>(type: "TEXT", nullable: true),
+                    osVersion = table.Column<string>(type: "TEXT", nullable: true),
+                    platform = table.Column<string>(type: "TEXT", nullable: true),
+                    screenResolution = table.Column<string>(type: "TEXT", nullable: true),
+                    sessionId = table.Column<string>(type: "TEXT", nullable: true),
+                    userId = table.Column<string>(type: "TEXT", nullable: true),
+                    workspaceId = table.Column<string>(type: "TEXT", nullable: true),
+                    wsUsers = table.Column<int>(type: "INTEGER", nullable: true),
+                    wsUsersActivated = table.Column<int>(type: "INTEGER", nullable: true),
+                    wsUsersDeactivated = table.Column<int>(type: "INTEGER", nullable: true),
+                    wsUsersInvited = table.Column<int>(type: "INTEGER", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DataAnalytics", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "DomainInfos",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    SubdomainName = table.Column<string>(type: "TEXT", nullable: true),
+                    BaseUrl = table.Column<string>(type: "TEXT", nullable: true),
+                    ActiveWorkspaceId = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_DomainInfos", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "GeneralSettings",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    DiscardedScreenshotBanner = table.Column<string>(type: "TEXT", nullable: true),
+                    AppBlockingDueTime = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    AppLocationX = table.Column<int>(type: "INTEGER", nullable: true),
+                    AppLocationY = table.Column<int>(type: "INTEGER", nullable: true),
+                    AppHeight = table.Column<double>(type: "REAL", nullable: false),
+                    AppWidth = table.Column<double>(type: "REAL", nullable: false),
+                    IsHideShowShortcutChecked = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsStartStopGarlelioShortcutChecked = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ShowHideAppShortcut = table.Column<string>(type: "TEXT", nullable: true),
+                    StartStopTimerShortcut = table.Column<string>(type: "TEXT", nullable: true),
+                    AlwaysOnTop = table.Column<bool>(type: "INTEGER", nullable: false),
+                    StartGarlelioWhenPCStarts = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ForceOffline = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ChosenTheme = table.Column<string>(type: "TEXT", nullable: true),
+                    Language = table.Column<int>(type: "INTEGER", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_GeneralSettings", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "LocalAccountSettings",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    AutoTimeZone = table.Column<bool>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_LocalAccountSettings", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "LocalAutoTrackerSettings",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    HideAddedItems = table.Column<bool>(type: "INTEGER", nullable: false),
+                    AutoTrackerWidth = table.Column<double>(type: "REAL", nullable: false),
+                    AutoTrackerHeight = table.Column<double>(type: "REAL", nullable: false),
+                    IsAutoStartOn = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsGroupViewVisible = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsStarted = table.Column<bool>(type: "INTEGER", nullable: false),
+                    MinSeconds = table.Column<int>(type: "INTEGER", nullable: false),
+                    SpecificLoggingHoursAreSet = table.Column<bool>(type: "INTEGER", nullable: false),
+                    GroupByAppAndDescription = table.Column<bool>(type: "INTEGER", nullable: false),
+                    StartAndStopWithGarlelio = table.Column<bool>(type: "INTEGER", nullable: false),
+                    StartAutotrackerAt = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    StopAutotrackerAt = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    TrackOnFriday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TrackOnMonday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TrackOnSaturday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TrackOnSunday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TrackOnThursday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TrackOnTuesday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TrackOnWednesday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TrackUrLs = table.Column<bool>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_LocalAutoTrackerSettings", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "LocalUserWorkspaceSettings",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    WorkspaceId = table.Column<string>(type: "TEXT", nullable: true),
+                    DefaultProject = table.Column<string>(type: "TEXT", nullable: true),
+                    DefaultTask = table.Column<string>(type: "TEXT", nullable: true),
+                    DefaultProjectOption = table.Column<int>(type: "INTEGER", nullable: true),
+                    IsDefaultProjectEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    LastUsedEntry = table.Column<string>(type: "TEXT", nullable: true),
+                    LastUsedProject = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_LocalUserWorkspaceSettings", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "NotSyncTimeEntries",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceId = table.Column<string>(type: "TEXT", nullable: true),
+                    ProjectId = table.Column<string>(type: "TEXT", nullable: true),
+                    Project = table.Column<string>(type: "TEXT", nullable: true),
+                    Tags = table.Column<string>(type: "TEXT", nullable: true),
+                    CustomFieldRequests = table.Column<string>(type: "TEXT", nullable: true),
+                    TaskId = table.Column<string>(type: "TEXT", nullable: true),
+                    ApprovalRequestId = table.Column<string>(type: "TEXT", nullable: true),
+                    Billable = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Description = table.Column<string>(type: "TEXT", nullable: true),
+                    TrackingItemId = table.Column<string>(type: "TEXT", nullable: true),
+                    HasMissingRequiredFields = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsLocked = table.Column<bool>(type: "INTEGER", nullable: false),
+                    SaveOperation = table.Column<int>(type: "INTEGER", nullable: false),
+                    IsEntityArchived = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Duration = table.Column<string>(type: "TEXT", nullable: true),
+                    End = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    Start = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Type = table.Column<string>(type: "TEXT", nullable: true),
+                    TimeZone = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_NotSyncTimeEntries", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "OfflineSurveyData",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    WorkspaceId = table.Column<string>(type: "TEXT", nullable: true),
+                    PrimaryGoals = table.Column<string>(type: "TEXT", nullable: true),
+                    Sizes = table.Column<string>(type: "TEXT", nullable: true),
+                    Models = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_OfflineSurveyData", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Permissions",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    name = table.Column<string>(type: "TEXT", nullable: true),
+                    userId = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Permissions", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "PomodoroBreakEntries",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceId = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_PomodoroBreakEntries", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Projects",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    ContainerId = table.Column<string>(type: "TEXT", nullable: true),
+                    Archived = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Billable = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TasksCount = table.Column<int>(type: "INTEGER", nullable: false),
+                    ClientId = table.Column<string>(type: "TEXT", nullable: true),
+                    ClientName = table.Column<string>(type: "TEXT", nullable: true),
+                    Color = table.Column<string>(type: "TEXT", nullable: true),
+                    Duration = table.Column<string>(type: "TEXT", nullable: true),
+                    Favorite = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsInFavoritesSection = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsPublic = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Name = table.Column<string>(type: "TEXT", nullable: true),
+                    NeedsFavoriteUpdate = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Note = table.Column<string>(type: "TEXT", nullable: true),
+                    PermissionDenied = table.Column<bool>(type: "INTEGER", nullable: false),
+                    SaveOperation = table.Column<int>(type: "INTEGER", nullable: false),
+                    Template = table.Column<bool>(type: "INTEGER", nullable: false),
+                    GroupName = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceId = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Projects", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Roles",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    ContainerId = table.Column<string>(type: "TEXT", nullable: true),
+                    Role = table.Column<string>(type: "TEXT", nullable: true),
+                    RoleEntitieIds = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Roles", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Screenshots",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    absoluteUrl = table.Column<string>(type: "TEXT", nullable: true),
+                    content = table.Column<byte[]>(type: "BLOB", nullable: true),
+                    dateCreated = table.Column<string>(type: "TEXT", nullable: true),
+                    groupingByDate = table.Column<double>(type: "REAL", nullable: false),
+                    entryId = table.Column<string>(type: "TEXT", nullable: true),
+                    name = table.Column<string>(type: "TEXT", nullable: true),
+                    randomString = table.Column<string>(type: "TEXT", nullable: true),
+                    signature = table.Column<string>(type: "TEXT", nullable: true),
+                    workspaceId = table.Column<string>(type: "TEXT", nullable: true),
+                    resolution = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Screenshots", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "StopEntryDatas",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    EntryId = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceId = table.Column<string>(type: "TEXT", nullable: true),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    EndTime = table.Column<DateTime>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_StopEntryDatas", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "SummaryReportSettings",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    group = table.Column<string>(type: "TEXT", nullable: true),
+                    subgroup = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_SummaryReportSettings", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Tags",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    archived = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsChecked = table.Column<bool>(type: "INTEGER", nullable: false),
+                    name = table.Column<string>(type: "TEXT", nullable: true),
+                    SaveOperation = table.Column<int>(type: "INTEGER", nullable: false),
+                    workspaceId = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Tags", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Tasks",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    assigneeIds = table.Column<string>(type: "TEXT", nullable: true),
+                    billable = table.Column<bool>(type: "INTEGER", nullable: false),
+                    favorite = table.Column<bool>(type: "INTEGER", nullable: false),
+                    NeedsFavoriteUpdate = table.Column<bool>(type: "INTEGER", nullable: false),
+                    name = table.Column<string>(type: "TEXT", nullable: true),
+                    projectId = table.Column<string>(type: "TEXT", nullable: true),
+                    SaveOperation = table.Column<int>(type: "INTEGER", nullable: false),
+                    status = table.Column<string>(type: "TEXT", nullable: true),
+                    estimate = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Tasks", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "TimeEntries",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    ContainerId = table.Column<string>(type: "TEXT", nullable: true),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceId = table.Column<string>(type: "TEXT", nullable: true),
+                    ProjectId = table.Column<string>(type: "TEXT", nullable: true),
+                    TaskId = table.Column<string>(type: "TEXT", nullable: true),
+                    ApprovalRequestId = table.Column<string>(type: "TEXT", nullable: true),
+                    Billable = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Description = table.Column<string>(type: "TEXT", nullable: true),
+                    TrackingItemId = table.Column<string>(type: "TEXT", nullable: true),
+                    HasMissingRequiredFields = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsLocked = table.Column<bool>(type: "INTEGER", nullable: false),
+                    SaveOperation = table.Column<int>(type: "INTEGER", nullable: false),
+                    IsEntityArchived = table.Column<bool>(type: "INTEGER", nullable: false),
+                    Duration = table.Column<string>(type: "TEXT", nullable: true),
+                    End = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    Start = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    Type = table.Column<string>(type: "TEXT", nullable: true),
+                    TagsCount = table.Column<int>(type: "INTEGER", nullable: false),
+                    CustomFieldRequestsCount = table.Column<int>(type: "INTEGER", nullable: false),
+                    TimeZone = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_TimeEntries", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "TimeEntryTags",
+                columns: table => new
+                {
+                    TagId = table.Column<string>(type: "TEXT", nullable: false),
+                    TimeEntryId = table.Column<string>(type: "TEXT", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_TimeEntryTags", x => new { x.TimeEntryId, x.TagId });
+                });
+
+            migrationBuilder.CreateTable(
+                name: "TimeTrackingSettings",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    UserId = table.Column<string>(type: "TEXT", nullable: true),
+                    StartTimerWhenAppStarts = table.Column<bool>(type: "INTEGER", nullable: false),
+                    AutoStopTimerLock = table.Column<bool>(type: "INTEGER", nullable: false),
+                    AutoStopTimerSleep = table.Column<bool>(type: "INTEGER", nullable: false),
+                    AutoStopTimerShutDown = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsReminderOn = table.Column<bool>(type: "INTEGER", nullable: false),
+                    RemindMeEveryXMinutes = table.Column<int>(type: "INTEGER", nullable: false),
+                    StartRemindingMeAt = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    StopRemindingMeAt = table.Column<DateTime>(type: "TEXT", nullable: false),
+                    RemindMeOnFriday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    RemindMeOnMonday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    RemindMeOnSaturday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    RemindMeOnSunday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    RemindMeOnThursday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    RemindMeOnTuesday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    RemindMeOnWednesday = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ShutDownReminderServiceForUpdate = table.Column<bool>(type: "INTEGER", nullable: false),
+                    PomodoroBreakTime = table.Column<int>(type: "INTEGER", nullable: false),
+                    PomodoroTimerEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    PomodoroTimerTime = table.Column<int>(type: "INTEGER", nullable: false),
+                    IdleDetectionEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IdleDetectionMinimum = table.Column<int>(type: "INTEGER", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_TimeTrackingSettings", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Tokens",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    userId = table.Column<string>(type: "TEXT", nullable: true),
+                    token = table.Column<string>(type: "TEXT", nullable: true),
+                    refreshToken = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Tokens", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Workspaces",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    ContainerId = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkspaceSettingsId = table.Column<string>(type: "TEXT", nullable: true),
+                    AccessEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    FeatureSubscriptionType = table.Column<string>(type: "TEXT", nullable: true),
+                    CakeOrganizationId = table.Column<string>(type: "TEXT", nullable: true),
+                    Name = table.Column<string>(type: "TEXT", nullable: true),
+                    Reason = table.Column<string>(type: "TEXT", nullable: true),
+                    OnSubdomain = table.Column<bool>(type: "INTEGER", nullable: false),
+                    SubdomainEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    SubdomainName = table.Column<string>(type: "TEXT", nullable: true),
+                    Memberships = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Workspaces", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "WorkspaceSettings",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    ActiveBillableHours = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ApprovalEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ApprovalPeriod = table.Column<string>(type: "TEXT", nullable: true),
+                    BreaksEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    DefaultBreakProjectId = table.Column<string>(type: "TEXT", nullable: true),
+                    DefaultBreakTaskId = table.Column<string>(type: "TEXT", nullable: true),
+                    ProjectGroupingLabel = table.Column<string>(type: "TEXT", nullable: true),
+                    ProjectLabel = table.Column<string>(type: "TEXT", nullable: true),
+                    TaskLabel = table.Column<string>(type: "TEXT", nullable: true),
+                    WhoCanCreateProjectsAndClients = table.Column<string>(type: "TEXT", nullable: true),
+                    WhoCanCreateTags = table.Column<string>(type: "TEXT", nullable: true),
+                    WhoCanCreateTasks = table.Column<string>(type: "TEXT", nullable: true),
+                    DecimalFormat = table.Column<bool>(type: "INTEGER", nullable: false),
+                    DefaultBillableProjects = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ForceDescription = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ForceProjects = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ForceTags = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ForceTasks = table.Column<bool>(type: "INTEGER", nullable: false),
+                    HighResolutionScreenshots = table.Column<bool>(type: "INTEGER", nullable: false),
+                    IsProjectPublicByDefault = table.Column<bool>(type: "INTEGER", nullable: false),
+                    LockTimeEntries = table.Column<DateTime>(type: "TEXT", nullable: true),
+                    MultiFactorEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    NumberFormat = table.Column<string>(type: "TEXT", nullable: true),
+                    OnlyAdminsCanChangeBillableStatus = table.Column<bool>(type: "INTEGER", nullable: false),
+                    OnlyAdminsCreateProject = table.Column<bool>(type: "INTEGER", nullable: false),
+                    OnlyAdminsCreateTag = table.Column<bool>(type: "INTEGER", nullable: false),
+                    OnlyAdminsCreateTask = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ProjectFavorites = table.Column<bool>(type: "INTEGER", nullable: false),
+                    ScreenshotsEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TaskBillableEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TimeOffActive = table.Column<bool>(type: "INTEGER", nullable: false),
+                    RegularUserCanSeeOtherUsersTimeOff = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TimeTrackingMode = table.Column<string>(type: "TEXT", nullable: true),
+                    WorkingDays = table.Column<string>(type: "TEXT", nullable: true),
+                    TrackTimeDownToSecond = table.Column<bool>(type: "INTEGER", nullable: false),
+                    TimeViewMode = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_WorkspaceSettings", x => x.id);
+                });
+
+            migrationBuilder.CreateTable(
+                name: "UserSettings",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    dateFormat = table.Column<string>(type: "TEXT", nullable: true),
+                    groupSimilarEntriesDisabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    multiFactorEnabled = table.Column<bool>(type: "INTEGER", nullable: false),
+                    myStartOfDay = table.Column<string>(type: "TEXT", nullable: true),
+                    timeFormat = table.Column<string>(type: "TEXT", nullable: true),
+                    timeTrackingManual = table.Column<bool>(type: "INTEGER", nullable: false),
+                    timeZone = table.Column<string>(type: "TEXT", nullable: true),
+                    weekStart = table.Column<string>(type: "TEXT", nullable: true),
+                    sendNewsletter = table.Column<bool>(type: "INTEGER", nullable: false),
+                    weeklyUpdates = table.Column<bool>(type: "INTEGER", nullable: false),
+                    longRunning = table.Column<bool>(type: "INTEGER", nullable: false),
+                    scheduledReports = table.Column<bool>(type: "INTEGER", nullable: false),
+                    approval = table.Column<bool>(type: "INTEGER", nullable: false),
+                    pto = table.Column<bool>(type: "INTEGER", nullable: false),
+                    alerts = table.Column<bool>(type: "INTEGER", nullable: false),
+                    reminders = table.Column<bool>(type: "INTEGER", nullable: false),
+                    onboarding = table.Column<bool>(type: "INTEGER", nullable: false),
+                    invoiceReminders = table.Column<bool>(type: "INTEGER", nullable: false),
+                    isCompactViewOn = table.Column<bool>(type: "INTEGER", nullable: false),
+                    dashboardSelection = table.Column<string>(type: "TEXT", nullable: true),
+                    dashboardViewType = table.Column<string>(type: "TEXT", nullable: true),
+                    dashboardPinToTop = table.Column<bool>(type: "INTEGER", nullable: false),
+                    projectListCollapse = table.Column<int>(type: "INTEGER", nullable: true),
+                    collapseAllProjectLists = table.Column<bool>(type: "INTEGER", nullable: false),
+                    darkTheme = table.Column<bool>(type: "INTEGER", nullable: false),
+                    projectPickerSpecialFilter = table.Column<bool>(type: "INTEGER", nullable: false),
+                    lang = table.Column<string>(type: "TEXT", nullable: true),
+                    scheduling = table.Column<bool>(type: "INTEGER", nullable: false),
+                    showOnlyWorkingDays = table.Column<bool>(type: "INTEGER", nullable: false),
+                    theme = table.Column<string>(type: "TEXT", nullable: true),
+                    summaryReportSettingsid = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_UserSettings", x => x.id);
+                    table.ForeignKey(
+                        name: "FK_UserSettings_SummaryReportSettings_summaryReportSettingsid",
+                        column: x => x.summaryReportSettingsid,
+                        principalTable: "SummaryReportSettings",
+                        principalColumn: "id");
+                });
+
+            migrationBuilder.CreateTable(
+                name: "Users",
+                columns: table => new
+                {
+                    id = table.Column<string>(type: "TEXT", nullable: false),
+                    email = table.Column<string>(type: "TEXT", nullable: true),
+                    isAdmin = table.Column<bool>(type: "INTEGER", nullable: false),
+                    isProjectManager = table.Column<bool>(type: "INTEGER", nullable: false),
+                    name = table.Column<string>(type: "TEXT", nullable: true),
+                    profilePicture = table.Column<string>(type: "TEXT", nullable: true),
+                    settingsid = table.Column<string>(type: "TEXT", nullable: true),
+                    status = table.Column<string>(type: "TEXT", nullable: true)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_Users", x => x.id);
+                    table.ForeignKey(
+                        name: "FK_Users_UserSettings_settingsid",
+                        column: x => x.settingsid,
+                        principalTable: "UserSettings",
+                        principalColumn: "id");
+                });
+
+            migrationBuilder.CreateIndex(
+                name: "IX_Users_settingsid",
+                table: "Users",
+                column: "settingsid");
+
+            migrationBuilder.CreateIndex(
+                name: "IX_UserSettings_summaryReportSettingsid",
+                table: "UserSettings",
+                column: "summaryReportSettingsid");
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            migrationBuilder.DropTable(
+                name: "AppConfigs");
+
+            migrationBuilder.DropTable(
+                name: "AppUpdateInfos");
+
+            migrationBuilder.DropTable(
+                name: "AutoTrackerItems");
+
+            migrationBuilder.DropTable(
+                name: "Boots");
+
+            migrationBuilder.DropTable(
+                name: "Clients");
+
+            migrationBuilder.DropTable(
+                name: "Containers");
+
+            migrationBuilder.DropTable(
+                name: "Currencies");
+
+            migrationBuilder.DropTable(
+                name: "CustomFieldProjectDefaultValues");
+
+            migrationBuilder.DropTable(
+                name: "CustomFieldRequests");
+
+            migrationBuilder.DropTable(
+                name: "CustomFields");
+
+            migrationBuilder.DropTable(
+                name: "DataAnalytics");
+
+            migrationBuilder.DropTable(
+                name: "DomainInfos");
+
+            migrationBuilder.DropTable(
+                name: "GeneralSettings");
+
+            migrationBuilder.DropTable(
+                name: "LocalAccountSettings");
+
+            migrationBuilder.DropTable(
+                name: "LocalAutoTrackerSettings");
+
+            migrationBuilder.DropTable(
+                name: "LocalUserWorkspaceSettings");
+
+            migrationBuilder.DropTable(
+                name: "NotSyncTimeEntries");
+
+            migrationBuilder.DropTable(
+                name: "OfflineSurveyData");
+
+            migrationBuilder.DropTable(
+                name: "Permissions");
+
+            migrationBuilder.DropTable(
+                name: "PomodoroBreakEntries");
+
+            migrationBuilder.DropTable(
+                name: "Projects");
+
+            migrationBuilder.DropTable(
+                name: "Roles");
+
+            migrationBuilder.DropTable(
+                name: "Screenshots");
+
+            migrationBuilder.DropTable(
+                name: "StopEntryDatas");
+
+            migrationBuilder.DropTable(
+                name: "Tags");
+
+            migrationBuilder.DropTable(
+                name: "Tasks");
+
+            migrationBuilder.DropTable(
+                name: "TimeEntries");
+
+            migrationBuilder.DropTable(
+                name: "TimeEntryTags");
+
+            migrationBuilder.DropTable(
+                name: "TimeTrackingSettings");
+
+            migrationBuilder.DropTable(
+                name: "Tokens");
+
+            migrationBuilder.DropTable(
+                name: "Users");
+
+            migrationBuilder.DropTable(
+                name: "Workspaces");
+
+            migrationBuilder.DropTable(
+                name: "WorkspaceSettings");
+
+            migrationBuilder.DropTable(
+                name: "UserSettings");
+
+            migrationBuilder.DropTable(
+                name: "SummaryReportSettings");
+        }
     }
 }
