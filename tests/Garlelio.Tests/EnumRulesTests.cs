@@ -6,7 +6,7 @@ using Garlelio.Shared.Model;
 namespace Garlelio.Tests;
 
 /// <summary>
-/// The 003 rules behind the enum members the desktop app now uses.
+/// The Garlelio.Shared rules behind the enum members the desktop app now uses.
 /// </summary>
 public class EnumRulesTests
 {

@@ -81,7 +81,7 @@ public sealed class TestServices : IDisposable
         while (!File.Exists(Path.Combine(root, "Garlelio.sln")))
             root = Path.GetDirectoryName(root);
         var appSettings = new System.Collections.Specialized.NameValueCollection();
-        foreach (var add in System.Xml.Linq.XDocument.Load(Path.Combine(root, "001_RenraNix", "App.config")).Descendants("add"))
+        foreach (var add in System.Xml.Linq.XDocument.Load(Path.Combine(root, "RenraNix", "App.config")).Descendants("add"))
             appSettings.Add((string)add.Attribute("key"), (string)add.Attribute("value"));
         Get<IAppConfigHandler>().SaveConfiguration(appSettings);
 
