@@ -21,6 +21,5 @@ public partial class AccountVerificationModal : ModalViewBase<bool>
     public AccountVerificationModal(AccountVerificationViewModel vm) : base(vm)
     {
         InitializeComponent();
-        DataContext = vm;
     }
 }
