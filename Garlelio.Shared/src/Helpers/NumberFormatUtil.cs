@@ -248,7 +248,7 @@ public static class NumberFormatUtil
             return sb.ToString();
         }
 
-        //we try to proceed with parsing it to an integer
+        //only a fraction made of digits is rounded; anything else gives null
         if (string.IsNullOrEmpty(fractionPart) || !fractionPart.All(c => c >= '0' && c <= '9'))
         {
             return null;
