@@ -239,7 +239,7 @@ public class DatabaseTests
         var oldDatabasePath = Path.Combine(services.Folder, "GarlelioDB.db");
         new TokenRepository(oldDatabasePath).Insert(new AuthToken { token = "access", refreshToken = "refresh", userId = "u1" });
         new BootRepository(oldDatabasePath).Insert(new BootData { endpoint = "http://127.0.0.1:5000/api", SocketUrl = "ws://127.0.0.1:5000/ws", selfHosted = true });
-        new AutoTrackerRepository(oldDatabasePath).Insert(new TrackingItem { id = "t1", Name = "editor", Start = DateTime.UtcNow, End = DateTime.UtcNow });
+        new AutoTrackerRepository(oldDatabasePath).Insert(new TrackingItem { id = "t1", Name = "editor", Start = DateTime.UtcNow, End = DateTime.UtcNow, IsEntryCreated = true });
         new ScreenshotsRepository(oldDatabasePath).Insert(new ScreenshotModel { name = "shot.png", workspaceId = "ws1", entryId = "e1" });
         SqliteConnection.ClearAllPools();
 
@@ -247,8 +247,51 @@ public class DatabaseTests
 
         Assert.Equal("refresh", services.Get<ITokenHandler>().GetToken().refreshToken);
         Assert.Equal(("http://127.0.0.1:5000/api", true), (services.Get<IBootHandler>().GetBoot().endpoint, services.Get<IBootHandler>().GetBoot().selfHosted));
-        Assert.Equal("editor", Assert.Single(services.Get<IAutoTrackerRepositoryEF>().GetAll()).Name);
+        var trackingItem = Assert.Single(services.Get<IAutoTrackerRepositoryEF>().GetAll());
+        Assert.Equal(("editor", true), (trackingItem.Name, trackingItem.IsEntryCreated));
         Assert.Equal("shot.png", Assert.Single(services.Get<IScreenshotsRepositoryEF>().GetAll()).name);
+    }
+
+    [Fact]
+    public void LegacyAutoTrackerRows_InTheOldAndTheNewDateForm_KeepTheirDates()
+    {
+        using var services = new TestServices();
+        var oldDatabasePath = Path.Combine(services.Folder, "GarlelioDB.db");
+        new AutoTrackerRepository(oldDatabasePath);
+        Execute(oldDatabasePath, "INSERT INTO AutoTrackerItems VALUES ('', '03/14/2024 09:35', '', 'old', 0, 0, 'editor', '03/14/2024 09:05', '00:00:00', ''), "
+            + "('', '2024-03-15 10:20:45', '', 'new', 0, 0, 'editor', '2024-03-15 10:00:30', '00:00:00', '')");
+
+        services.Get<IDbMigratorService>().MigrateGlobalRepositoriesToEF(oldDatabasePath);
+
+        var items = services.Get<IAutoTrackerRepositoryEF>().GetAll().OrderBy(x => x.id).ToList();
+        Assert.Equal([new DateTime(2024, 3, 15, 10, 0, 30), new DateTime(2024, 3, 14, 9, 5, 0)], items.Select(x => x.Start));
+        Assert.Equal([new DateTime(2024, 3, 15, 10, 20, 45), new DateTime(2024, 3, 14, 9, 35, 0)], items.Select(x => x.End));
+    }
+
+    [Fact]
+    public void LegacyBootRowFromBeforeTheAccountColumns_CanBeDeleted()
+    {
+        using var services = new TestServices();
+        var oldDatabasePath = Path.Combine(services.Folder, "GarlelioDB.db");
+        Execute(oldDatabasePath, "CREATE TABLE Boot (Endpoint NVARCHAR(100), FrontendBaseUrl NVARCHAR(70), FrontendUrl NVARCHAR(70), ScreenShotsEndpoint NVARCHAR(70), "
+            + "SelfHosted BOOLEAN, TargetDatacenter NVARCHAR(70), Version NVARCHAR(50), WriteEndpoint NVARCHAR(50), ApiUrl NVARCHAR(70), SocketUrl NVARCHAR(70)); "
+            + "INSERT INTO Boot VALUES ('http://127.0.0.1:5000/api', '', '', '', 0, '', '', '', '', '')");
+
+        var boots = new BootRepository(oldDatabasePath);
+        Assert.True(boots.Delete(Assert.Single(boots.GetAll())));
+        Assert.Empty(boots.GetAll());
+    }
+
+    private static void Execute(string databasePath, string sql)
+    {
+        using (var connection = new SqliteConnection($"Data Source={databasePath}"))
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = sql;
+            command.ExecuteNonQuery();
+        }
+        SqliteConnection.ClearAllPools();
     }
 
     private static List<string> Tables(DbContext context)

@@ -31,7 +31,7 @@ namespace Garlelio.Shared.Repositories
         /// <summary>
         /// Rewrites a month-first value such as "03/14/2024 09:05" (16 chars) or "03/14/2024
         /// 09:05:30" (19 chars) into "2024-03-14 09:05:00" or "2024-03-14 09:05:30"; other lengths
-        /// are left as they are.
+        /// and values already year-first (a '-' after the year) are left as they are.
         /// </summary>
         private const string UPDATE_AT_DATE_FORMAT_QUERY = @"
             UPDATE {0}
@@ -47,7 +47,8 @@ namespace Garlelio.Shared.Repositories
             WHERE 
                 {1} IS NOT NULL
                 AND {1} != ''
-                AND (length({1}) = 16 OR length({1}) = 19);";
+                AND (length({1}) = 16 OR length({1}) = 19)
+                AND substr({1}, 5, 1) != '-';";
 
         protected override CreateTableQuery CreateTableQuery =>
             new CreateTableQuery(
@@ -190,9 +191,8 @@ namespace Garlelio.Shared.Repositories
             }
 
             // Start and End are converted in two separate statements; each skips values that are
-            // null, empty or of another length, so rows already in the new 19-char year-first form
-            // are not matched only if their length differs, and a second run would reshuffle
-            // 19-char values again.
+            // null, empty, of another length or already in the 19-char year-first form, so rows
+            // saved in the new form keep their dates.
             Update(new CustomQuery(string.Format(UPDATE_AT_DATE_FORMAT_QUERY, TableName, START_TIME)));
             Update(new CustomQuery(string.Format(UPDATE_AT_DATE_FORMAT_QUERY, TableName, END_TIME)));
         }

@@ -80,8 +80,8 @@ namespace Garlelio.Shared.Repositories
 
         /// <summary>
         /// Matches on every column, so only a row whose stored values all equal these is removed. A
-        /// row with NULL account columns reads back as "", and a delete built from that object
-        /// compares against "" rather than NULL.
+        /// row with NULL account columns reads back as "", which is why the upgrade stores "" in
+        /// them.
         /// </summary>
         protected override DeleteQuery CreateDeleteQuery(BootData data) => new(
                     tableRows: "*",
@@ -121,13 +121,16 @@ namespace Garlelio.Shared.Repositories
 
         /// <summary>
         /// Only the two account columns have ever been added after creation. Each call is a no-op
-        /// when the column already exists.
+        /// when the column already exists. Rows stored before that hold NULL there; it is set to "",
+        /// the value such a row reads back as, so a delete built from a read row matches them.
         /// </summary>
         protected override void UpdateTableToLatestVersion()
         {
 
             DbHelper.AddColumnIfNotExists(_databasePath, TableName, CAKE_ACCOUNT_WEB_URL, DbDataTypes.NVARCHAR150);
             DbHelper.AddColumnIfNotExists(_databasePath, TableName,  CAKE_ACCOUNT_API_ENDPOINT, DbDataTypes.NVARCHAR150);
+            Update(new CustomQuery($"UPDATE {TableName} SET {CAKE_ACCOUNT_WEB_URL} = '' WHERE {CAKE_ACCOUNT_WEB_URL} IS NULL"));
+            Update(new CustomQuery($"UPDATE {TableName} SET {CAKE_ACCOUNT_API_ENDPOINT} = '' WHERE {CAKE_ACCOUNT_API_ENDPOINT} IS NULL"));
         }
 
         /// <summary>
