@@ -187,10 +187,12 @@ public class ClientsHandler : RenraNixHandlerBase, IClientsHandler, ITimeTracker
                     case Garlelio.Shared.Enums.SaveOperation.UPDATE:
                         //check if client already exists
                         var existingClient = await _userHandler.GetClientByName(client.name, ViewModelBase.ActiveWorkspace?.id, ViewModelBase.CreateDefaultApiConfigData());
-                        if (existingClient != null)
+                        if (existingClient != null && existingClient.id != client.id)
                         {
-                            // A client with the same name already exists on the server, so the
-                            // local entry is replaced by it rather than creating a duplicate.
+                            // Another client with the same name already exists on the server, so
+                            // the local entry is replaced by it rather than creating a duplicate.
+                            // When the match is this client (an offline edit that kept its name),
+                            // the edit is uploaded instead.
                             Clients[unsavedClientIndexes[i]] = existingClient;
                             clientId = existingClient.id;
                         }
@@ -202,8 +204,11 @@ public class ClientsHandler : RenraNixHandlerBase, IClientsHandler, ITimeTracker
                         break;
                 }
 
-                // This also runs when the save operation is neither Add nor Edit, and then
-                // clientId is still null, so the client's id is cleared.
+                // Without an id from the server (another save operation, or a failed upload) the
+                // client keeps its id and operation and is tried again on the next sync.
+                if (string.IsNullOrEmpty(clientId))
+                    continue;
+
                 Clients[unsavedClientIndexes[i]].SaveOperation = Garlelio.Shared.Enums.SaveOperation.NONE;
                 Clients[unsavedClientIndexes[i]].id = clientId;
                 if (!string.IsNullOrEmpty(clientId) && projectsList != null)

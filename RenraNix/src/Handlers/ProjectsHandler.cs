@@ -289,8 +289,8 @@ namespace RenraNix.Handlers
                     Projects = projects;
                 }
 
-                // this happens when no project
-                if (!Projects.Any(x => x.IsEmptyElement()) && ViewModelBase.ActiveWorkspace.workspaceSettings != null)
+                // this happens when no project; a failed first page or an empty cache leaves none
+                if (Projects != null && !Projects.Any(x => x.IsEmptyElement()) && ViewModelBase.ActiveWorkspace.workspaceSettings != null)
                     Projects?.Insert(0, GetNoProjectElement());
 
                 // The TCS is always completed in the finally block, so an exception in the
@@ -785,6 +785,8 @@ namespace RenraNix.Handlers
                 {
                     detectedSameProjectOnWeb = true;
                     newId = foundProject.id;
+                    // The local copy in the list is replaced by the server project.
+                    Projects[Projects.IndexOf(project)] = foundProject;
                     project = foundProject;
                     await TasksHandlerInstance.LoadTasksForProjectAsync(project, true);
                 }
@@ -793,9 +795,10 @@ namespace RenraNix.Handlers
                     newId = await AddOrUpdateProjectAsync(project);
                 }
             }
-            else if (project.SaveOperation == SaveOperation.UPDATE && !project.NeedsFavoriteUpdate)
+            else if (project.SaveOperation == SaveOperation.UPDATE)
             {
-                // Passing no previous value makes the patch send every field.
+                // Passing no previous value makes the patch send every field. It is sent even when
+                // a favourite toggle is pending too, as the project may also have been edited.
                 var response = await PatchProjectAsync(null, project);
                 newId = response?.id ?? originalId;
             }
@@ -803,6 +806,10 @@ namespace RenraNix.Handlers
             {
                 newId = originalId;
             }
+
+            // A failed create leaves the project unsaved with its offline id, to be retried on the
+            // next sync.
+            if (string.IsNullOrEmpty(newId)) return;
 
             // From here on, originalId is the offline id and newId is the server id. The
             // default-project setting and the entries are remapped from one to the other.
@@ -822,7 +829,7 @@ namespace RenraNix.Handlers
                 var tasksFromWeb = await UserHandler.GetTasks(project.id, ViewModelBase.ActiveWorkspace?.id,
                     ViewModelBase.CreateDefaultApiConfigData());
 
-                foreach (var task in project.tasks)
+                foreach (var task in project.tasks ?? [])
                 {
                     task.projectId = newId;
                     var existing = tasksFromWeb?.FirstOrDefault(x => x.name == task.name);
@@ -848,7 +855,7 @@ namespace RenraNix.Handlers
 
                 // Tasks are re-resolved by name in the synced project, because their ids may have
                 // changed. An entry whose task has no match ends up with no task.
-                if (entry.task != null) entry.task = project.tasks.FirstOrDefault(x => x.name == entry.task.name);
+                if (entry.task != null) entry.task = project.tasks?.FirstOrDefault(x => x.name == entry.task.name);
                 // Saved entries that pointed to the old id are marked as edited so they get pushed
                 // with the new project id.
                 if (!entry.IsUnsaved() && newId != originalId && !project.NeedsFavoriteUpdate) entry.SaveOperation = SaveOperation.UPDATE;

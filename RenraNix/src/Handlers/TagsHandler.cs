@@ -228,11 +228,13 @@ namespace RenraNix.Handlers
                             var urlEncodedName = StringUtil.UrlEncode(tag.name);
                             var existingClientWithSameName = await _userHandler.GetTagByName(ActiveWorkspace?.id, urlEncodedName, CreateDefaultApiConfigData());
 
-                            if (existingClientWithSameName != null)
+                            if (existingClientWithSameName != null && existingClientWithSameName.id != tag.id)
                             {
-                                // A tag with the same name already exists online, so the offline
-                                // tag is replaced by it rather than posting a duplicate; entries
-                                // are then pointed at the existing tag's id.
+                                // Another tag with the same name already exists online, so the
+                                // offline tag is replaced by it rather than posting a duplicate;
+                                // entries are then pointed at the existing tag's id. When the match
+                                // is this tag (an offline edit that kept its name), the edit is
+                                // uploaded instead.
                                 Tags[unsavedTagsIndexes[i]] = existingClientWithSameName;
                                 newId = existingClientWithSameName.id;
                             }
@@ -244,9 +246,12 @@ namespace RenraNix.Handlers
                             break;
                     }
 
-                    // Reached for every unsaved tag, including save operations the switch ignores;
-                    // then newId is still null, so the tag's id is cleared here and no entry is
-                    // repointed.
+                    // Without an id from the server (a save operation the switch ignores, or a
+                    // failed call) the tag keeps its id and operation and is tried again on the
+                    // next sync.
+                    if (string.IsNullOrEmpty(newId))
+                        continue;
+
                     Tags[unsavedTagsIndexes[i]].SaveOperation = SaveOperation.NONE;
                     Tags[unsavedTagsIndexes[i]].id = newId;
 

@@ -239,9 +239,10 @@ public class TasksHandler
 							ViewModelBase.ActiveWorkspace?.id,
 							tName,
 							ViewModelBase.CreateDefaultApiConfigData());
-						// A task with the same name already on the server replaces the local copy,
-						// so an offline create does not produce a duplicate.
-						if (existingTask is not null)
+						// Another task with the same name already on the server replaces the local
+						// copy, so an offline create does not produce a duplicate. When the match is
+						// this task (an offline edit that kept its name), the edit is uploaded instead.
+						if (existingTask is not null && existingTask.id != project.tasks[index].id)
 						{
 							project.tasks[index] = existingTask;
 							newId = existingTask.id;
@@ -251,14 +252,14 @@ public class TasksHandler
 							newId = await AddOrUpdateTaskAsync(project.tasks[index]);
 						}
 					}
-					project.tasks[index].SaveOperation = SaveOperation.NONE;
-					// The id is overwritten even when no create or update ran, so a task with any
-					// other save operation ends with a null id here.
-					project.tasks[index].id = newId;
-					await TrySyncFavoriteTaskAsync(project.tasks[index]);
-
+					// Without an id from the server (another save operation, or a failed save)
+					// the task keeps its id and operation and is tried again on the next sync.
 					if (!string.IsNullOrEmpty(newId))
 					{
+						project.tasks[index].SaveOperation = SaveOperation.NONE;
+						project.tasks[index].id = newId;
+						await TrySyncFavoriteTaskAsync(project.tasks[index]);
+
 						var isActiveAndAssignedToUser = project.tasks[index].IsTaskActiveAndAssignedToUser(ViewModelBase.CurrentUser);
 						foreach (var te in timeEntries.Where(te => te.task is not null && te.task.id == tempId))
 						{
