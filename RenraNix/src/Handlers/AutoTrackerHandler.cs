@@ -111,10 +111,14 @@ namespace RenraNix.Handlers
                             var item = _itemsForSendingToServer[_itemsSentToServer.Count];
                             var entry = _entriesForAdding.FirstOrDefault(x => x.TrackingItemId == item.id);
 
-                            // This continues without adding the item to the sent list, so the loop
-                            // comes back to the same index on the next pass; the item stays
-                            // pending for as long as no edited entry carries its TrackingItemId.
-                            if (entry is null) continue;
+                            // An item that no edited entry carries has nothing to send. As it is
+                            // not sent yet, it can be taken off the pending list, and the next
+                            // pass takes the item that moves up to the same index.
+                            if (entry is null)
+                            {
+                                _itemsForSendingToServer.RemoveAt(_itemsSentToServer.Count);
+                                continue;
+                            }
 
                             entry.EntryAction = EntryAction.MANUAL_ADD;
                             // The id is cleared so the entry is created as a new one; afterwards
