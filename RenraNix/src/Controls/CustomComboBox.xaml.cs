@@ -202,7 +202,8 @@ namespace RenraNix.Controls
         {
             var textBox = (TextBox)sender;
             // Likewise, text replaced by the combo box during a search is restored to what was
-            // typed, as long as there is captured search text to restore.
+            // typed, as long as there is captured search text to restore (a key the user presses
+            // during the search drops it).
             if (IsSearchingInProgress && _lastCarretIndexForEditTextBox != -1 && !IsSearchMethodNull && !string.IsNullOrEmpty(_searchText) && Text != _searchText)
             {
                 textBox.Text = _searchText;
@@ -336,6 +337,10 @@ namespace RenraNix.Controls
                 e.Handled = true;
                 return;
             }
+            // Any other key during a search is the user editing the text, so the captured search
+            // text is dropped and no longer put back over what is typed.
+            if (IsSearchingInProgress)
+                _searchText = null;
             base.OnPreviewKeyDown(e);
         }
 

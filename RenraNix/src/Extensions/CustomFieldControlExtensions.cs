@@ -36,7 +36,7 @@ public static class CustomFieldControlExtensions
                 customFieldControl.Content,
                 string.IsNullOrEmpty(customField.value?.value)
                     ? string.Empty
-                    : customField.value?.value.Replace(", ", "|")),
+                    : customField.value?.value),
 
             "CHECKBOX" => !StringUtil.AreEqual(
                 customFieldControl.Content,

@@ -112,10 +112,11 @@ public class WorkspaceHandler : RenraNixHandlerBase, IWorkspaceHandler, ITimeTra
             };
 
             await modal.ShowModalAsync();
-        });
 
-        // Runs after the modal's awaited show returns, or at once when one was already open.
-        await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.WORKSPACE_LOCKED_MODAL);
+            // Runs after the modal's awaited show returns, so a call that found one already open
+            // leaves it open.
+            await GarlelioWindow.CloseRenraNixSafeAsync(GarlelioWindowEnum.WORKSPACE_LOCKED_MODAL);
+        });
     }
 
     /// <summary>

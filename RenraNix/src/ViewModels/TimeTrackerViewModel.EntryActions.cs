@@ -357,13 +357,14 @@ namespace RenraNix.ViewModels
 
         public async Task RefreshAllAsync(LoadDataConfig config)
         {
+            // Concurrent calls are dropped while a refresh is running, before the finally block
+            // below could reset the running refresh's flag. Offline, the flag is still set and
+            // then reset by the finally block.
+            if (_refreshInProgress)
+                return;
+
             try
             {
-                // Concurrent calls are dropped while a refresh is running. Offline, the flag is
-                // still set and then reset by the finally block.
-                if (_refreshInProgress)
-                    return;
-
                 _refreshInProgress = true;
                 IsLoaded = false;
                 

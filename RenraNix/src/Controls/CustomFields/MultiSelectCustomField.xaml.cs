@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
@@ -24,8 +25,8 @@ public partial class MultiSelectCustomField : UserControl, ICustomFieldControl
     }
 
     /// <summary>
-    /// Gives empty text when nothing is selected. Otherwise the ", " separators in the title become
-    /// "|", so "A, B" becomes "A|B".
+    /// Gives empty text when nothing is selected. Otherwise the checked names in title order joined
+    /// by "|", so checking "A" and "B" gives "A|B".
     /// </summary>
     string ICustomFieldControl.Content
     {
@@ -34,8 +35,7 @@ public partial class MultiSelectCustomField : UserControl, ICustomFieldControl
             if (String.IsNullOrEmpty(MultiSelectCustomFieldViewModel.Title))
                 return string.Empty;
 
-            // A selected value that itself contains ", " would be split as well.
-            return MultiSelectCustomFieldViewModel.Title.Replace(", ", "|");
+            return string.Join("|", MultiSelectCustomFieldViewModel.ComboItems.Where(x => x.IsChecked).Select(x => x.Name));
         }
     }
 
