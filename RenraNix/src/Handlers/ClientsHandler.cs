@@ -211,7 +211,7 @@ public class ClientsHandler : RenraNixHandlerBase, IClientsHandler, ITimeTracker
 
                 Clients[unsavedClientIndexes[i]].SaveOperation = Garlelio.Shared.Enums.SaveOperation.NONE;
                 Clients[unsavedClientIndexes[i]].id = clientId;
-                if (!string.IsNullOrEmpty(clientId) && projectsList != null)
+                if (projectsList != null)
                 {
                     var archived = Clients[unsavedClientIndexes[i]].archived;
                     // Match on the id the client had before syncing, since that is what offline

@@ -256,7 +256,7 @@ namespace RenraNix.Handlers
                     Tags[unsavedTagsIndexes[i]].id = newId;
 
                     // Update offline entries with the new ID
-                    if (!string.IsNullOrEmpty(newId) && timeEntries != null)
+                    if (timeEntries != null)
                     {
                         var isArchived = Tags[unsavedTagsIndexes[i]].archived;
 
